@@ -4,7 +4,6 @@ using Microsoft.Graph.Models.Security;
 using Microsoft.Identity.Client;
 using Newtonsoft.Json;
 using QuavaVex.Properties;
-using QuavaVex.Service;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -24,7 +23,6 @@ using static System.Collections.Specialized.BitVector32;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 using static QuavaVex.Form1;
 using static QuavaVex.JobForm;
-using static QuavaVex.MainForm;
 
 namespace QuavaVex
 {

@@ -1,5 +1,4 @@
 using QuavaVex;
-using CylarelMigrator;
 using System;
 using System.Diagnostics;
 using System.Drawing;
@@ -12,8 +11,6 @@ using Form = System.Windows.Forms.Form;
 using MessageBox = System.Windows.Forms.MessageBox;
 using Microsoft.Win32;
 using QuavaVex.Properties;
-using QuavaVex.Utilities;
-using QuavaVex.LogSettings;
 
 
 namespace QuavaVex

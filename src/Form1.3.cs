@@ -9,13 +9,10 @@ using System.Windows.Forms;
 using System.Net.Http;
 using Microsoft.Identity.Client;
 using Microsoft.Graph.Models;
-using OutlookDataFileLib;
 using System.Linq;
 using System.Timers;
 using System.IO;
-using throttle;
 using Microsoft.Win32;
-using AccountSetting;
 
 namespace QuavaVex
 {

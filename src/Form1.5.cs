@@ -5,7 +5,6 @@ using Aspose.Email.Storage.Pst;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
 using Microsoft.Graph.Models.ODataErrors;
-using Microsoft.Graph.Users.GetMailTips;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Org.BouncyCastle.Crypto.Paddings;

@@ -29,9 +29,6 @@ using EwsMapiPropertyType = Microsoft.Exchange.WebServices.Data.MapiPropertyType
 using EwsExchangeService = Microsoft.Exchange.WebServices.Data.ExchangeService;
 using EwsItem = Microsoft.Exchange.WebServices.Data.Item;
 using EwsPropertyDefinition = Microsoft.Exchange.WebServices.Data.PropertyDefinition;
-using EwsImapClient = Aspose.Email.Clients.Imap.ImapClient;
-using EwsImapMessage = Aspose.Email.Clients.Imap.ImapMessage;
-using EwsImapMessageInfo = Aspose.Email.Clients.Imap.ImapMessageInfo;
 using AsposeMapiMessage = Aspose.Email.Mapi.MapiMessage;
 using AsposeMailMessage = Aspose.Email.MailMessage;
 

@@ -6,7 +6,7 @@ using System.Drawing;
 using HTMLReportEngine;
 using Aspose.Email.Storage.Pst;
 using Microsoft.Exchange.WebServices.Data;
-using static GlobalApp;
+using static QuavaVex.GlobalApp;
 using QuavaVex.Properties;
 
 

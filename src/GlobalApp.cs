@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Diagnostics;
 using System.Windows.Forms;
 
 namespace QuavaVex
@@ -36,6 +39,77 @@ namespace QuavaVex
 			public string bMigrationState { get; set; }
 			public string mailboxGuid { get; set; }
 		}
+	}
+
+	/// <summary>
+	/// State shared by the forms and the migration threads: the selected job, the job the threads run,
+	/// the licence session and the values of the vendor that App.config holds.
+	/// </summary>
+	public static class GlobalApp
+	{
+		public struct structjob
+		{
+			public string job_name, targetType, sourceType, ExEmail, EncryptPassEX, ExIP, ConnType, M365Email, ClientId, TenantId,
+				EncryptSecretM365, M365MannualRegistration, M365AutoRegistration, GlobalServiceToken, IndividualServiceToken,
+				JobState, JobGUID, CreateDate, lastjobId, chksourceadmin, TargetLocation, MoveToFolder;
+			public int MaxConcourncey, CurrentJobId;
+			public byte AutoSplit, InputTypeCSV, DateFilter, EmailFilter, ContactFilter, CalenderFilter, TaskFilter, NotesFilter,
+				JournalFilter, JunkEmailFilter, DeletedFilter, DraftFilter;
+			public DateTime StartDate, EndDate;
+		}
+
+		/// <summary>What one mailbox, and the folder in work, report to the licence server.</summary>
+		public class structCloudData
+		{
+			public int iJobid, iMailboxTotal, iMailboxMigrated, iMailboxFailed, iMailboxFilter, iMailboxAlreadyMigrated,
+				iFolderTotal, iFolderMigrated, iFolderFailed, iFolderFilter, iFolderAlreadyMigrated;
+			public byte bFailed, bTargetServerType;
+			public string sJobGuid, sJobName, sMailboxMigrationGuid, sFolderGuid, sFolderPath, sourceFilePath, targetEmail,
+				targetMailboxType, sStatus, startDate, endDate;
+		}
+
+		/// <summary>One row of an imported mapping CSV; mapError is "" while the row is valid.</summary>
+		public struct structMappedCSV
+		{
+			private string _mapError;
+			public string sourceFilePath, targetMailboxEmail, targetMailboxType;
+			public string mapError { get { return _mapError ?? ""; } set { _mapError = value; } }
+		}
+
+		/// <summary>A source folder counted by GetTotalItemCount, keyed by its entry id in FolderMap.</summary>
+		public class FolderInfoDataAspose
+		{
+			public string EntryID, Name, DisplayName;
+			public int TotalItems;
+		}
+
+		public static structjob mCurrentJob;
+		public static structjob mThreadJob;
+		public static Dictionary<string, FolderInfoDataAspose> FolderMap = new Dictionary<string, FolderInfoDataAspose>();
+		public static List<structMappedCSV> mappedCSVList = new List<structMappedCSV>();
+
+		public static TextWriterTraceListener mLogHandle;
+		public static volatile bool stopThread;
+		public static volatile bool isjobRunning;
+		public static bool bPartialComplete;
+		public static bool bDemo;
+		public static DateTime CurrentdateTime, JobEndDateTime;
+		public static string sLoadingFormTitle = "", sLoadingFormText = "", sTextJobComplete = "";
+		public static string MachineHash = "";
+
+		public static string _authToken = "", _authUser = "", _authPass = "", _authGroupKey = "";
+		public static int _authLicense;
+
+		public static string Auto_SourceAppEmailID = "", Auto_SourceappId = "", Auto_SourcetenantId = "", Auto_SourceclientSecretValue = "";
+		public static bool IsSource_AutoAppValidate;
+
+		public static string baseURL = ConfigurationManager.AppSettings["baseURL"];
+		public static string PRODUCT_CODE = ConfigurationManager.AppSettings["ProductCode"];
+		public static string APPLICATION_ID = ConfigurationManager.AppSettings["ApplicationId"];
+		public static string subkey = ConfigurationManager.AppSettings["RegistrySubkey"];
+		public static string sProductName = ConfigurationManager.AppSettings["ProductName"];
+		public static string encryptionKey = ConfigurationManager.AppSettings["EncryptionKey"];
+		public static bool useEncryption = ConfigurationManager.AppSettings["UseEncryption"] == "true";
 	}
 
 	public class LogManager

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using static QuavaVex.GlobalApp;
-using static QuavaVex.MailMigration;
 
 namespace QuavaVex
 {
