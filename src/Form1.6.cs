@@ -5,7 +5,6 @@ using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
 using Microsoft.Identity.Client;
-using MigratorLib.M365;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using QuavaVex;

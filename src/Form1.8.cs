@@ -14,7 +14,6 @@ namespace QuavaVex
 	public partial class Form1 : Form
     {
 
-        System.DateTime now;
 
         /// <summary>
         /// Keyed by offline file path. Each list holds the folder paths from that file and the

@@ -38,7 +38,6 @@ namespace QuavaVex
         FolderInfo LastFolder;
         private int nTotalCount = 0;
         private string FinalFolderPath = "";
-        private Dictionary<string, List<FolderInfoData>> ostData = new Dictionary<string, List<FolderInfoData>>();
         int numMaxThread;
         Thread[] oThreadArray;
         int currentJobId;
