@@ -230,7 +230,7 @@ namespace QuavaVex
             int iState,
             DateTime startDate,
             byte bTargetServerType,
-            DateTime? endDate)
+            DateTime? endDate = null)
         {
             try
             {

@@ -257,15 +257,15 @@ namespace QuavaVex
                             cloudData.endDate = DateTime.Now.ToString();
 
                             UpdateGrid(
-                                jobName: GlobalApp.mThreadJob.job_name,
+                                jobname: GlobalApp.mThreadJob.job_name,
                                 sourceFilePath: sourceFilePath,
                                 total: 0,
-                                migrated: 0,
-                                percentage: 100,
+                                done: 0,
+                                percent: 100,
                                 failed: 0,
                                 filtered: 0,
-                                errors: 0,
-                                status: ""
+                                alreadymigrated: 0,
+                                failedReason: ""
                             );
                             apiUpsertFolder(1, 3, 0, "", cloudData);
 
@@ -366,16 +366,16 @@ namespace QuavaVex
                                         info.MigratedItems += totalItems - info.MigratedItems;
                                         cloudData.endDate = DateTime.Now.ToString();
                                         UpdateGrid(
-                                            jobName: GlobalApp.mThreadJob.job_name,
+                                            jobname: GlobalApp.mThreadJob.job_name,
                                             sourceFilePath: sourceFilePath,
                                             total: totalItems,
-                                            migrated: info.MigratedItems,
-                                            percentage: percentage,
+                                            done: info.MigratedItems,
+                                            percent: percentage,
                                             failed: info.FailedItems,
                                             filtered: info.FilteredItems,
-                                            errors: 0,
-                                            status: ""
-                                          , endDate: DateTime.Now
+                                            alreadymigrated: 0,
+                                            failedReason: ""
+                                          , end: DateTime.Now
                                         );
 
                                         UpdateMigrationStatus(nDatabaseClass.dbPath, GlobalApp.mThreadJob.job_name, default(DateTime), DateTime.Now);
@@ -385,16 +385,16 @@ namespace QuavaVex
                                     {
                                         cloudData.endDate = DateTime.Now.ToString();
                                         UpdateGrid(
-                                            jobName: GlobalApp.mThreadJob.job_name,
+                                            jobname: GlobalApp.mThreadJob.job_name,
                                             sourceFilePath: sourceFilePath,
                                             total: totalItems,
-                                            migrated: info.MigratedItems,
-                                            percentage: 100,
+                                            done: info.MigratedItems,
+                                            percent: 100,
                                             failed: info.FailedItems,
                                             filtered: info.FilteredItems,
-                                            errors: 0,
-                                            status: ""
-                                          , endDate: DateTime.Now
+                                            alreadymigrated: 0,
+                                            failedReason: ""
+                                          , end: DateTime.Now
                                         );
                                         UpdateMigrationStatus(nDatabaseClass.dbPath, GlobalApp.mThreadJob.job_name, default(DateTime), DateTime.Now);
 
@@ -437,16 +437,16 @@ namespace QuavaVex
                                 int percentage = Total > 0 ? (Migrated + Failed + Filtered) * 100 / Total : 100;
 
                                 UpdateGrid(
-                                    jobName: GlobalApp.mThreadJob.job_name,
+                                    jobname: GlobalApp.mThreadJob.job_name,
                                     sourceFilePath: sourceFilePath,
                                     total: totalItems,
-                                    migrated: info.MigratedItems,
-                                    percentage: percentage,
+                                    done: info.MigratedItems,
+                                    percent: percentage,
                                     failed: info.FailedItems,
                                     filtered: info.FilteredItems,
-                                    errors: 0,
-                                    status: "Process aborted by user!"
-                                  , endDate: DateTime.Now
+                                    alreadymigrated: 0,
+                                    failedReason: "Process aborted by user!"
+                                  , end: DateTime.Now
                                 );
                                 UpdateMigrationStatus(nDatabaseClass.dbPath, GlobalApp.mThreadJob.job_name, default(DateTime), DateTime.Now);
                             }

@@ -296,7 +296,7 @@ namespace QuavaVex
                                             {
                                                 bItemId = sfInfo.AddMessage(msg);
                                             }
-                                            else if (GlobalApp.mThreadJob.DateFilter == 4 && msgDeliveryTime >= GlobalApp.mThreadJob.StartDate && msgDeliveryTime <= GlobalApp.Structjob.EndDate)
+                                            else if (GlobalApp.mThreadJob.DateFilter == 4 && msgDeliveryTime >= GlobalApp.mThreadJob.StartDate && msgDeliveryTime <= GlobalApp.mThreadJob.EndDate)
                                             {
                                                 bItemId = sfInfo.AddMessage(msg);
                                             }else

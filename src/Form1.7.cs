@@ -735,7 +735,7 @@ namespace QuavaVex
         /// catch branch can only run when message is null, and message is assigned before the try,
         /// so that branch never runs.
         /// </summary>
-        public bool SendEmlEmail(byte[] mimeContentBytes, string DestinationMail, string Folderpath, ExchangeService TargetService, string ostpath, string MessageType)
+        public bool SendEmlEmail(byte[] mimeContentBytes, string DestinationMail, string Folderpath, ExchangeService TargetService, string ostpath, string MessageType = "")
         {
             LogManager.Logs("Inside SendEmlEmail");
             if (TargetService == null)
