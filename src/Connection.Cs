@@ -399,7 +399,7 @@ namespace QuavaVex
                 Microsoft.Identity.Client.AuthenticationResult result = app.AcquireTokenForClient(Scopes).ExecuteAsync().Result;
                 if (!string.IsNullOrEmpty(result.AccessToken))
                 {
-                    accesstoken = result.AccessToken;
+                    AccessToken = result.AccessToken;
                     service2Exchangeservice.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
                     service2Exchangeservice.Credentials = new OAuthCredentials(result.AccessToken);
                 }

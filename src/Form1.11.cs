@@ -41,6 +41,9 @@ namespace QuavaVex
             {
                 currentJobId = 0;
             }
+            // The workers and GetDatabasePathForFile read the picked job from mCurrentJob.
+            GlobalApp.mCurrentJob.CurrentJobId = currentJobId;
+            GlobalApp.mCurrentJob.job_name = CurrentJob;
             if (currentJobId != 0)
             {
                 // The list is cleared or created before reading, so rows from a previously

@@ -8,7 +8,7 @@ namespace QuavaVex
     {
         #region MultiThread
         /// <summary>
-        /// Runs every configured mailbox row of the job on up to numThreads worker threads. Each
+        /// Runs every configured mailbox row of the job on up to numMaxThread worker threads. Each
         /// slot pulls the next unclaimed row index, migrates it, then refills itself from its
         /// finally block until the rows run out or a stop is requested. The completion dialogs, job
         /// status update and button reset run on whichever worker sees the processed count equal
@@ -23,7 +23,7 @@ namespace QuavaVex
             // Slot numbers run 0 to threadCount - 1 and index oThreadArray. A refilled slot
             // overwrites its own entry with the new thread, so the array only holds the latest
             // thread per slot.
-            int threadCount = (int)numThreads;
+            int threadCount = numMaxThread;
             var oThreadArray = new Thread[threadCount];
 
             // Claims one row for the given slot and starts a background thread for it. Returning
@@ -465,6 +465,10 @@ namespace QuavaVex
                 oThreadArray[threadSlot].IsBackground = true;
                 oThreadArray[threadSlot].Start();
             }
+
+            // Each slot takes its first row here; from then on it refills itself.
+            for (int slot = 0; slot < threadCount; slot++)
+                CreateNewThread(slot);
         }
         #endregion
     }

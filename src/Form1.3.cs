@@ -149,8 +149,7 @@ namespace QuavaVex
                 // value of 0 starts no workers, yet the job is still marked as running.
                 this.numMaxThread = GlobalApp.mCurrentJob.MaxConcourncey;
 
-                // This variable and locker are local and no DoWork call receives them, so nothing
-                // in this method shares them with the workers.
+                // This variable and locker are local; the worker pool keeps its own.
                 int nextIndexToProcess = 0;
                 //create an array of Threads
                 Thread[] oThreadArray = new Thread[numMaxThread];
@@ -201,17 +200,8 @@ namespace QuavaVex
                 GlobalApp.mThreadJob.JobState = GlobalApp.mCurrentJob.JobState;
                 GlobalApp.mThreadJob.MoveToFolder = GlobalApp.mCurrentJob.MoveToFolder;
 
-                // threadIndex is copied inside the loop so each lambda captures its own value.
-                // Capturing ThrdNo directly would let the threads see a later, changed index.
-                for (ThrdNo = 0; ThrdNo < numMaxThread; ThrdNo++)
-                {
-                    int threadIndex = ThrdNo;
-                    Thread clientThread = new Thread(() => DoWork(threadIndex));
-                    clientThread.Start();
-                    // Workers are started one second apart, and this sleep runs on the UI thread.
-                    // With 10 concurrent mailboxes the window freezes for about 10 seconds.
-                    Thread.Sleep(1000);
-                }
+                // The worker pool claims the mapping rows on numMaxThread slots.
+                StartMigrationForAllRows();
             }
             else
             {

@@ -128,7 +128,7 @@ namespace QuavaVex
                 LogManager.Logs("Connected successfully to Exchange :) now calling Migration");
                 ExchangeService _service = new ExchangeService();
                 _service = Connection2.Ex_autoService;
-                MigrateToExchange_M365(_service, OSTPath, target ,mapping, MoveToFolder);
+                MigrateToExchange_M365(_service, OSTPath, DestinationMail, mapping, MoveToFolder);
             }
             else if (jobform.M365Conn && jobform.M365AutoRegisteration)
             {

@@ -379,12 +379,11 @@ namespace QuavaVex
 
                         if (dataGridViewJob.Rows.Count > 0)
                         {
-                            // Removing at i while i goes up shifts the rows, so only every other
-                            // row is removed and some rows can stay. The code after the loop
-                            // relies on whatever rows are still in the grid.
-                            for (int i = 0; i < dataGridViewJob.Rows.Count; i++)
+                            // Only the deleted job's row leaves the list; the others stay.
+                            for (int i = dataGridViewJob.Rows.Count - 1; i >= 0; i--)
                             {
-                                dataGridViewJob.Rows.RemoveAt(i);
+                                if (dataGridViewJob.Rows[i].Cells["JobNameCol"].Value?.ToString() == GlobalApp.mCurrentJob.job_name)
+                                    dataGridViewJob.Rows.RemoveAt(i);
                             }
                             dataGridViewJob.Refresh();
                             if (dataGridViewJob.Rows.Count > 0)
