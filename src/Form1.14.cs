@@ -294,11 +294,6 @@ namespace QuavaVex
                         }
 
                         Console.WriteLine($"[Thread {threadSlot}] Completed: {mailbox.SourceFilePath}");
-                        // Only reached when no exception escapes. A row that throws is never
-                        // counted, so nextIndexToProcess can stay ahead of ThreadsComplete and the
-                        // completion block below does not run. The ++ runs from several threads
-                        // without the locker.
-                        ThreadsComplete++;
                     }
                     catch (Exception ex)
                     {
@@ -306,6 +301,9 @@ namespace QuavaVex
                     }
                     finally
                     {
+                        // A row that threw is counted too, so the job still reaches its
+                        // completion block.
+                        lock (locker) ThreadsComplete++;
                         // Refilling from finally keeps the slot busy whether the row succeeded or
                         // threw. Once stopThread is set, the slot stops taking rows and clears
                         // isjobRunning.
