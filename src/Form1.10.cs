@@ -163,7 +163,7 @@ namespace QuavaVex
                     {
                         MapiCalendarWeeklyRecurrencePattern weeklyPattern =
                             asposeRecurrencePattern as MapiCalendarWeeklyRecurrencePattern;
-                        DayOfTheWeek dayOfTheWeek = weeklyPattern.DayOfWeek;
+                        DayOfTheWeek dayOfTheWeek = (DayOfTheWeek)weeklyPattern.DayOfWeek;
                         microsoftTask.Recurrence =
                             new Recurrence.WeeklyPattern(dateTime,
                                 Convert.ToInt32(weeklyPattern.Period),
@@ -693,7 +693,7 @@ namespace QuavaVex
             {
                 using (var client = new WebClient())
                 {
-                    client.DownloadString("https://www.google.com/");
+                    client.DownloadString(System.Configuration.ConfigurationManager.AppSettings["InternetCheckUrl"]);
                 }
             }
             catch (Exception e)
@@ -711,7 +711,7 @@ namespace QuavaVex
             try
             {
                 Ping pingClient = new Ping();
-                string hostNameOrIpAddress = "8.8.8.8"; // Google's public DNS
+                string hostNameOrIpAddress = System.Configuration.ConfigurationManager.AppSettings["InternetCheckHost"];
                 byte[] buffer = new byte[32];
                 int timeout = 7000; // 7 seconds
                 PingOptions pingOptions = new PingOptions();
