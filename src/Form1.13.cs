@@ -311,21 +311,16 @@ namespace QuavaVex
             // 
             propertyGrid1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             propertyGrid1.CategoryForeColor = SystemColors.ControlDarkDark;
-            propertyGrid1.CommandsBorderColor = SystemColors.Control;
             propertyGrid1.CommandsForeColor = SystemColors.ControlDarkDark;
             propertyGrid1.Font = new Font("Segoe UI", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
-            propertyGrid1.HelpBorderColor = SystemColors.Control;
             propertyGrid1.HelpVisible = false;
             propertyGrid1.ImeMode = ImeMode.NoControl;
             propertyGrid1.Location = new Point(0, 28);
             propertyGrid1.Name = "propertyGrid1";
             propertyGrid1.PropertySort = PropertySort.Categorized;
-            propertyGrid1.SelectedItemWithFocusBackColor = Color.FromArgb(219, 226, 234);
-            propertyGrid1.SelectedItemWithFocusForeColor = SystemColors.ControlDarkDark;
             propertyGrid1.Size = new Size(321, 178);
             propertyGrid1.TabIndex = 1;
             propertyGrid1.ToolbarVisible = false;
-            propertyGrid1.ViewBorderColor = SystemColors.ControlLight;
             // 
             // JobSummaryLabel
             // 
