@@ -138,7 +138,7 @@ namespace QuavaVex
                 FolderId folderId = null;
                 folderId = new FolderId(WellKnownFolderName.MsgFolderRoot, email);
                 Folder.Bind(service2Exchangeservice, folderId).Load();
-                if (DestinationMail != null)
+                if (!string.IsNullOrEmpty(DestinationMail))
                 {
                     if (connectionTo == 2)
                     {                        
@@ -197,7 +197,7 @@ namespace QuavaVex
                 folderid = new FolderId(WellKnownFolderName.MsgFolderRoot, email);
                 Folder.Bind(service2_Exchangeservice, folderid).Load();
                 
-                if (DestinationMail != null)
+                if (!string.IsNullOrEmpty(DestinationMail))
                 {
                     if (connectionTo == 2)
                     {                        
