@@ -20,6 +20,7 @@ namespace QuavaVex
             object locker = new object();
             int nextIndexToProcess = 0;
             int ThreadsComplete = 0;
+            bool jobCompleted = false;
             // Slot numbers run 0 to threadCount - 1 and index oThreadArray. A refilled slot
             // overwrites its own entry with the new thread, so the array only holds the latest
             // thread per slot.
@@ -314,10 +315,15 @@ namespace QuavaVex
                     }
 
                     // This runs after the refill call has already started the next thread for this
-                    // slot, and it reads both counters without the lock. After the last row, every
-                    // row claimed has finished, so the two counts are equal. If several workers
-                    // see the match at once, the completion messages can run more than once.
-                    if (nextIndexToProcess == ThreadsComplete)
+                    // slot. After the last row, every row claimed has finished, so the two counts
+                    // are equal; only the first worker to see it runs the completion.
+                    bool lastRow;
+                    lock (locker)
+                    {
+                        lastRow = nextIndexToProcess == ThreadsComplete && !jobCompleted;
+                        jobCompleted |= lastRow;
+                    }
+                    if (lastRow)
                     {
 
                         GlobalApp.JobEndDateTime = DateTime.Now;

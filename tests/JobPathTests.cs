@@ -1,0 +1,170 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace QuavaVex.Tests
+{
+    /// <summary>
+    /// The job paths of the main window: Start's worker pool, picking a job, deleting a job.
+    /// Jobs are saved by the wizard's own Finish handler and listed by a freshly started window.
+    /// </summary>
+    public class JobPathTests
+    {
+        static readonly string Sample = Path.Combine(Workspace.Dir, "sample.ost");
+
+        /// <summary>Saves a PST job as the wizard's Finish does; rows are (source, migrate?).</summary>
+        static void SaveJob(Form1 form, string name, int concurrency, params (string source, bool migrate)[] rows)
+        {
+            var wizard = Priv.Get<JobForm>(form, "jobform");
+            wizard.EmptyJobData();
+            GlobalApp.mCurrentJob = new GlobalApp.structjob { job_name = name };
+            Priv.Set(wizard, "job_name", name);
+            Priv.Set(wizard, "maxConcurency", concurrency);
+            Priv.Get<CheckBox>(wizard, "EmailChkbox").Checked = true;
+            string output = Workspace.NewFolder(name);
+            if (wizard.mappingList == null) wizard.mappingList = new BindingList<JobForm.MailboxMappingRow>();
+            foreach (var row in rows)
+                wizard.mappingList.Add(new JobForm.MailboxMappingRow
+                {
+                    mJob_Name = name, SourceFilePath = row.source, MailboxType = "PST", TargetMailbox = output,
+                    DestinationPath = output, btotalItems = "0", balreadyMigrated = "0", bfilteredItems = "0",
+                    bfailedItems = "0", bMigrationProcess = "-1", bmigratedItems = "0", bMigrationStatus = "0",
+                    bMigrationState = row.migrate ? "0" : "1", mailboxGuid = Guid.NewGuid().ToString()
+                });
+            Ui.Answering(() => Priv.Call(wizard, "FinishButtonJobForm_Click", null, EventArgs.Empty));
+        }
+
+        static string Source(string name)
+        {
+            string path = Path.Combine(Workspace.NewFolder("src"), name + ".ost");
+            File.Copy(Sample, path);
+            return path;
+        }
+
+        /// <summary>Starts the program's main window as Program.Main does, the wizard cancelled.</summary>
+        static Form1 Open()
+        {
+            var form = new Form1();
+            Ui.Answering(() => form.Show());
+            return form;
+        }
+
+        static string[] ListedJobs(Form1 form) =>
+            Priv.Get<DataGridView>(form, "dataGridViewJob").Rows.Cast<DataGridViewRow>()
+                .Select(r => r.Cells["JobNameCol"].Value?.ToString()).ToArray();
+
+        static string[] MappedSources(Form1 form) =>
+            Priv.Get<DataGridView>(form, "dataGridView1").Rows.Cast<DataGridViewRow>()
+                .Select(r => r.Cells[1].Value?.ToString()).ToArray();
+
+        [Fact]
+        public void StartClaimsEachMigrateRowOnceAndEndsWithTheJobsCompletion()
+        {
+            Workspace.Fresh();
+            string a = Source("a"), b = Source("b"), skipped = Source("skipped"), c = Source("c");
+            using (var setup = new Form1())
+                SaveJob(setup, "Pool", 2, (a, true), (skipped, false), (b, true), (c, true));
+
+            using (var form = Open())
+            {
+                // Start's licence gates are passed over: its hand-over to the workers begins here.
+                Priv.Set(form, "numMaxThread", GlobalApp.mCurrentJob.MaxConcourncey);
+                GlobalApp.mThreadJob = GlobalApp.mCurrentJob;
+                var pause = Priv.Get<Button>(form, "PauseButton");
+                pause.Enabled = true;
+                string logFile = Path.Combine(Workspace.NewFolder("log"), "run.log");
+                GlobalApp.mLogHandle = new System.Diagnostics.TextWriterTraceListener(logFile);
+                var seen = Ui.Answering(() =>
+                {
+                    form.StartMigrationForAllRows();
+                    // The completion handling ends by disabling Pause.
+                    Assert.True(Ui.WaitFor(() => !pause.Enabled));
+                }, f => DialogResult.OK);
+
+                GlobalApp.mLogHandle.Close();
+                string log = File.ReadAllText(logFile);
+                foreach (var migrated in new[] { a, b, c })
+                    Assert.Single(log.Split('\n'), l => l.Contains("Exporting to PST " + migrated + " "));
+                Assert.DoesNotContain("Exporting to PST " + skipped, log);
+                Assert.Single(seen, s => s.Contains("Job completed"));
+                Assert.Equal("0", JobState("Pool"));
+                var jobRow = Priv.Get<DataGridView>(form, "dataGridViewJob").Rows[0];
+                Assert.Same(QuavaVex.Properties.Resources.finish, jobRow.Cells[0].Value);
+                Assert.Equal(2, Priv.Get<int>(form, "numMaxThread"));
+            }
+        }
+
+        [Fact]
+        public void PickingAJobShowsItsOwnMappingsFolderProgressAndId()
+        {
+            Workspace.Fresh();
+            string first = Source("first"), second = Source("second");
+            using (var setup = new Form1())
+            {
+                SaveJob(setup, "First", 1, (first, true));
+                SaveJob(setup, "Second", 1, (second, true));
+            }
+
+            using (var form = Open())
+            {
+                Assert.Equal(new[] { "First", "Second" }, ListedJobs(form));
+                Assert.Equal(new[] { first }, MappedSources(form));
+
+                // The folder progress the workers keep for the second job's source file.
+                GlobalApp.mCurrentJob.job_name = "Second";
+                string folderDb = (string)Priv.Call(form, "GetDatabasePathForFile", second);
+                var db = Priv.Get<DatabaseClass>(form, "nDatabaseClass");
+                db.Init(folderDb);
+                db.SetFolderTotal(folderDb, second, "Inbox", 3, 2, 0, 1, 0, 2);
+                GlobalApp.mCurrentJob.job_name = "First";
+
+                Ui.Answering(() => Priv.Call(form, "dataGridViewJob_CellClick", null, new DataGridViewCellEventArgs(1, 1)));
+
+                Assert.Equal("Second", GlobalApp.mCurrentJob.job_name);
+                Assert.Equal(2, GlobalApp.mCurrentJob.CurrentJobId);
+                Assert.Equal(new[] { second }, MappedSources(form));
+                var folders = Priv.Get<DataGridView>(form, "dataGridView2");
+                Assert.Equal(1, folders.Rows.Count);
+                Assert.Equal("Inbox", folders.Rows[0].Cells[0].Value?.ToString());
+            }
+        }
+
+        [Fact]
+        public void DeletingOneOfTwoJobsLeavesTheOtherListedAndCurrent()
+        {
+            Workspace.Fresh();
+            string first = Source("first"), second = Source("second");
+            using (var setup = new Form1())
+            {
+                SaveJob(setup, "Gone", 1, (first, true));
+                SaveJob(setup, "Kept", 1, (second, true));
+            }
+
+            using (var form = Open())
+            {
+                Assert.Equal("Gone", GlobalApp.mCurrentJob.job_name);
+                var seen = Ui.Answering(() => Priv.Call(form, "DeleteButton_Click", null, EventArgs.Empty), f => DialogResult.Yes);
+
+                Assert.Contains(seen, s => s.StartsWith("StartStop"));
+                Assert.Equal(new[] { "Kept" }, ListedJobs(form));
+                Assert.Equal("Kept", GlobalApp.mCurrentJob.job_name);
+                Assert.Equal(new[] { second }, MappedSources(form));
+                Assert.Null(JobState("Gone"));
+            }
+        }
+
+        static string JobState(string job)
+        {
+            using (var con = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(Workspace.Dir, "JobInfo.db")))
+            {
+                con.Open();
+                var cmd = new System.Data.SQLite.SQLiteCommand("SELECT State FROM JobDetails WHERE jobinfo = @j", con);
+                cmd.Parameters.AddWithValue("@j", job);
+                return cmd.ExecuteScalar()?.ToString();
+            }
+        }
+    }
+}
