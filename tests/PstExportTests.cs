@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Aspose.Email.Mapi;
+using Aspose.Email.Storage.Pst;
+using Xunit;
+
+namespace QuavaVex.Tests
+{
+    /// <summary>
+    /// The PST export of an Outlook store (Form1.4 OstToPSTMigration, Form1.5 ProcessFolder, Form1.7
+    /// GetTotalItemCount) on the stand-in's sample store.
+    /// </summary>
+    public class PstExportTests : IDisposable
+    {
+        readonly GlobalApp.structjob savedThread = GlobalApp.mThreadJob, savedCurrent = GlobalApp.mCurrentJob;
+        static string Sample => Path.Combine(Workspace.Dir, "sample.ost");
+
+        public PstExportTests()
+        {
+            Workspace.Fresh();
+            // A job as the wizard saves it with every item type, every folder and all dates.
+            GlobalApp.mThreadJob = GlobalApp.mCurrentJob = new GlobalApp.structjob
+            {
+                job_name = "PstJob", DateFilter = 1, EmailFilter = 1, ContactFilter = 1, CalenderFilter = 1, TaskFilter = 1,
+                NotesFilter = 1, JournalFilter = 1, JunkEmailFilter = 1, DeletedFilter = 1, DraftFilter = 1
+            };
+        }
+
+        public void Dispose()
+        {
+            GlobalApp.mThreadJob = savedThread;
+            GlobalApp.mCurrentJob = savedCurrent;
+            GlobalApp.FolderMap.Clear();
+        }
+
+        [Fact]
+        public void TotalItemCountMapsEachMailboxFolderWithItsCountAndLeavesOutSystemFolders()
+        {
+            using (var form = new Form1())
+            using (var ost = PersonalStorage.FromFile(Sample, false))
+            {
+                Assert.Equal(11, Priv.Call(form, "GetTotalItemCount", ost.RootFolder, GlobalApp.FolderMap));
+                var counts = GlobalApp.FolderMap.Values.ToDictionary(v => v.DisplayName, v => v.TotalItems);
+                var expected = new Dictionary<string, int>
+                {
+                    ["Inbox"] = 3, ["Projects"] = 1, ["Sent Items"] = 1, ["Calendar"] = 1, ["Contacts"] = 2,
+                    ["Tasks"] = 1, ["Notes"] = 1, ["Journal"] = 1, ["Deleted Items"] = 0, ["Outbox"] = 0
+                };
+                Assert.All(expected, e => Assert.Equal(e.Value, counts[e.Key]));
+                Assert.All(new[] { "IPM_SUBTREE", "Finder", "Common Views", "Deferred Action" }, n => Assert.False(counts.ContainsKey(n), n));
+            }
+        }
+
+        [Fact]
+        public void PstExportWritesAStoreThatReadsBackWithTheSameItemsAndCounts()
+        {
+            using (var form = new Form1())
+            {
+                string dest = Path.Combine(Workspace.NewFolder("pst"), "out.pst");
+                var row = Export(form, Sample, dest);
+
+                Assert.Equal((11, 11, 0, 0), (row.TotalItems, row.MigratedItems, row.FilteredItems, row.FailedItems));
+                Assert.Equal(3, row.FolderItemCounts["Inbox"].MigratedItems);
+                Assert.Equal(1, row.FolderItemCounts["Inbox\\Projects"].MigratedItems);
+
+                var back = ReadBack(dest);
+                Assert.Equal(new[] { "Quarterly report", "Lunch on Friday?", "Grüße aus München" }, Subjects(back, "Inbox"));
+                Assert.Equal(new[] { "Project Falcon kickoff" }, Subjects(back, "Inbox\\Projects"));
+                Assert.Equal(new[] { "RE: Lunch on Friday?" }, Subjects(back, "Sent Items"));
+                Assert.Equal(new[] { "Maria Lopez", "Sam Lee" }, Subjects(back, "Contacts"));
+                Assert.Equal(11, back.Values.Sum(v => v.Count));
+                Assert.DoesNotContain(back.Keys, k => k.Contains("IPM_SUBTREE") || k.Contains("Root - Mailbox") || k == "Finder");
+
+                var classes = new[] { ("Calendar", "IPM.Appointment"), ("Contacts", "IPM.Contact"), ("Tasks", "IPM.Task"), ("Notes", "IPM.StickyNote"), ("Journal", "IPM.Activity") };
+                Assert.All(classes, c => Assert.All(back[c.Item1], m => Assert.Equal(c.Item2, m.MessageClass)));
+                var contact = (MapiContact)back["Contacts"][0].ToMapiMessageItem();
+                Assert.Equal(("Maria", "Lopez", "Example Corp"), (contact.NameInfo.GivenName, contact.NameInfo.Surname, contact.ProfessionalInfo.CompanyName));
+                var meeting = (MapiCalendar)back["Calendar"][0].ToMapiMessageItem();
+                Assert.Equal("Room 4.12", meeting.Location);
+                Assert.Equal(TimeSpan.FromMinutes(15), meeting.EndDate - meeting.StartDate);
+                Assert.IsType<MapiCalendarDailyRecurrencePattern>(meeting.Recurrence.RecurrencePattern);
+            }
+        }
+
+        [Theory]
+        [InlineData(2, "Project Falcon kickoff")]                                                        // before the start
+        [InlineData(3, "Quarterly report|Lunch on Friday?|Grüße aus München|RE: Lunch on Friday?")]       // after the start
+        [InlineData(4, "Quarterly report|Lunch on Friday?|RE: Lunch on Friday?")]                         // from start to end
+        public void DateFilterCopiesOnlyTheMailsOfItsRangeAndCountsTheRestAsFiltered(byte filter, string kept)
+        {
+            GlobalApp.mThreadJob.DateFilter = filter;
+            GlobalApp.mThreadJob.StartDate = new DateTime(2024, 10, 2);
+            GlobalApp.mThreadJob.EndDate = new DateTime(2024, 10, 4);
+            using (var form = new Form1())
+            {
+                string dest = Path.Combine(Workspace.NewFolder("date"), "out.pst");
+                var row = Export(form, Sample, dest);
+
+                var back = ReadBack(dest);
+                var mails = new[] { "Inbox", "Inbox\\Projects", "Sent Items" }.SelectMany(f => Subjects(back, f));
+                Assert.Equal(kept.Split('|'), mails);
+                int filtered = 5 - kept.Split('|').Length;
+                Assert.Equal((11, 11 - filtered, filtered, 0), (row.TotalItems, row.MigratedItems, row.FilteredItems, row.FailedItems));
+                // Only mail is dated: the appointment, contacts, task, note and journal entry are all copied.
+                Assert.Equal(6, back.Where(f => !f.Key.StartsWith("Inbox") && f.Key != "Sent Items").Sum(f => f.Value.Count));
+            }
+        }
+
+        [Fact]
+        public void ExcludedItemTypesAreLeftOutAndCountedAsFiltered()
+        {
+            GlobalApp.mThreadJob.EmailFilter = 0;
+            GlobalApp.mThreadJob.ContactFilter = 0;
+            using (var form = new Form1())
+            {
+                string dest = Path.Combine(Workspace.NewFolder("types"), "out.pst");
+                var row = Export(form, Sample, dest);
+
+                Assert.Equal((11, 4, 7, 0), (row.TotalItems, row.MigratedItems, row.FilteredItems, row.FailedItems));
+                Assert.Equal(3, row.FolderItemCounts["Inbox"].FilteredItems);
+                var back = ReadBack(dest);
+                Assert.All(new[] { "Inbox", "Inbox\\Projects", "Sent Items", "Contacts" }, f => Assert.Empty(back[f]));
+                Assert.All(new[] { "Calendar", "Tasks", "Notes", "Journal" }, f => Assert.Single(back[f]));
+            }
+        }
+
+        [Fact]
+        public void SuggestedContactsAreNeitherCountedNorCopied()
+        {
+            string dir = Workspace.NewFolder("suggested"), src = Path.Combine(dir, "src.ost"), dest = Path.Combine(dir, "out.pst");
+            using (var sample = PersonalStorage.FromFile(Sample, false))
+            using (var store = PersonalStorage.Create(src, FileFormatVersion.Unicode))
+            {
+                var contacts = sample.RootFolder.GetSubFolders()[0].GetSubFolders().First(f => f.DisplayName == "Contacts");
+                var contact = sample.ExtractMessage(contacts.GetContents()[0]);
+                store.RootFolder.AddSubFolder("Contacts", "IPF.Contact").AddMessage(contact);
+                store.RootFolder.AddSubFolder("Suggested Contacts", "IPF.Contact").AddMessage(contact);
+            }
+            using (var form = new Form1())
+            {
+                var row = Export(form, src, dest);
+
+                Assert.Equal((1, 1, 0), (row.TotalItems, row.MigratedItems, row.FilteredItems));
+                var back = ReadBack(dest);
+                Assert.Single(back["Contacts"]);
+                Assert.False(back.ContainsKey("Suggested Contacts"));
+            }
+        }
+
+        [Fact]
+        public void MissingSourceFileIsReportedAndNothingIsWritten()
+        {
+            string dir = Workspace.NewFolder("missing");
+            var mapping = new JobForm.MailboxMappingRow { SourceFilePath = Path.Combine(dir, "gone.ost"), DestinationPath = Path.Combine(dir, "out.pst"), MailboxType = "PST" };
+            using (var form = new Form1())
+            {
+                // Mono's message box draws its text itself; the text is its msgbox_text field.
+                var texts = new List<string>();
+                Ui.Answering(() => form.OstToPSTMigration(mapping), f => { texts.Add(Priv.Get<string>(f, "msgbox_text")); return DialogResult.OK; });
+
+                Assert.Equal(new[] { "Error: OST file not found." }, texts);
+                Assert.Empty(Directory.GetFiles(dir));
+            }
+        }
+
+        [Fact]
+        public void RefusedLicenceLeavesTheDestinationUnwritten()
+        {
+            string dest = Path.Combine(Workspace.NewFolder("licence"), "out.pst");
+            var mapping = new JobForm.MailboxMappingRow { SourceFilePath = Sample, DestinationPath = dest, MailboxType = "PST", mailboxGuid = Guid.NewGuid().ToString() };
+            using (var form = new Form1())
+            {
+                var rows = Priv.Get<Dictionary<string, RowMigrationInfo>>(form, "rowStatus");
+                rows[Sample] = new RowMigrationInfo { SourceFilePath = Sample };
+                Ui.Answering(() => form.OstToPSTMigration(mapping), f => DialogResult.OK);
+
+                Assert.False(File.Exists(dest));
+                Assert.Equal((11, 0), (rows[Sample].TotalItems, rows[Sample].MigratedItems));
+            }
+        }
+
+        /// <summary>
+        /// OstToPSTMigration's steps past its licence gate: the row entry the worker thread makes, the
+        /// item count, the cloud data, the new store with its base folders, then ProcessFolder for each
+        /// folder under the source root, with the file counter and size limit passed on by ref.
+        /// </summary>
+        static RowMigrationInfo Export(Form1 form, string src, string dest)
+        {
+            var rows = Priv.Get<Dictionary<string, RowMigrationInfo>>(form, "rowStatus");
+            rows[src] = new RowMigrationInfo { SourceFilePath = src };
+            using (var ost = PersonalStorage.FromFile(src, false))
+            {
+                rows[src].TotalItems = (int)Priv.Call(form, "GetTotalItemCount", ost.RootFolder, GlobalApp.FolderMap);
+                var cloud = new GlobalApp.structCloudData { sourceFilePath = src, targetMailboxType = "PST", sJobName = "PstJob", targetEmail = dest };
+                var pst = PersonalStorage.Create(dest, FileFormatVersion.Unicode);
+                Priv.Call(form, "CreateBaseFolders", pst);
+                object counter = 0, limit = 48318382080L;
+                foreach (var folder in ost.RootFolder.GetSubFolders())
+                {
+                    var args = new object[] { folder, pst.RootFolder, pst, ost, src, dest, Path.GetDirectoryName(dest), Path.GetFileNameWithoutExtension(dest), counter, limit, cloud };
+                    Priv.Call(form, "ProcessFolder", args);
+                    counter = args[8]; limit = args[9];
+                }
+                pst.Dispose();
+            }
+            return rows[src];
+        }
+
+        /// <summary>The written store as FromFile reads it: each folder's path below the root, with its items.</summary>
+        static Dictionary<string, List<MapiMessage>> ReadBack(string path)
+        {
+            var folders = new Dictionary<string, List<MapiMessage>>();
+            using (var pst = PersonalStorage.FromFile(path, false))
+            {
+                void Walk(FolderInfo f)
+                {
+                    foreach (var sub in f.GetSubFolders())
+                    {
+                        folders.Add(sub.RetrieveFullPath().TrimStart('\\'), sub.GetContents().Select(pst.ExtractMessage).ToList());
+                        Walk(sub);
+                    }
+                }
+                Walk(pst.RootFolder);
+            }
+            return folders;
+        }
+
+        /// <summary>The items' subjects as a reader of the .eml that ToMailMessage writes sees them.</summary>
+        static IEnumerable<string> Subjects(Dictionary<string, List<MapiMessage>> store, string folder)
+            => store[folder].Select(m =>
+            {
+                var eml = new MemoryStream();
+                m.ToMailMessage(new MailConversionOptions()).Save(eml, Aspose.Email.SaveOptions.DefaultEml);
+                eml.Position = 0;
+                return MimeKit.MimeMessage.Load(eml).Subject;
+            }).ToList();
+    }
+}
