@@ -771,7 +771,7 @@ namespace QuavaVex
                 {
                     GlobalApp.mCurrentJob.M365Email = GlobalApp.Auto_SourceAppEmailID;
                     GlobalApp.mCurrentJob.targetType = "Microsoft 365";
-                    GlobalApp.mCurrentJob.ClientId = GlobalApp.Auto_SourceAppEmailID;
+                    GlobalApp.mCurrentJob.ClientId = GlobalApp.Auto_SourceappId;
                     GlobalApp.mCurrentJob.TenantId = GlobalApp.Auto_SourcetenantId;
                     GlobalApp.mCurrentJob.EncryptSecretM365 = GlobalApp.Auto_SourceclientSecretValue;
                     GlobalApp.mCurrentJob.M365MannualRegistration = "1";
