@@ -743,7 +743,7 @@ namespace QuavaVex
 
                 // Determine if endpoint is a full URI or relative
                 Uri requestUri;
-                if (Uri.TryCreate(endpoint, UriKind.Absolute, out Uri absoluteUri))
+                if (Uri.TryCreate(endpoint, UriKind.Absolute, out Uri absoluteUri) && !absoluteUri.IsFile)
                 {
                     requestUri = absoluteUri;
                 }

@@ -337,7 +337,7 @@ namespace QuavaVex
                 // query-string path further down.
                 method = method ?? HttpMethod.Post;
                 Uri uri;
-                if (Uri.TryCreate(endpoint, UriKind.Absolute, out var absoluteUri))
+                if (Uri.TryCreate(endpoint, UriKind.Absolute, out var absoluteUri) && !absoluteUri.IsFile)
                 {
                     uri = absoluteUri;
                 }
@@ -442,7 +442,7 @@ namespace QuavaVex
             }
             catch (Exception ex)
             {
-                return Newtonsoft.Json.JsonConvert.DeserializeObject<ApiResponse<LicenseConsumptionResponse>>(null);
+                return new ApiResponse<LicenseConsumptionResponse> { Success = false, Message = ex.GetBaseException().Message };
             }
         }
 

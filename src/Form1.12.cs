@@ -289,7 +289,7 @@ namespace QuavaVex
 
                 HttpClient client = new HttpClient();
                 var request = new HttpRequestMessage(HttpMethod.Post,
-                    Uri.TryCreate(endpoint, UriKind.Absolute, out Uri uri)
+                    Uri.TryCreate(endpoint, UriKind.Absolute, out Uri uri) && !uri.IsFile
                         ? uri
                         : new Uri(new Uri(GlobalApp.baseURL), endpoint));
 
