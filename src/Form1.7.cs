@@ -642,25 +642,26 @@ namespace QuavaVex
 
                     LogManager.Logs("Folder not found, creating folder: " + folderName + " folder type is : " + FolderType);
 
-                    // Item classes (IPM.*) are mapped to folder classes (IPF.*). Anything not
-                    // recognised, including an empty value, becomes a mail folder.
+                    // Item classes (IPM.*) and the source's folder classes (IPF.*) are mapped to
+                    // folder classes. Anything not recognised, including an empty value, becomes a
+                    // mail folder.
                     if (FolderType == "IPM.Note")
                     {
                         FolderType = "IPF.Note";
                     }
-                    else if (FolderType == "IPM.Appointment")
+                    else if (FolderType == "IPM.Appointment" || FolderType == "IPF.Appointment")
                     {
                         FolderType = "IPF.Appointment";
                     }
-                    else if (FolderType == "IPM.Contact")
+                    else if (FolderType == "IPM.Contact" || FolderType == "IPF.Contact")
                     {
                         FolderType = "IPF.Contact";
                     }
-                    else if (FolderType == "IPM.Task")
+                    else if (FolderType == "IPM.Task" || FolderType == "IPF.Task")
                     {
                         FolderType = "IPF.Task";
                     }
-                    else if (FolderType == "IPM.StickyNote")
+                    else if (FolderType == "IPM.StickyNote" || FolderType == "IPF.StickyNote")
                     {
                         FolderType = "IPF.StickyNote";
                     }
