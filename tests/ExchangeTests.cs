@@ -19,6 +19,7 @@ namespace QuavaVex.Tests
         const string Host = "mail.quava.test", Admin = "admin@quava.test", Pass = "Passw0rd!", Target = "target@quava.test";
         static readonly string Sample = Path.Combine(Workspace.Dir, "sample.ost");
         readonly string data = Workspace.NewFolder("ews");
+        readonly string runData = Environment.GetEnvironmentVariable("QUAVAVEX_EWS_DATA");
 
         /// <summary>A fresh server: one host whose admin may sign in, with the admin's and the target's mailboxes,
         /// and another host with a mailbox of its own.</summary>
@@ -33,7 +34,7 @@ namespace QuavaVex.Tests
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("QUAVAVEX_EWS_DATA", null);
+            Environment.SetEnvironmentVariable("QUAVAVEX_EWS_DATA", runData);
             GlobalApp.mThreadJob = default;
             GlobalApp.mCurrentJob = default;
             GlobalApp.FolderMap.Clear();
