@@ -247,9 +247,8 @@ namespace QuavaVex
                         // same second get the same name.
                         strFinalDir = strFinalDir + "\\JobMigrationReport_" + (DateTime.Now.ToString("MMddyyyy_hhmmss")) + ".htm";
                         HTMLReportEngine.Report Obj = new HTMLReportEngine.Report();
-                        // The check is made on the job progress grid, but the report rows come
-                        // from dataGridView2.
-                        if (dataGridView1.RowCount == 0)
+                        // The report rows come from dataGridView2, so an empty one has nothing to save.
+                        if (dataGridView2.RowCount == 0)
                         {
                             MessageForm msgform = new MessageForm(1, "Save job status", "There is no job in progress to save status log.");
                             msgform.ShowDialog();
