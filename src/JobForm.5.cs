@@ -294,7 +294,7 @@ namespace QuavaVex
             //Fetch all the error messages from the live office 365 csv import and load to the error list form
             GlobalApp.mappedCSVList.Clear();
 
-            var headers = lines[1].Split(',');
+            var headers = lines[0].Split(',');
 
             for (int i = 1; i < lines.Length; i++)
             {
