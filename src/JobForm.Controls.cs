@@ -1,6 +1,5 @@
 using QuavaVex.Properties;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace QuavaVex
@@ -456,19 +455,21 @@ namespace QuavaVex
         }
 
         /// <summary>
-        /// Form1 reuses one JobForm, so each ShowDialog makes the window again. Under Mono a child
-        /// that already had a window stays under the old one and never shows again; adding it
-        /// back to the form puts it on the new window. On Windows the children have no window yet
-        /// at this point, so nothing is moved.
+        /// Form1 reuses one JobForm, so each ShowDialog makes the window again. Under Mono a step
+        /// panel that was hidden when the old window went keeps its own window, left outside the
+        /// new one, and never shows again; adding it back puts it on the new window. On Windows
+        /// the panels have no window yet at this point, so nothing is moved.
         /// </summary>
         private void JobForm_HandleCreated(object sender, System.EventArgs e)
         {
-            foreach (Control child in Controls.Cast<Control>().Where(c => c.IsHandleCreated).ToList())
+            foreach (Panel step in new[] { CreateJobPanel, SelectSourcePanel, SelectTargetPanel, ExConnPanel, M365ConnPanel,
+                TargetMailboxPanel, MapMailboxPanel, FilterPanel, FolderFilterpanel, MaxConcurrPanel, SummaryPanel })
             {
-                int index = Controls.GetChildIndex(child);
-                Controls.Remove(child);
-                Controls.Add(child);
-                Controls.SetChildIndex(child, index);
+                if (step.IsHandleCreated)
+                {
+                    Controls.Remove(step);
+                    Controls.Add(step);
+                }
             }
         }
 
