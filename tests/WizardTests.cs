@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Windows.Forms;
+using Xunit;
+
+namespace QuavaVex.Tests
+{
+    /// <summary>
+    /// The job wizard as the main window's New and Edit open it, driven step by step through its
+    /// own buttons and handlers; the dialogs it opens are answered as a user would.
+    /// </summary>
+    public class WizardTests
+    {
+        static Form1 Open()
+        {
+            var form = new Form1();
+            Ui.Answering(() => form.Show());
+            return form;
+        }
+
+        /// <summary>
+        /// Runs a Form1 handler that opens the wizard and drives the wizard once it is up. It stays
+        /// open until Finish closes it, or is cancelled after the steps; a failure inside is rethrown.
+        /// The dialogs the steps open are answered by timers of their own (Press), as this one is busy.
+        /// </summary>
+        static List<string> Wizard(Form1 form, string handler, Action<JobForm> steps)
+        {
+            Priv.Get<JobForm>(form, "jobform").Tag = null; // the start's wizard was answered already
+            Exception failure = null;
+            var seen = Ui.Answering(() => Priv.Call(form, handler, null, EventArgs.Empty), f =>
+            {
+                if (!(f is JobForm w)) return DialogResult.OK;
+                try { steps(w); } catch (Exception e) { failure = e; }
+                return failure == null && w.DialogResult == DialogResult.OK ? DialogResult.OK : DialogResult.Cancel;
+            });
+            if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
+            return seen;
+        }
+
+        static T Get<T>(JobForm w, string name) => Priv.Get<T>(w, name);
+        static int Step(JobForm w) => Priv.Get<int>(w, "counter");
+        static List<string> Press(JobForm w, string button, Func<Form, DialogResult> answer = null) =>
+            Ui.Answering(() => Get<Button>(w, button).PerformClick(), answer);
+        static List<string> Next(JobForm w) => Press(w, "NextButtonJobForm");
+
+        /// <summary>Picks the store file in the open-file dialog (under Mono a Form: its name box and
+        /// Open button); null cancels the dialog.</summary>
+        static List<string> PickFile(JobForm w, string file) => Press(w, "SelectFileButton", f =>
+        {
+            var name = All(f).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown && c.GetType() == typeof(ComboBox));
+            if (file == null || name == null || f.AcceptButton == null) return DialogResult.Cancel;
+            name.Text = file;
+            f.AcceptButton.PerformClick();
+            return f.DialogResult == DialogResult.OK ? DialogResult.OK : DialogResult.Cancel;
+        });
+
+        static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+
+        /// <summary>Clicks a cell of the mapping grid's first row, answering the dialog it opens.</summary>
+        static void ClickMapping(JobForm w, string column, Func<Form, DialogResult> answer)
+        {
+            var grid = Get<DataGridView>(w, "OutputPSTGrid");
+            Ui.Answering(() => Priv.Call(w, "OutputPSTGrid_CellClick", grid, new DataGridViewCellEventArgs(grid.Columns[column].Index, 0)), answer);
+        }
+
+        static string Source(string name)
+        {
+            string path = Path.Combine(Workspace.NewFolder("src"), name + ".ost");
+            File.Copy(Path.Combine(Workspace.Dir, "sample.ost"), path);
+            return path;
+        }
+
+        /// <summary>Step 1 to the summary for a PST job of one store file, then Finish.</summary>
+        static List<string> MakePstJob(Form1 form, string name, string source, string output) => Wizard(form, "NewButton_Click", w =>
+        {
+            Get<TextBox>(w, "textBox1").Text = name;
+            Next(w);
+            PickFile(w, source);
+            Next(w);
+            Assert.Equal(3, Step(w));
+            Get<RadioButton>(w, "PSTTargetRadio").Checked = true;
+            Next(w);
+            Assert.Equal(6, Step(w));
+            // By default the output lies beside the source; Browse moves it to the chosen folder.
+            Assert.Equal(Path.ChangeExtension(source, ".pst"), w.mappingList.Single().DestinationPath);
+            ClickMapping(w, "Action", f =>
+            {
+                Priv.Get<FolderBrowserDialog>(f, "owner").SelectedPath = output;
+                return DialogResult.OK;
+            });
+            ToSummaryAndFinish(w);
+        });
+
+        /// <summary>From the mapping step through the filters and concurrency to the summary, then Finish.</summary>
+        static void ToSummaryAndFinish(JobForm w)
+        {
+            for (int step = 7; step <= 10; step++) { Next(w); Assert.Equal(step, Step(w)); }
+            Press(w, "FinishButtonJobForm");
+        }
+
+        static string[] Rows(string sql, string job)
+        {
+            using (var con = new SQLiteConnection("Data Source=" + Path.Combine(Workspace.Dir, "JobInfo.db")))
+            {
+                con.Open();
+                var cmd = new SQLiteCommand(sql, con);
+                cmd.Parameters.AddWithValue("@j", job);
+                var rows = new List<string>();
+                using (var r = cmd.ExecuteReader())
+                    while (r.Read()) rows.Add(string.Join("|", Enumerable.Range(0, r.FieldCount).Select(i => r[i].ToString())));
+                return rows.ToArray();
+            }
+        }
+
+        static string[] ListedJobs(Form1 form) =>
+            Priv.Get<DataGridView>(form, "dataGridViewJob").Rows.Cast<DataGridViewRow>()
+                .Select(r => r.Cells["JobNameCol"].Value?.ToString()).ToArray();
+
+        [Fact]
+        public void PstJobMadeThroughEveryStepIsSavedAndListed()
+        {
+            Workspace.Fresh();
+            string source = Source("archive"), output = Workspace.NewFolder("out");
+            using (var form = Open())
+            {
+                var seen = MakePstJob(form, "Archive", source, output);
+
+                Assert.Contains(seen, s => s.Contains("Job name 'Archive' created successfully."));
+                Assert.Equal(new[] { "Archive|Multiple Mailbox|PST" }, Rows("SELECT jobinfo, source, destination FROM JobDetails WHERE jobinfo = @j", "Archive"));
+                Assert.Equal(new[] { source + "|" + output + @"\archive.pst|PST" },
+                    Rows("SELECT SourceMailbox, Target, TargetType FROM MigrationDetails WHERE JobName = @j", "Archive"));
+                Assert.Equal(new[] { "Archive" }, ListedJobs(form));
+            }
+        }
+
+        [Fact]
+        public void ExchangeJobValidatesListsAndMapsTheStandInsMailboxes()
+        {
+            Workspace.Fresh();
+            // A host of its own in the run's EWS stand-in data.
+            string host = "wiz-" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".test";
+            string admin = "admin@" + host, target = "target@" + host, hostDir = Path.Combine(Environment.GetEnvironmentVariable("QUAVAVEX_EWS_DATA"), host);
+            foreach (var box in new[] { admin, target }) Directory.CreateDirectory(Path.Combine(hostDir, box));
+            File.WriteAllText(Path.Combine(hostDir, "accounts.txt"), admin + " Wiz-pass1\n");
+            string source = Source("user");
+
+            using (var form = Open())
+            {
+                Wizard(form, "NewButton_Click", w =>
+                {
+                    Get<TextBox>(w, "textBox1").Text = "ToExchange";
+                    Next(w);
+                    PickFile(w, source);
+                    Next(w);
+                    Assert.True(Get<RadioButton>(w, "ExchangeTargetRadio").Checked);
+                    Next(w);
+                    Assert.Equal(4, Step(w));
+                    Get<TextBox>(w, "MailAddTextBox").Text = admin;
+                    Get<TextBox>(w, "PassTextBox").Text = "Wiz-pass1";
+                    var failed = Ui.Answering(() =>
+                    {
+                        Get<Button>(w, "ExValidateButton").PerformClick();
+                        Assert.True(Ui.WaitFor(() => !Application.OpenForms.Cast<Form>().Any(f => f.Name == "LoadingDialog")));
+                    });
+                    Assert.Empty(failed);
+                    Assert.True(Priv.Get<bool>(w, "ExConnection_status"));
+                    Next(w);
+                    Assert.Equal(5, Step(w));
+                    var listed = Get<DataGridView>(w, "MailboxListGrid").Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value?.ToString());
+                    Assert.Equal(new[] { admin, target }, listed.OrderBy(a => a));
+                    Next(w);
+                    Assert.Equal(6, Step(w));
+                    ClickMapping(w, "Edit", f =>
+                    {
+                        // Searched for, the target is the one row left to select.
+                        Priv.Get<TextBox>(f, "SearchTextBox1").Text = target;
+                        var boxes = Priv.Get<DataGridView>(f, "SlctMboxListGrid");
+                        boxes.CurrentCell = boxes.Rows[0].Cells[0];
+                        Priv.Get<Button>(f, "SlctMboxSelectBtn").PerformClick();
+                        return f.DialogResult == DialogResult.OK ? DialogResult.OK : DialogResult.Cancel;
+                    });
+                    Assert.Equal(target, w.mappingList.Single().TargetMailbox);
+                    ToSummaryAndFinish(w);
+                });
+
+                Assert.Equal(new[] { "Exchange Server|1|" + admin }, Rows("SELECT destination, TargetConnType, TargetEmail_Ex FROM JobDetails WHERE jobinfo = @j", "ToExchange"));
+                Assert.Equal(new[] { source + "|" + target + "|Primary mailbox" },
+                    Rows("SELECT SourceMailbox, Target, TargetType FROM MigrationDetails WHERE JobName = @j", "ToExchange"));
+                Assert.Equal(new[] { "ToExchange" }, ListedJobs(form));
+            }
+        }
+
+        [Fact]
+        public void EditReopensTheSavedPstJobWithItsValuesLocked()
+        {
+            Workspace.Fresh();
+            string source = Source("kept"), output = Workspace.NewFolder("out");
+            using (var setup = Open()) MakePstJob(setup, "Kept", source, output);
+
+            // A fresh window loads the job from JobInfo.db.
+            using (var form = Open())
+                Wizard(form, "EditButton_Click", w =>
+                {
+                    Assert.Equal("Edit migration Job - Kept", w.Text);
+                    var name = Get<TextBox>(w, "textBox1");
+                    Assert.Equal("Kept", name.Text);
+                    Assert.False(name.Enabled);
+                    Assert.True(Get<RadioButton>(w, "PSTTargetRadio").Checked);
+                    Assert.False(Get<RadioButton>(w, "PSTTargetRadio").Enabled);
+                    var row = w.mappingList.Single();
+                    Assert.Equal(source, row.SourceFilePath);
+                    Assert.Equal(output + @"\kept.pst", row.DestinationPath);
+                    // Source and target are fixed, so Next goes straight to the date filter.
+                    Next(w);
+                    Assert.Equal(7, Step(w));
+                });
+        }
+
+        [Fact]
+        public void BlankJobNameIsStoppedOnStepOne()
+        {
+            Workspace.Fresh();
+            using (var form = Open())
+                Wizard(form, "NewButton_Click", w =>
+                {
+                    var name = Get<TextBox>(w, "textBox1");
+                    name.Text = "   ";
+                    Assert.Contains(Next(w), s => s.StartsWith("MessageForm") && s.Contains("Enter a Job name."));
+                    Assert.Equal(1, Step(w));
+                    Assert.Equal("", name.Text);
+                    Assert.True(Get<Panel>(w, "CreateJobPanel").Visible);
+                });
+        }
+
+        [Fact]
+        public void NoFilePickedIsStoppedOnTheSourceStep()
+        {
+            Workspace.Fresh();
+            using (var form = Open())
+                Wizard(form, "NewButton_Click", w =>
+                {
+                    Get<TextBox>(w, "textBox1").Text = "NoFile";
+                    Next(w);
+                    // The file dialog cancelled, then Next with nothing picked: each is stopped.
+                    var seen = PickFile(w, null).Concat(Next(w));
+                    Assert.Equal(2, seen.Count(s => s.StartsWith("MessageForm") && s.Contains("Please select file to continue.")));
+                    Assert.Equal(2, Step(w));
+                    Assert.True(Get<Panel>(w, "SelectSourcePanel").Visible);
+                });
+        }
+    }
+}
