@@ -459,6 +459,7 @@ namespace QuavaVex
             }
             catch (Exception ex)
             {
+                failurereason = ex.GetBaseException().Message;
                 return null;
             }
         }
