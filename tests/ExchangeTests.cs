@@ -17,7 +17,6 @@ namespace QuavaVex.Tests
     public class ExchangeTests : IDisposable
     {
         const string Host = "mail.quava.test", Admin = "admin@quava.test", Pass = "Passw0rd!", Target = "target@quava.test";
-        static readonly string Sample = Path.Combine(Workspace.Dir, "sample.ost");
         readonly string data = Workspace.NewFolder("ews");
         readonly string runData = Environment.GetEnvironmentVariable("QUAVAVEX_EWS_DATA");
 
@@ -130,17 +129,10 @@ namespace QuavaVex.Tests
             return rows[ost];
         }
 
-        static string Source(string name = "box")
-        {
-            string path = Path.Combine(Workspace.NewFolder("src"), name + ".ost");
-            File.Copy(Sample, path);
-            return path;
-        }
-
         [Fact]
         public void AnExchangeRowsItemsGoIntoItsOwnTargetMailboxFolderByFolder()
         {
-            string ost = Source();
+            string ost = Jobs.Source("box");
             var (form, row) = ExchangeJob(ost, Target);
             using (form)
             {
@@ -173,7 +165,7 @@ namespace QuavaVex.Tests
         [Fact]
         public void ARowWhoseTargetHasNoMailboxFailsWithTheServersError()
         {
-            string ost = Source();
+            string ost = Jobs.Source("box");
             var (form, row) = ExchangeJob(ost, "ghost@quava.test");
             using (form)
             {
@@ -187,7 +179,7 @@ namespace QuavaVex.Tests
         [Fact]
         public void ASecondRunCountsTheCopiedItemsAsAlreadyMigratedAndCopiesNoneTwice()
         {
-            string ost = Source();
+            string ost = Jobs.Source("box");
             var (form, row) = ExchangeJob(ost, Target);
             using (form)
             {
@@ -212,7 +204,7 @@ namespace QuavaVex.Tests
         public void ANewSubfolderKeepsItsSourceClassAndReceivesItsItems(string parent, string folderClass)
         {
             // The sample store with a subfolder "Family" of that class under parent, holding a copy of parent's first item.
-            string ost = Source();
+            string ost = Jobs.Source("box");
             var lines = File.ReadAllLines(ost).Select(l => JObject.Parse(l)).ToList();
             string parentId = (string)lines.First(o => (string)o["displayName"] == parent)["entryId"];
             var item = (JObject)lines.First(o => (string)o["folderId"] == parentId).DeepClone();

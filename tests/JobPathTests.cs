@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -13,45 +12,6 @@ namespace QuavaVex.Tests
     /// </summary>
     public class JobPathTests
     {
-        static readonly string Sample = Path.Combine(Workspace.Dir, "sample.ost");
-
-        /// <summary>Saves a PST job as the wizard's Finish does; rows are (source, migrate?).</summary>
-        static void SaveJob(Form1 form, string name, int concurrency, params (string source, bool migrate)[] rows)
-        {
-            var wizard = Priv.Get<JobForm>(form, "jobform");
-            wizard.EmptyJobData();
-            GlobalApp.mCurrentJob = new GlobalApp.structjob { job_name = name };
-            Priv.Set(wizard, "job_name", name);
-            Priv.Set(wizard, "maxConcurency", concurrency);
-            Priv.Get<CheckBox>(wizard, "EmailChkbox").Checked = true;
-            string output = Workspace.NewFolder(name);
-            if (wizard.mappingList == null) wizard.mappingList = new BindingList<JobForm.MailboxMappingRow>();
-            foreach (var row in rows)
-                wizard.mappingList.Add(new JobForm.MailboxMappingRow
-                {
-                    mJob_Name = name, SourceFilePath = row.source, MailboxType = "PST", TargetMailbox = output,
-                    DestinationPath = output, btotalItems = "0", balreadyMigrated = "0", bfilteredItems = "0",
-                    bfailedItems = "0", bMigrationProcess = "-1", bmigratedItems = "0", bMigrationStatus = "0",
-                    bMigrationState = row.migrate ? "0" : "1", mailboxGuid = Guid.NewGuid().ToString()
-                });
-            Ui.Answering(() => Priv.Call(wizard, "FinishButtonJobForm_Click", null, EventArgs.Empty));
-        }
-
-        static string Source(string name)
-        {
-            string path = Path.Combine(Workspace.NewFolder("src"), name + ".ost");
-            File.Copy(Sample, path);
-            return path;
-        }
-
-        /// <summary>Starts the program's main window as Program.Main does, the wizard cancelled.</summary>
-        static Form1 Open()
-        {
-            var form = new Form1();
-            Ui.Answering(() => form.Show());
-            return form;
-        }
-
         static string[] ListedJobs(Form1 form) =>
             Priv.Get<DataGridView>(form, "dataGridViewJob").Rows.Cast<DataGridViewRow>()
                 .Select(r => r.Cells["JobNameCol"].Value?.ToString()).ToArray();
@@ -64,11 +24,11 @@ namespace QuavaVex.Tests
         public void StartClaimsEachMigrateRowOnceAndEndsWithTheJobsCompletion()
         {
             Workspace.Fresh();
-            string a = Source("a"), b = Source("b"), skipped = Source("skipped"), c = Source("c");
+            string a = Jobs.Source("a"), b = Jobs.Source("b"), skipped = Jobs.Source("skipped"), c = Jobs.Source("c");
             using (var setup = new Form1())
-                SaveJob(setup, "Pool", 2, (a, true), (skipped, false), (b, true), (c, true));
+                Jobs.Save(setup, "Pool", 2, (a, true), (skipped, false), (b, true), (c, true));
 
-            using (var form = Open())
+            using (var form = Jobs.Open())
             {
                 // Start's licence gates are passed over: its hand-over to the workers begins here.
                 Priv.Set(form, "numMaxThread", GlobalApp.mCurrentJob.MaxConcourncey);
@@ -90,7 +50,7 @@ namespace QuavaVex.Tests
                     Assert.Single(log.Split('\n'), l => l.Contains("Exporting to PST " + migrated + " "));
                 Assert.DoesNotContain("Exporting to PST " + skipped, log);
                 Assert.Single(seen, s => s.Contains("Job completed"));
-                Assert.Equal("0", JobState("Pool"));
+                Assert.Equal("0", Jobs.State("Pool"));
                 var jobRow = Priv.Get<DataGridView>(form, "dataGridViewJob").Rows[0];
                 Assert.Same(QuavaVex.Properties.Resources.finish, jobRow.Cells[0].Value);
                 Assert.Equal(2, Priv.Get<int>(form, "numMaxThread"));
@@ -101,14 +61,14 @@ namespace QuavaVex.Tests
         public void PickingAJobShowsItsOwnMappingsFolderProgressAndId()
         {
             Workspace.Fresh();
-            string first = Source("first"), second = Source("second");
+            string first = Jobs.Source("first"), second = Jobs.Source("second");
             using (var setup = new Form1())
             {
-                SaveJob(setup, "First", 1, (first, true));
-                SaveJob(setup, "Second", 1, (second, true));
+                Jobs.Save(setup, "First", 1, (first, true));
+                Jobs.Save(setup, "Second", 1, (second, true));
             }
 
-            using (var form = Open())
+            using (var form = Jobs.Open())
             {
                 Assert.Equal(new[] { "First", "Second" }, ListedJobs(form));
                 Assert.Equal(new[] { first }, MappedSources(form));
@@ -136,14 +96,14 @@ namespace QuavaVex.Tests
         public void DeletingOneOfTwoJobsLeavesTheOtherListedAndCurrent()
         {
             Workspace.Fresh();
-            string first = Source("first"), second = Source("second");
+            string first = Jobs.Source("first"), second = Jobs.Source("second");
             using (var setup = new Form1())
             {
-                SaveJob(setup, "Gone", 1, (first, true));
-                SaveJob(setup, "Kept", 1, (second, true));
+                Jobs.Save(setup, "Gone", 1, (first, true));
+                Jobs.Save(setup, "Kept", 1, (second, true));
             }
 
-            using (var form = Open())
+            using (var form = Jobs.Open())
             {
                 Assert.Equal("Gone", GlobalApp.mCurrentJob.job_name);
                 var seen = Ui.Answering(() => Priv.Call(form, "DeleteButton_Click", null, EventArgs.Empty), f => DialogResult.Yes);
@@ -152,19 +112,9 @@ namespace QuavaVex.Tests
                 Assert.Equal(new[] { "Kept" }, ListedJobs(form));
                 Assert.Equal("Kept", GlobalApp.mCurrentJob.job_name);
                 Assert.Equal(new[] { second }, MappedSources(form));
-                Assert.Null(JobState("Gone"));
+                Assert.Null(Jobs.State("Gone"));
             }
         }
 
-        static string JobState(string job)
-        {
-            using (var con = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(Workspace.Dir, "JobInfo.db")))
-            {
-                con.Open();
-                var cmd = new System.Data.SQLite.SQLiteCommand("SELECT State FROM JobDetails WHERE jobinfo = @j", con);
-                cmd.Parameters.AddWithValue("@j", job);
-                return cmd.ExecuteScalar()?.ToString();
-            }
-        }
     }
 }

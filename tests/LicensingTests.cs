@@ -13,13 +13,6 @@ namespace QuavaVex.Tests
     /// </summary>
     public class LicensingTests
     {
-        static Form1 Open()
-        {
-            var form = new Form1();
-            Ui.Answering(() => form.Show());
-            return form;
-        }
-
         /// <summary>
         /// Answers the Activation dialog by typing the account and pressing its Login button (posted, so the
         /// dialogs it opens are answered too), then answers the message it shows and cancels Activation.
@@ -52,7 +45,7 @@ namespace QuavaVex.Tests
         public void SignInIsRefusedAndSaysSoAndTheCaptionStaysLogin()
         {
             Workspace.Fresh();
-            using (var form = Open())
+            using (var form = Jobs.Open())
             {
                 var seen = MyAccountLogin(form, "someone@example.test", "secret");
 
@@ -75,7 +68,7 @@ namespace QuavaVex.Tests
             GlobalApp.baseURL = "http://127.0.0.1:1/";   // any request would come back as "Login failed"
             try
             {
-                using (var form = Open())
+                using (var form = Jobs.Open())
                 {
                     var seen = MyAccountLogin(form, user, pass);
 
@@ -114,15 +107,14 @@ namespace QuavaVex.Tests
         public void StartWithoutASessionPassesTheInternetCheckOffersBuyNowThenActivationAndMigratesNothing()
         {
             Workspace.Fresh();
-            string source = Path.Combine(Workspace.NewFolder("src"), "start.ost");
-            File.Copy(Path.Combine(Workspace.Dir, "sample.ost"), source);
+            string source = Jobs.Source("start");
             using (var setup = new Form1())
-                SaveJob(setup, "Gated", source);
+                Jobs.Save(setup, "Gated", 1, (source, true));
 
-            using (var form = Open())
+            using (var form = Jobs.Open())
             {
                 var grid = Priv.Get<DataGridView>(form, "dataGridView1");
-                string before = Cells(grid), stateBefore = JobState("Gated");
+                string before = Cells(grid), stateBefore = Jobs.State("Gated");
                 Assert.Contains("Migrate", before);
 
                 var seen = Ui.Answering(() => Priv.Get<Button>(form, "StartButton").PerformClick(),
@@ -134,43 +126,12 @@ namespace QuavaVex.Tests
                 Assert.False(GlobalApp.isjobRunning);
                 Assert.True(Priv.Get<Button>(form, "StartButton").Visible);
                 Assert.Equal(before, Cells(grid));
-                Assert.Equal(stateBefore, JobState("Gated"));
+                Assert.Equal(stateBefore, Jobs.State("Gated"));
             }
-        }
-
-        /// <summary>Saves a one-mailbox PST job as the wizard's Finish does.</summary>
-        static void SaveJob(Form1 form, string name, string source)
-        {
-            var wizard = Priv.Get<JobForm>(form, "jobform");
-            wizard.EmptyJobData();
-            GlobalApp.mCurrentJob = new GlobalApp.structjob { job_name = name };
-            Priv.Set(wizard, "job_name", name);
-            Priv.Set(wizard, "maxConcurency", 1);
-            Priv.Get<CheckBox>(wizard, "EmailChkbox").Checked = true;
-            string output = Workspace.NewFolder(name);
-            if (wizard.mappingList == null) wizard.mappingList = new BindingList<JobForm.MailboxMappingRow>();
-            wizard.mappingList.Add(new JobForm.MailboxMappingRow
-            {
-                mJob_Name = name, SourceFilePath = source, MailboxType = "PST", TargetMailbox = output,
-                DestinationPath = output, btotalItems = "0", balreadyMigrated = "0", bfilteredItems = "0",
-                bfailedItems = "0", bMigrationProcess = "-1", bmigratedItems = "0", bMigrationStatus = "0",
-                bMigrationState = "0", mailboxGuid = Guid.NewGuid().ToString()
-            });
-            Ui.Answering(() => Priv.Call(wizard, "FinishButtonJobForm_Click", null, EventArgs.Empty));
         }
 
         static string Cells(DataGridView grid) =>
             string.Join("|", grid.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Select(c => c.Value?.ToString()));
 
-        static string JobState(string job)
-        {
-            using (var con = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(Workspace.Dir, "JobInfo.db")))
-            {
-                con.Open();
-                var cmd = new System.Data.SQLite.SQLiteCommand("SELECT State FROM JobDetails WHERE jobinfo = @j", con);
-                cmd.Parameters.AddWithValue("@j", job);
-                return cmd.ExecuteScalar()?.ToString();
-            }
-        }
     }
 }

@@ -14,37 +14,6 @@ namespace QuavaVex.Tests
     /// </summary>
     public class ReportAndDialogTests
     {
-        /// <summary>Saves a one-row PST job as the wizard's Finish does; returns its source path.</summary>
-        static string SaveJob(Form1 form, string name, int concurrency = 1)
-        {
-            string source = Path.Combine(Workspace.NewFolder("src"), name + ".ost");
-            File.Copy(Path.Combine(Workspace.Dir, "sample.ost"), source);
-            var wizard = Priv.Get<JobForm>(form, "jobform");
-            wizard.EmptyJobData();
-            GlobalApp.mCurrentJob = new GlobalApp.structjob { job_name = name };
-            Priv.Set(wizard, "job_name", name);
-            Priv.Set(wizard, "maxConcurency", concurrency);
-            Priv.Get<CheckBox>(wizard, "EmailChkbox").Checked = true;
-            string output = Workspace.NewFolder(name + "-out");
-            if (wizard.mappingList == null) wizard.mappingList = new BindingList<JobForm.MailboxMappingRow>();
-            wizard.mappingList.Add(new JobForm.MailboxMappingRow
-            {
-                mJob_Name = name, SourceFilePath = source, MailboxType = "PST", TargetMailbox = output,
-                DestinationPath = output, btotalItems = "0", balreadyMigrated = "0", bfilteredItems = "0",
-                bfailedItems = "0", bMigrationProcess = "-1", bmigratedItems = "0", bMigrationStatus = "0",
-                bMigrationState = "0", mailboxGuid = Guid.NewGuid().ToString()
-            });
-            Ui.Answering(() => Priv.Call(wizard, "FinishButtonJobForm_Click", null, EventArgs.Empty));
-            return source;
-        }
-
-        static Form1 Open()
-        {
-            var form = new Form1();
-            Ui.Answering(() => form.Show());
-            return form;
-        }
-
         /// <summary>Answers SaveReport with the folder, a file dialog with the file, anything else with OK.</summary>
         static Func<Form, DialogResult> Choose(string path) => f =>
         {
@@ -72,9 +41,9 @@ namespace QuavaVex.Tests
         public void MailboxReportHoldsTheJobsRowsUnderTheGridsCaptions()
         {
             Workspace.Fresh();
-            string source;
-            using (var setup = new Form1()) source = SaveJob(setup, "Report");
-            using (var form = Open())
+            string source = Jobs.Source("Report");
+            using (var setup = new Form1()) Jobs.Save(setup, "Report", 1, (source, true));
+            using (var form = Jobs.Open())
             {
                 string folder = Workspace.NewFolder("report");
                 var row = Priv.Get<DataGridView>(form, "dataGridView1").Rows[0];
@@ -95,13 +64,14 @@ namespace QuavaVex.Tests
             Workspace.Fresh();
             using (var setup = new Form1())
             {
-                string source = SaveJob(setup, "Folders");
+                string source = Jobs.Source("Folders");
+                Jobs.Save(setup, "Folders", 1, (source, true));
                 string folderDb = (string)Priv.Call(setup, "GetDatabasePathForFile", source);
                 var db = Priv.Get<DatabaseClass>(setup, "nDatabaseClass");
                 db.Init(folderDb);
                 db.SetFolderTotal(folderDb, source, "Inbox", 7, 5, 1, 1, 0, 2);
             }
-            using (var form = Open())
+            using (var form = Jobs.Open())
             {
                 string folder = Workspace.NewFolder("report");
                 Export(form, "PictureBox4_MouseClick", folder);
@@ -117,7 +87,7 @@ namespace QuavaVex.Tests
         public void ExportWithNoJobSaysThereIsNothingToSaveAndWritesNoFile()
         {
             Workspace.Fresh();
-            using (var form = Open())
+            using (var form = Jobs.Open())
             {
                 string folder = Workspace.NewFolder("report");
                 var seen = Export(form, "PictureBox4_MouseClick", folder);
@@ -131,13 +101,13 @@ namespace QuavaVex.Tests
         public void PickingAJobShowsItsOwnSettingsInThePropertyGrid()
         {
             Workspace.Fresh();
-            string second;
+            string second = Jobs.Source("Second");
             using (var setup = new Form1())
             {
-                SaveJob(setup, "First");
-                second = SaveJob(setup, "Second", 3);
+                Jobs.Save(setup, "First", 1, (Jobs.Source("First"), true));
+                Jobs.Save(setup, "Second", 3, (second, true));
             }
-            using (var form = Open())
+            using (var form = Jobs.Open())
             {
                 Ui.Answering(() => Priv.Call(form, "dataGridViewJob_CellClick", null, new DataGridViewCellEventArgs(1, 1)));
 
@@ -154,8 +124,8 @@ namespace QuavaVex.Tests
         public void StatusIconOfANewJobHasTheNotStartedTooltip()
         {
             Workspace.Fresh();
-            using (var setup = new Form1()) SaveJob(setup, "Tip");
-            using (var form = Open())
+            using (var setup = new Form1()) Jobs.Save(setup, "Tip", 1, (Jobs.Source("Tip"), true));
+            using (var form = Jobs.Open())
             {
                 Priv.Call(form, "DataGridViewJob_CellMouseEnter", null, new DataGridViewCellEventArgs(0, 0));
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -100,6 +101,60 @@ namespace QuavaVex.Tests
             string d = Path.Combine(Path.GetTempPath(), "quavavex-tests", name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(d);
             return d;
+        }
+    }
+
+    /// <summary>Jobs as the program makes them: saved by the wizard's Finish, listed by a started window.</summary>
+    internal static class Jobs
+    {
+        /// <summary>A copy of the sample store to use as a job's source file.</summary>
+        public static string Source(string name)
+        {
+            string path = Path.Combine(Workspace.NewFolder("src"), name + ".ost");
+            File.Copy(Path.Combine(Workspace.Dir, "sample.ost"), path);
+            return path;
+        }
+
+        /// <summary>Saves a PST job as the wizard's Finish does; rows are (source, migrate?).</summary>
+        public static void Save(Form1 form, string name, int concurrency, params (string source, bool migrate)[] rows)
+        {
+            var wizard = Priv.Get<JobForm>(form, "jobform");
+            wizard.EmptyJobData();
+            GlobalApp.mCurrentJob = new GlobalApp.structjob { job_name = name };
+            Priv.Set(wizard, "job_name", name);
+            Priv.Set(wizard, "maxConcurency", concurrency);
+            Priv.Get<CheckBox>(wizard, "EmailChkbox").Checked = true;
+            string output = Workspace.NewFolder(name);
+            if (wizard.mappingList == null) wizard.mappingList = new BindingList<JobForm.MailboxMappingRow>();
+            foreach (var row in rows)
+                wizard.mappingList.Add(new JobForm.MailboxMappingRow
+                {
+                    mJob_Name = name, SourceFilePath = row.source, MailboxType = "PST", TargetMailbox = output,
+                    DestinationPath = output, btotalItems = "0", balreadyMigrated = "0", bfilteredItems = "0",
+                    bfailedItems = "0", bMigrationProcess = "-1", bmigratedItems = "0", bMigrationStatus = "0",
+                    bMigrationState = row.migrate ? "0" : "1", mailboxGuid = Guid.NewGuid().ToString()
+                });
+            Ui.Answering(() => Priv.Call(wizard, "FinishButtonJobForm_Click", null, EventArgs.Empty));
+        }
+
+        /// <summary>Starts the program's main window as Program.Main does, the wizard cancelled.</summary>
+        public static Form1 Open()
+        {
+            var form = new Form1();
+            Ui.Answering(() => form.Show());
+            return form;
+        }
+
+        /// <summary>The job's state in JobInfo.db, or null when it has no row.</summary>
+        public static string State(string job)
+        {
+            using (var con = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(Workspace.Dir, "JobInfo.db")))
+            {
+                con.Open();
+                var cmd = new System.Data.SQLite.SQLiteCommand("SELECT State FROM JobDetails WHERE jobinfo = @j", con);
+                cmd.Parameters.AddWithValue("@j", job);
+                return cmd.ExecuteScalar()?.ToString();
+            }
         }
     }
 }

@@ -15,13 +15,6 @@ namespace QuavaVex.Tests
     /// </summary>
     public class WizardTests
     {
-        static Form1 Open()
-        {
-            var form = new Form1();
-            Ui.Answering(() => form.Show());
-            return form;
-        }
-
         /// <summary>
         /// Runs a Form1 handler that opens the wizard and drives the wizard once it is up. It stays
         /// open until Finish closes it, or is cancelled after the steps; a failure inside is rethrown.
@@ -65,13 +58,6 @@ namespace QuavaVex.Tests
         {
             var grid = Get<DataGridView>(w, "OutputPSTGrid");
             Ui.Answering(() => Priv.Call(w, "OutputPSTGrid_CellClick", grid, new DataGridViewCellEventArgs(grid.Columns[column].Index, 0)), answer);
-        }
-
-        static string Source(string name)
-        {
-            string path = Path.Combine(Workspace.NewFolder("src"), name + ".ost");
-            File.Copy(Path.Combine(Workspace.Dir, "sample.ost"), path);
-            return path;
         }
 
         /// <summary>Step 1 to the summary for a PST job of one store file, then Finish.</summary>
@@ -124,8 +110,8 @@ namespace QuavaVex.Tests
         public void PstJobMadeThroughEveryStepIsSavedAndListed()
         {
             Workspace.Fresh();
-            string source = Source("archive"), output = Workspace.NewFolder("out");
-            using (var form = Open())
+            string source = Jobs.Source("archive"), output = Workspace.NewFolder("out");
+            using (var form = Jobs.Open())
             {
                 var seen = MakePstJob(form, "Archive", source, output);
 
@@ -146,9 +132,9 @@ namespace QuavaVex.Tests
             string admin = "admin@" + host, target = "target@" + host, hostDir = Path.Combine(Environment.GetEnvironmentVariable("QUAVAVEX_EWS_DATA"), host);
             foreach (var box in new[] { admin, target }) Directory.CreateDirectory(Path.Combine(hostDir, box));
             File.WriteAllText(Path.Combine(hostDir, "accounts.txt"), admin + " Wiz-pass1\n");
-            string source = Source("user");
+            string source = Jobs.Source("user");
 
-            using (var form = Open())
+            using (var form = Jobs.Open())
             {
                 Wizard(form, "NewButton_Click", w =>
                 {
@@ -198,11 +184,11 @@ namespace QuavaVex.Tests
         public void EditReopensTheSavedPstJobWithItsValuesLocked()
         {
             Workspace.Fresh();
-            string source = Source("kept"), output = Workspace.NewFolder("out");
-            using (var setup = Open()) MakePstJob(setup, "Kept", source, output);
+            string source = Jobs.Source("kept"), output = Workspace.NewFolder("out");
+            using (var setup = Jobs.Open()) MakePstJob(setup, "Kept", source, output);
 
             // A fresh window loads the job from JobInfo.db.
-            using (var form = Open())
+            using (var form = Jobs.Open())
                 Wizard(form, "EditButton_Click", w =>
                 {
                     Assert.Equal("Edit migration Job - Kept", w.Text);
@@ -224,7 +210,7 @@ namespace QuavaVex.Tests
         public void BlankJobNameIsStoppedOnStepOne()
         {
             Workspace.Fresh();
-            using (var form = Open())
+            using (var form = Jobs.Open())
                 Wizard(form, "NewButton_Click", w =>
                 {
                     var name = Get<TextBox>(w, "textBox1");
@@ -240,7 +226,7 @@ namespace QuavaVex.Tests
         public void NoFilePickedIsStoppedOnTheSourceStep()
         {
             Workspace.Fresh();
-            using (var form = Open())
+            using (var form = Jobs.Open())
                 Wizard(form, "NewButton_Click", w =>
                 {
                     Get<TextBox>(w, "textBox1").Text = "NoFile";
