@@ -845,7 +845,7 @@ namespace QuavaVex
             }
         }
 
-        private string GenerateSignature(SecureRequest request, string _encryptionKey)
+        internal static string GenerateSignature(SecureRequest request, string _encryptionKey)
         {
             string concatenated = string.Format("{0}{1}{2:yyyy-MM-ddTHH:mm:ssZ}",
                 request.EncryptedPayload, request.UniqueId, request.ValidUntil);
@@ -857,7 +857,7 @@ namespace QuavaVex
             }
         }
 
-        private bool VerifySignature(SecureResponse response, string _encryptionKey)
+        internal static bool VerifySignature(SecureResponse response, string _encryptionKey)
         {
             string concatenated = response.EncryptedPayload + response.UniqueId +
                                   response.ValidUntil.ToString("yyyy-MM-ddTHH:mm:ssZ");

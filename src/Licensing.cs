@@ -276,13 +276,13 @@ namespace QuavaVex
                 UniqueId = Guid.NewGuid().ToString(),
                 ValidUntil = DateTime.UtcNow.AddMinutes(5)
             };
-            secure.Signature = Sign(secure.EncryptedPayload, secure.UniqueId, secure.ValidUntil);
+            secure.Signature = Form1.GenerateSignature(secure, GlobalApp.encryptionKey);
             return secure;
         }
 
         private static string Open(SecureResponse secure)
         {
-            if (secure == null || Sign(secure.EncryptedPayload, secure.UniqueId, secure.ValidUntil) != secure.Signature)
+            if (secure == null || !Form1.VerifySignature(secure, GlobalApp.encryptionKey))
             {
                 throw new SecurityException("Invalid signature in response");
             }
@@ -291,16 +291,6 @@ namespace QuavaVex
                 throw new SecurityException("Response has expired");
             }
             return AesGcmEncryption.Decrypt(secure.EncryptedPayload, GlobalApp.encryptionKey);
-        }
-
-        /// <summary>Lower-case hex HMAC-SHA256, the same as Form1.GenerateSignature/VerifySignature.</summary>
-        private static string Sign(string payload, string uniqueId, DateTime validUntil)
-        {
-            string concatenated = string.Format("{0}{1}{2:yyyy-MM-ddTHH:mm:ssZ}", payload, uniqueId, validUntil);
-            using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(GlobalApp.encryptionKey)))
-            {
-                return BitConverter.ToString(hmac.ComputeHash(Encoding.UTF8.GetBytes(concatenated))).Replace("-", "").ToLower();
-            }
         }
     }
 
