@@ -311,9 +311,9 @@ namespace QuavaVex
                     {
                         string destDirectory = Path.GetDirectoryName(destinationFile);
                         string destFilenameWithoutExt = Path.GetFileNameWithoutExtension(destinationFile);
-                        // The value is passed by ref into ProcessFolder together with counter, so
-                        // the callee can read and change both; the literal equals 45 × 1024³
-                        // bytes.
+                        // The value is passed by ref into ProcessFolder together with counter, the
+                        // store and its path, so the callee can read and change them; the literal
+                        // equals 45 × 1024³ bytes.
                         long sixtyFiveGB = 48318382080L; // 45 GB
                         string finalPstPath = Path.Combine(destDirectory, destFilenameWithoutExt + ".pst");
 
@@ -329,8 +329,9 @@ namespace QuavaVex
                             if (GlobalApp.stopThread) break;
                             // counter and the size value go in by ref, so any files ProcessFolder
                             // creates continue numbering from where the collision loop stopped,
-                            // not from zero.
-                            ProcessFolder(folder, destinationPst.RootFolder, destinationPst, sourceOst, sourceFilePath, destinationFile, destDirectory, destFilenameWithoutExt, ref counter, ref sixtyFiveGB, cloudData);
+                            // not from zero; the store and path go in by ref, so the next folder
+                            // continues in the file ProcessFolder switched to.
+                            ProcessFolder(folder, destinationPst.RootFolder, ref destinationPst, sourceOst, sourceFilePath, ref destinationFile, destDirectory, destFilenameWithoutExt, ref counter, ref sixtyFiveGB, cloudData);
                         }
 
                         lock (rowStatusLock)

@@ -31,11 +31,10 @@ namespace QuavaVex
         /// <summary>
         /// Copies one source folder into the output store, then recurses into its subfolders.
         /// Folder-level filters either skip the whole folder, counting every item as filtered, or
-        /// copy it item by item. pstIndex and currentLimit are passed by ref so a rollover to a new
-        /// output file can be seen by the caller. bOutputPSTPath and pst are by-value parameters,
-        /// so a new file opened here is not seen by the caller.
+        /// copy it item by item. pst, bOutputPSTPath, pstIndex and currentLimit are passed by ref,
+        /// so the caller and the subfolders continue in a new output file opened here.
         /// </summary>
-        void ProcessFolder(FolderInfo source, FolderInfo dest, PersonalStorage pst, PersonalStorage ost, string sourceostpath, string bOutputPSTPath, string baseDir, string baseName, ref int pstIndex, ref long currentLimit,GlobalApp.structCloudData tmpThreadVariables)
+        void ProcessFolder(FolderInfo source, FolderInfo dest, ref PersonalStorage pst, PersonalStorage ost, string sourceostpath, ref string bOutputPSTPath, string baseDir, string baseName, ref int pstIndex, ref long currentLimit,GlobalApp.structCloudData tmpThreadVariables)
         {
             try
             {
@@ -346,12 +345,13 @@ namespace QuavaVex
                                     UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, fail, exp, 0, "", new DateTime(), new DateTime());
                                     nDatabaseClass.UpdateMigrationDetails(GlobalApp.mThreadJob.job_name, sourceostpath, pct.ToString(), t.ToString(), m.ToString(), exp.ToString(), fail.ToString(), "0");
                                     nDatabaseClass.UpdateFolder(dbFile, sourceostpath, f, folderReport.TotalItems, folderReport.MigratedItems, folderReport.FailedItems, folderReport.FilteredItems, 0,GlobalApp.mThreadJob.CurrentJobId,folderReport.FailedReason);
-                                    // File size is only checked when the mailbox-wide migrated
+                                    // Only a job with Auto split PST on switches files. The
+                                    // file size is only checked when the mailbox-wide migrated
                                     // count is a multiple of 500, so the output file can grow past
                                     // currentLimit between checks. For example, with a 2 GB limit,
                                     // the switch happens at the first 500th item after the file
                                     // reaches 2 GB.
-                                    if (m % 500 == 0 && new FileInfo(bOutputPSTPath).Length >= currentLimit)
+                                    if (GlobalApp.mThreadJob.AutoSplit == 1 && m % 500 == 0 && new FileInfo(bOutputPSTPath).Length >= currentLimit)
                                     {
                                         // The old store must be disposed before a new one is
                                         // created. The pauses give file handles time to settle
@@ -456,14 +456,13 @@ namespace QuavaVex
                 }
 
                 
-                // The recursion passes pst.RootFolder as dest and counter instead of pstIndex as
-                // the index. A file switch made inside this call is not seen by the subfolders,
-                // because they receive this call's pst and path values.
+                // The recursion passes pst.RootFolder as dest, and the current output file and
+                // its index by ref, so the subfolders continue in the file of the latest switch.
                 foreach (FolderInfo subSource in source.GetSubFolders())
                 {
                     if(GlobalApp.stopThread)
                         break;
-                    ProcessFolder(subSource, pst.RootFolder, pst, ost, sourceostpath, bOutputPSTPath, baseDir, baseName, ref counter, ref currentLimit,tmpThreadVariables);
+                    ProcessFolder(subSource, pst.RootFolder, ref pst, ost, sourceostpath, ref bOutputPSTPath, baseDir, baseName, ref pstIndex, ref currentLimit,tmpThreadVariables);
                 }
             }
             catch (System.Exception Ex)

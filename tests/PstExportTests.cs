@@ -151,6 +151,55 @@ namespace QuavaVex.Tests
         }
 
         [Fact]
+        public void AutoSplitContinuesInNumberedFilesWithEveryItemOnceAndOnlyWhenTheJobAsksForIt()
+        {
+            // A store in the stand-in's format whose sub-folder Inbox\Big passes the 500th mail,
+            // with a folder after it: "Folder/n" is the subject of each mail.
+            string dir = Workspace.NewFolder("split"), src = Path.Combine(dir, "big.ost");
+            var lines = new List<string> { "{\"store\":\"QuavaVex stand-in PST\",\"version\":1,\"formatVersion\":\"Unicode\"}" };
+            var expected = new List<string>();
+            void Folder(string id, string parent, string name, int mails)
+            {
+                lines.Add(new Newtonsoft.Json.Linq.JObject { ["type"] = "folder", ["entryId"] = id, ["parentId"] = parent, ["displayName"] = name, ["containerClass"] = name == "" ? "" : "IPF.Note" }.ToString(Newtonsoft.Json.Formatting.None));
+                for (int i = 0; i < mails; i++)
+                {
+                    expected.Add(name + "/" + i);
+                    lines.Add(new Newtonsoft.Json.Linq.JObject { ["type"] = "message", ["entryId"] = id + i, ["folderId"] = id, ["subject"] = name + "/" + i }.ToString(Newtonsoft.Json.Formatting.None));
+                }
+            }
+            Folder("root", null, "", 0);
+            Folder("inbox", "root", "Inbox", 2);
+            Folder("big", "inbox", "Big", 600);
+            Folder("sent", "root", "Sent Items", 3);
+            File.WriteAllLines(src, lines);
+
+            List<string> Written(string name) => Directory.GetFiles(dir, name + "*.pst").Select(Path.GetFileName).OrderBy(f => f).ToList();
+            List<string> Items(string name) => Written(name).SelectMany(f =>
+            {
+                var store = ReadBack(Path.Combine(dir, f));
+                return store.Keys.SelectMany(k => Subjects(store, k));
+            }).OrderBy(x => x).ToList();
+
+            using (var form = new Form1())
+            {
+                GlobalApp.mThreadJob.AutoSplit = 1;
+                // A second source of the same window numbers its files from 1 again.
+                foreach (var name in new[] { "first", "second" })
+                {
+                    var row = Export(form, src, Path.Combine(dir, name + ".pst"), 4096);
+                    Assert.Equal((605, 605, 0), (row.TotalItems, row.MigratedItems, row.FailedItems));
+                    Assert.Equal(new[] { name + ".pst", name + "_1.pst" }, Written(name));
+                    Assert.Equal(expected.OrderBy(x => x), Items(name));
+                }
+
+                GlobalApp.mThreadJob.AutoSplit = 0;
+                Export(form, src, Path.Combine(dir, "whole.pst"), 4096);
+                Assert.Equal(new[] { "whole.pst" }, Written("whole"));
+                Assert.Equal(expected.OrderBy(x => x), Items("whole"));
+            }
+        }
+
+        [Fact]
         public void MissingSourceFileIsReportedAndNothingIsWritten()
         {
             string dir = Workspace.NewFolder("missing");
@@ -185,9 +234,10 @@ namespace QuavaVex.Tests
         /// <summary>
         /// OstToPSTMigration's steps past its licence gate: the row entry the worker thread makes, the
         /// item count, the cloud data, the new store with its base folders, then ProcessFolder for each
-        /// folder under the source root, with the file counter and size limit passed on by ref.
+        /// folder under the source root, with the store, its path, the file counter and size limit
+        /// passed on by ref.
         /// </summary>
-        static RowMigrationInfo Export(Form1 form, string src, string dest)
+        internal static RowMigrationInfo Export(Form1 form, string src, string dest, long limit = 48318382080L)
         {
             var rows = Priv.Get<Dictionary<string, RowMigrationInfo>>(form, "rowStatus");
             rows[src] = new RowMigrationInfo { SourceFilePath = src };
@@ -197,12 +247,12 @@ namespace QuavaVex.Tests
                 var cloud = new GlobalApp.structCloudData { sourceFilePath = src, targetMailboxType = "PST", sJobName = "PstJob", targetEmail = dest };
                 var pst = PersonalStorage.Create(dest, FileFormatVersion.Unicode);
                 Priv.Call(form, "CreateBaseFolders", pst);
-                object counter = 0, limit = 48318382080L;
+                object counter = 0, size = limit, path = dest;
                 foreach (var folder in ost.RootFolder.GetSubFolders())
                 {
-                    var args = new object[] { folder, pst.RootFolder, pst, ost, src, dest, Path.GetDirectoryName(dest), Path.GetFileNameWithoutExtension(dest), counter, limit, cloud };
+                    var args = new object[] { folder, pst.RootFolder, pst, ost, src, path, Path.GetDirectoryName(dest), Path.GetFileNameWithoutExtension(dest), counter, size, cloud };
                     Priv.Call(form, "ProcessFolder", args);
-                    counter = args[8]; limit = args[9];
+                    pst = (PersonalStorage)args[2]; path = args[5]; counter = args[8]; size = args[9];
                 }
                 pst.Dispose();
             }
@@ -210,7 +260,7 @@ namespace QuavaVex.Tests
         }
 
         /// <summary>The written store as FromFile reads it: each folder's path below the root, with its items.</summary>
-        static Dictionary<string, List<MapiMessage>> ReadBack(string path)
+        internal static Dictionary<string, List<MapiMessage>> ReadBack(string path)
         {
             var folders = new Dictionary<string, List<MapiMessage>>();
             using (var pst = PersonalStorage.FromFile(path, false))
@@ -229,7 +279,7 @@ namespace QuavaVex.Tests
         }
 
         /// <summary>The items' subjects as a reader of the .eml that ToMailMessage writes sees them.</summary>
-        static IEnumerable<string> Subjects(Dictionary<string, List<MapiMessage>> store, string folder)
+        internal static IEnumerable<string> Subjects(Dictionary<string, List<MapiMessage>> store, string folder)
             => store[folder].Select(m =>
             {
                 var eml = new MemoryStream();
