@@ -80,6 +80,8 @@ namespace QuavaVex
                                         InputTypeCSV VARCHAR(255),
                                         
                                         DateFilter VARCHAR(255),
+                                        StartDate VARCHAR(255),
+                                        EndDate VARCHAR(255),
                                         EmailFilter VARCHAR(255),    
                                         ContactFilter VARCHAR(255),
                                         CalenderFilter VARCHAR(255),
@@ -107,12 +109,12 @@ namespace QuavaVex
 
                     using (var cnd = new SQLiteCommand(@"INSERT INTO JobDetails (jobid, jobinfo, CreateDate, source, destination, chksourceadmin, TargetConnType,
                                                               TargetEmail_Ex, TargetEmail_m365, TargetPass, TargetIP, TargetLocation, 
-                                                              TargetClient, TargetTenant, TargetSecret,AutoSplit,InputTypeCSV,DateFilter,
+                                                              TargetClient, TargetTenant, TargetSecret,AutoSplit,InputTypeCSV,DateFilter,StartDate,EndDate,
                                                                EmailFilter,ContactFilter,CalenderFilter,TaskFilter,NotesFilter,JournalFilter,
                                                                 JunkEmailFilter,DeletedFilter,DraftFilter,MaxConcourncey,GUID,IndividualServiceToken
                                                                 ,GlobalServiceToken, M365AutoRegistration, M365MannualRegistration,State) VALUES (@jobId, @jobInfo, @CreateDate, @source, @destination,@chksourceadmin, @TargetConnType,
                                       @TargetEmail_Ex, @TargetEmail_m365, @TargetPass, @TargetIP, @TargetLocation, 
-                                      @TargetClient, @TargetTenant, @TargetSecret,@AutoSplit,@InputTypeCSV,@DateFilter,
+                                      @TargetClient, @TargetTenant, @TargetSecret,@AutoSplit,@InputTypeCSV,@DateFilter,@StartDate,@EndDate,
                                       @EmailFilter,@ContactFilter,@CalenderFilter,@TaskFilter,@NotesFilter,@JournalFilter,
                                       @JunkEmailFilter,@DeletedFilter,@DraftFilter,@MaxConcourncey,@GUID,@IndividualServiceToken,
                                       @GlobalServiceToken, @M365AutoRegistration, @M365MannualRegistration,@State);", con))
@@ -137,6 +139,8 @@ namespace QuavaVex
                         cnd.Parameters.AddWithValue("@AutoSplit", structjob.AutoSplit);
                         cnd.Parameters.AddWithValue("@InputTypeCSV", structjob.InputTypeCSV);
                         cnd.Parameters.AddWithValue("@DateFilter", structjob.DateFilter);
+                        cnd.Parameters.AddWithValue("@StartDate", structjob.StartDate);
+                        cnd.Parameters.AddWithValue("@EndDate", structjob.EndDate);
                         cnd.Parameters.AddWithValue("@EmailFilter", structjob.EmailFilter);
                         cnd.Parameters.AddWithValue("@ContactFilter", structjob.ContactFilter);
                         cnd.Parameters.AddWithValue("@CalenderFilter", structjob.CalenderFilter);

@@ -577,6 +577,8 @@ namespace QuavaVex
                                         GlobalApp.mCurrentJob.CreateDate = reader["CreateDate"]?.ToString();
                                         GlobalApp.mCurrentJob.InputTypeCSV = reader["InputTypeCSV"] != DBNull.Value ? Convert.ToByte(reader["InputTypeCSV"]) : (byte)0;
                                         GlobalApp.mCurrentJob.DateFilter = reader["DateFilter"] != DBNull.Value ? Convert.ToByte(reader["DateFilter"]) : (byte)0;
+                                        GlobalApp.mCurrentJob.StartDate = reader["StartDate"] != DBNull.Value ? Convert.ToDateTime(reader["StartDate"]) : default(DateTime);
+                                        GlobalApp.mCurrentJob.EndDate = reader["EndDate"] != DBNull.Value ? Convert.ToDateTime(reader["EndDate"]) : default(DateTime);
                                         GlobalApp.mCurrentJob.EmailFilter = reader["EmailFilter"] != DBNull.Value ? Convert.ToByte(reader["EmailFilter"]) : (byte)0;
                                         GlobalApp.mCurrentJob.ContactFilter = reader["ContactFilter"] != DBNull.Value ? Convert.ToByte(reader["ContactFilter"]) : (byte)0;
                                         GlobalApp.mCurrentJob.CalenderFilter = reader["CalenderFilter"] != DBNull.Value ? Convert.ToByte(reader["CalenderFilter"]) : (byte)0;

@@ -889,7 +889,7 @@ namespace QuavaVex
             {
                 GlobalApp.mCurrentJob.DateFilter = 4;
                 GlobalApp.mCurrentJob.StartDate = dateTimePicker3.Value.Date;
-                GlobalApp.mCurrentJob.EndDate = dateTimePicker4.Value.Date;
+                GlobalApp.mCurrentJob.EndDate = dateTimePicker4.Value.Date.AddDays(1).AddTicks(-1);
             }
 
             if (EmailChkbox.Checked)

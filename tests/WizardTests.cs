@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
@@ -61,7 +62,7 @@ namespace QuavaVex.Tests
         }
 
         /// <summary>Step 1 to the summary for a PST job of one store file, then Finish.</summary>
-        static List<string> MakePstJob(Form1 form, string name, string source, string output) => Wizard(form, "NewButton_Click", w =>
+        static List<string> MakePstJob(Form1 form, string name, string source, string output, Action<JobForm> dates = null) => Wizard(form, "NewButton_Click", w =>
         {
             Get<TextBox>(w, "textBox1").Text = name;
             Next(w);
@@ -78,13 +79,19 @@ namespace QuavaVex.Tests
                 Priv.Get<FolderBrowserDialog>(f, "owner").SelectedPath = output;
                 return DialogResult.OK;
             });
-            ToSummaryAndFinish(w);
+            ToSummaryAndFinish(w, dates);
         });
 
-        /// <summary>From the mapping step through the filters and concurrency to the summary, then Finish.</summary>
-        static void ToSummaryAndFinish(JobForm w)
+        /// <summary>From the mapping step through the filters (dates chosen on the date step) and
+        /// concurrency to the summary, then Finish.</summary>
+        static void ToSummaryAndFinish(JobForm w, Action<JobForm> dates = null)
         {
-            for (int step = 7; step <= 10; step++) { Next(w); Assert.Equal(step, Step(w)); }
+            for (int step = 7; step <= 10; step++)
+            {
+                Next(w);
+                Assert.Equal(step, Step(w));
+                if (step == 7) dates?.Invoke(w);
+            }
             Press(w, "FinishButtonJobForm");
         }
 
@@ -120,6 +127,41 @@ namespace QuavaVex.Tests
                 Assert.Equal(new[] { source + "|" + output + @"\archive.pst|PST" },
                     Rows("SELECT SourceMailbox, Target, TargetType FROM MigrationDetails WHERE JobName = @j", "Archive"));
                 Assert.Equal(new[] { "Archive" }, ListedJobs(form));
+            }
+        }
+
+        [Fact]
+        public void DateRangeOfAPstJobIsKeptAfterARestartAndTakesInItsWholeEndDay()
+        {
+            Workspace.Fresh();
+            string source = Jobs.Source("dated"), output = Workspace.NewFolder("out");
+            DateTime from = new DateTime(2024, 10, 2), to = new DateTime(2024, 10, 4);
+            using (var setup = Jobs.Open())
+            {
+                MakePstJob(setup, "Dated", source, output, w =>
+                {
+                    Get<RadioButton>(w, "SpecificfilterRadio").Checked = true;
+                    Get<DateTimePicker>(w, "dateTimePicker3").Value = from;
+                    Get<DateTimePicker>(w, "dateTimePicker4").Value = to;
+                });
+                // A later job of the same run with other dates.
+                MakePstJob(setup, "Later", Jobs.Source("later"), output, w => Get<RadioButton>(w, "MigrateolderthanRadio").Checked = true);
+            }
+
+            using (var form = Jobs.Open())
+            {
+                Ui.Answering(() => Priv.Call(form, "dataGridViewJob_CellClick", null, new DataGridViewCellEventArgs(1, 0)));
+                var shown = TypeDescriptor.GetProperties(Priv.Get<PropertyGrid>(form, "propertyGrid1").SelectedObject);
+                Assert.Equal("Migrate only items from " + from.ToShortDateString() + " to " + to.ToShortDateString(), shown["Date Filter"].GetValue(null));
+
+                // Start hands the picked job to the workers; the export runs behind the licence gate.
+                GlobalApp.mThreadJob = GlobalApp.mCurrentJob;
+                string dest = Path.Combine(Workspace.NewFolder("dated"), "out.pst");
+                PstExportTests.Export(form, source, dest);
+                var back = PstExportTests.ReadBack(dest);
+                // The end day's mail came at 14:30.
+                Assert.Equal(new[] { "Quarterly report", "Lunch on Friday?", "Grüße aus München", "RE: Lunch on Friday?" },
+                    new[] { "Inbox", "Inbox\\Projects", "Sent Items" }.SelectMany(f => PstExportTests.Subjects(back, f)));
             }
         }
 
