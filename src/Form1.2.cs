@@ -94,6 +94,7 @@ namespace QuavaVex
             // This handler is attached once per load. A second Load would attach it again and run
             // it twice per change.
             dataGridView1.CurrentCellDirtyStateChanged += DataGridView1_CurrentCellDirtyStateChanged;
+            dataGridView1.CellValueChanged += DataGridView1_CellValueChanged;
 
             // Add the column to the DataGridView.
             dataGridView1.Columns.Add(actionColumn);

@@ -587,49 +587,67 @@ namespace QuavaVex
         /// </summary>
         private void DataGridView1_CurrentCellDirtyStateChanged(object sender, EventArgs e)
         {
+            if (dataGridView1.IsCurrentCellDirty)
+            {
+                dataGridView1.CommitEdit(DataGridViewDataErrorContexts.Commit);
+                StoreMigrationChoice();
+            }
+        }
+
+        /// <summary>
+        /// Mono raises no CurrentCellDirtyStateChanged for the Action combo: the choice comes in
+        /// CellValueChanged when the edit ends, while the cell is still in edit mode (rows added or
+        /// set by the program are not). The empty value of the edit's first click is no choice.
+        /// </summary>
+        private void DataGridView1_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+        {
+            object choice = dataGridView1.CurrentCell?.Value;
+            if (Type.GetType("Mono.Runtime") != null && e.ColumnIndex == 0 && dataGridView1.IsCurrentCellInEditMode && (Equals(choice, "Migrate") || Equals(choice, "Don't migrate")))
+                StoreMigrationChoice();
+        }
+
+        /// <summary>Stores the current row's Action choice in the database and the in-memory mapping.</summary>
+        private void StoreMigrationChoice()
+        {
             try
             {
-                if (dataGridView1.IsCurrentCellDirty)
-                {
-                    dataGridView1.CommitEdit(DataGridViewDataErrorContexts.Commit);
-                    // Fixed column order is assumed: 0 is the Action combo and 1 is the source
-                    // file path that identifies the mapping row.
-                    DataGridViewComboBoxCell cmsCell = (DataGridViewComboBoxCell)dataGridView1.CurrentRow.Cells[0];
-                    DataGridViewCell cmsCell2 = dataGridView1.CurrentRow.Cells[1];
-                    DataGridViewCell cmsCell3 = dataGridView1.CurrentRow.Cells[2];
-                    DataGridViewCell cmsCell4 = dataGridView1.CurrentRow.Cells[3];
-                    DataGridViewCell cmsCell5 = dataGridView1.CurrentRow.Cells[4];
+                // Fixed column order is assumed: 0 is the Action combo and 1 is the source
+                // file path that identifies the mapping row.
+                DataGridViewComboBoxCell cmsCell = (DataGridViewComboBoxCell)dataGridView1.CurrentRow.Cells[0];
+                DataGridViewCell cmsCell2 = dataGridView1.CurrentRow.Cells[1];
+                DataGridViewCell cmsCell3 = dataGridView1.CurrentRow.Cells[2];
+                DataGridViewCell cmsCell4 = dataGridView1.CurrentRow.Cells[3];
+                DataGridViewCell cmsCell5 = dataGridView1.CurrentRow.Cells[4];
 
-                    if (cmsCell.Value != null)
+                if (cmsCell.Value != null)
+                {
+                    // Migration state strings: "0" means Migrate and any other choice stores
+                    // "1". Database and mappingList must be given the same value.
+                    if (cmsCell.Value.ToString() == "Migrate")
                     {
-                        // Migration state strings: "0" means Migrate and any other choice stores
-                        // "1". Database and mappingList must be given the same value.
-                        if (cmsCell.Value.ToString() == "Migrate")
+                        UpdateMigrationStatusWithJobId(nDatabaseClass.dbPath, GlobalApp.mCurrentJob.job_name, cmsCell2.Value.ToString(), "0");
+                    }
+                    else
+                    {
+                        UpdateMigrationStatusWithJobId(nDatabaseClass.dbPath, GlobalApp.mCurrentJob.job_name, cmsCell2.Value.ToString(), "1");
+                    }
+                    dataGridView1.Invalidate();
+                    // Only the first mapping with a matching SourceFilePath is updated;
+                    // duplicate source paths after it are left unchanged.
+                    for (int i = 0; i < jobform.mappingList.Count; i++)
+                    {
+                        JobForm.MailboxMappingRow MapIteratee = jobform.mappingList[i];
+                        if (MapIteratee.SourceFilePath == cmsCell2.Value.ToString())
                         {
-                            UpdateMigrationStatusWithJobId(nDatabaseClass.dbPath, GlobalApp.mCurrentJob.job_name, cmsCell2.Value.ToString(), "0");
-                        }
-                        else
-                        {
-                            UpdateMigrationStatusWithJobId(nDatabaseClass.dbPath, GlobalApp.mCurrentJob.job_name, cmsCell2.Value.ToString(), "1");
-                        }
-                        dataGridView1.Invalidate();
-                        // Only the first mapping with a matching SourceFilePath is updated;
-                        // duplicate source paths after it are left unchanged.
-                        for (int i = 0; i < jobform.mappingList.Count; i++)
-                        {
-                            JobForm.MailboxMappingRow MapIteratee = jobform.mappingList[i];
-                            if (MapIteratee.SourceFilePath == cmsCell2.Value.ToString())
+                            if (cmsCell.Value.ToString() == "Migrate")
                             {
-                                if (cmsCell.Value.ToString() == "Migrate")
-                                {
-                                    MapIteratee.bMigrationState = "0";
-                                    break;
-                                }
-                                else
-                                {
-                                    MapIteratee.bMigrationState = "1";
-                                    break;
-                                }
+                                MapIteratee.bMigrationState = "0";
+                                break;
+                            }
+                            else
+                            {
+                                MapIteratee.bMigrationState = "1";
+                                break;
                             }
                         }
                     }

@@ -93,6 +93,56 @@ namespace QuavaVex.Tests
         }
 
         [Fact]
+        public void ActionChosenInTheGridIsStoredForItsRowOnlyAndShownAfterARestart()
+        {
+            Workspace.Fresh();
+            string a = Jobs.Source("a"), b = Jobs.Source("b");
+            using (var setup = new Form1()) Jobs.Save(setup, "Choice", 1, (a, true), (b, true));
+
+            string[] Stored()
+            {
+                using (var con = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(Workspace.Dir, "JobInfo.db")))
+                {
+                    con.Open();
+                    var cmd = new System.Data.SQLite.SQLiteCommand("SELECT MigrationState FROM MigrationDetails WHERE SourceMailbox IN (@a, @b) ORDER BY SourceMailbox = @b", con);
+                    cmd.Parameters.AddWithValue("@a", a);
+                    cmd.Parameters.AddWithValue("@b", b);
+                    using (var r = cmd.ExecuteReader()) return Enumerable.Range(0, 2).Select(i => r.Read() ? r[0].ToString() : null).ToArray();
+                }
+            }
+
+            using (var form = Jobs.Open())
+            {
+                var grid = Priv.Get<DataGridView>(form, "dataGridView1");
+                var mapping = Priv.Get<JobForm>(form, "jobform").mappingList;
+                // The second row's Action cell is clicked until its list is open (under Mono the
+                // first click empties the cell and ends the edit), an entry is picked, then another cell is clicked.
+                void Choose(string action)
+                {
+                    for (int click = 0; click < 2 && grid.EditingControl == null; click++)
+                    {
+                        grid.CurrentCell = grid.Rows[1].Cells[0];
+                        grid.BeginEdit(true);
+                    }
+                    ((ComboBox)grid.EditingControl).SelectedItem = action;
+                    grid.CurrentCell = grid.Rows[0].Cells[1];
+                }
+
+                Choose("Don't migrate");
+                Assert.Equal(new[] { "0", "1" }, Stored());
+                Assert.Equal(new[] { "0", "1" }, mapping.Select(m => m.bMigrationState));
+                Choose("Migrate");
+                Assert.Equal(new[] { "0", "0" }, Stored());
+                Assert.Equal(new[] { "0", "0" }, mapping.Select(m => m.bMigrationState));
+                Choose("Don't migrate");
+            }
+
+            using (var form = Jobs.Open())
+                Assert.Equal(new[] { "Migrate", "Don't migrate" },
+                    Priv.Get<DataGridView>(form, "dataGridView1").Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value?.ToString()));
+        }
+
+        [Fact]
         public void DeletingOneOfTwoJobsLeavesTheOtherListedAndCurrent()
         {
             Workspace.Fresh();
