@@ -98,18 +98,7 @@ namespace QuavaVex.Tests
             Workspace.Fresh();
             string a = Jobs.Source("a"), b = Jobs.Source("b");
             using (var setup = new Form1()) Jobs.Save(setup, "Choice", 1, (a, true), (b, true));
-
-            string[] Stored()
-            {
-                using (var con = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(Workspace.Dir, "JobInfo.db")))
-                {
-                    con.Open();
-                    var cmd = new System.Data.SQLite.SQLiteCommand("SELECT MigrationState FROM MigrationDetails WHERE SourceMailbox IN (@a, @b) ORDER BY SourceMailbox = @b", con);
-                    cmd.Parameters.AddWithValue("@a", a);
-                    cmd.Parameters.AddWithValue("@b", b);
-                    using (var r = cmd.ExecuteReader()) return Enumerable.Range(0, 2).Select(i => r.Read() ? r[0].ToString() : null).ToArray();
-                }
-            }
+            string[] Stored() => Jobs.Rows("SELECT MigrationState FROM MigrationDetails WHERE JobName = @j ORDER BY rowid", "Choice");
 
             using (var form = Jobs.Open())
             {

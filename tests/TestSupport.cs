@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -143,6 +144,21 @@ namespace QuavaVex.Tests
             var form = new Form1();
             Ui.Answering(() => form.Show());
             return form;
+        }
+
+        /// <summary>The rows a query of JobInfo.db gives for the job @j, each row's columns joined with "|".</summary>
+        public static string[] Rows(string sql, string job)
+        {
+            using (var con = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(Workspace.Dir, "JobInfo.db")))
+            {
+                con.Open();
+                var cmd = new System.Data.SQLite.SQLiteCommand(sql, con);
+                cmd.Parameters.AddWithValue("@j", job);
+                var rows = new List<string>();
+                using (var r = cmd.ExecuteReader())
+                    while (r.Read()) rows.Add(string.Join("|", Enumerable.Range(0, r.FieldCount).Select(i => r[i].ToString())));
+                return rows.ToArray();
+            }
         }
 
         /// <summary>The job's state in JobInfo.db, or null when it has no row.</summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
@@ -95,20 +94,6 @@ namespace QuavaVex.Tests
             Press(w, "FinishButtonJobForm");
         }
 
-        static string[] Rows(string sql, string job)
-        {
-            using (var con = new SQLiteConnection("Data Source=" + Path.Combine(Workspace.Dir, "JobInfo.db")))
-            {
-                con.Open();
-                var cmd = new SQLiteCommand(sql, con);
-                cmd.Parameters.AddWithValue("@j", job);
-                var rows = new List<string>();
-                using (var r = cmd.ExecuteReader())
-                    while (r.Read()) rows.Add(string.Join("|", Enumerable.Range(0, r.FieldCount).Select(i => r[i].ToString())));
-                return rows.ToArray();
-            }
-        }
-
         static string[] ListedJobs(Form1 form) =>
             Priv.Get<DataGridView>(form, "dataGridViewJob").Rows.Cast<DataGridViewRow>()
                 .Select(r => r.Cells["JobNameCol"].Value?.ToString()).ToArray();
@@ -123,9 +108,9 @@ namespace QuavaVex.Tests
                 var seen = MakePstJob(form, "Archive", source, output);
 
                 Assert.Contains(seen, s => s.Contains("Job name 'Archive' created successfully."));
-                Assert.Equal(new[] { "Archive|Multiple Mailbox|PST" }, Rows("SELECT jobinfo, source, destination FROM JobDetails WHERE jobinfo = @j", "Archive"));
+                Assert.Equal(new[] { "Archive|Multiple Mailbox|PST" }, Jobs.Rows("SELECT jobinfo, source, destination FROM JobDetails WHERE jobinfo = @j", "Archive"));
                 Assert.Equal(new[] { source + "|" + output + @"\archive.pst|PST" },
-                    Rows("SELECT SourceMailbox, Target, TargetType FROM MigrationDetails WHERE JobName = @j", "Archive"));
+                    Jobs.Rows("SELECT SourceMailbox, Target, TargetType FROM MigrationDetails WHERE JobName = @j", "Archive"));
                 Assert.Equal(new[] { "Archive" }, ListedJobs(form));
             }
         }
@@ -215,9 +200,9 @@ namespace QuavaVex.Tests
                     ToSummaryAndFinish(w);
                 });
 
-                Assert.Equal(new[] { "Exchange Server|1|" + admin }, Rows("SELECT destination, TargetConnType, TargetEmail_Ex FROM JobDetails WHERE jobinfo = @j", "ToExchange"));
+                Assert.Equal(new[] { "Exchange Server|1|" + admin }, Jobs.Rows("SELECT destination, TargetConnType, TargetEmail_Ex FROM JobDetails WHERE jobinfo = @j", "ToExchange"));
                 Assert.Equal(new[] { source + "|" + target + "|Primary mailbox" },
-                    Rows("SELECT SourceMailbox, Target, TargetType FROM MigrationDetails WHERE JobName = @j", "ToExchange"));
+                    Jobs.Rows("SELECT SourceMailbox, Target, TargetType FROM MigrationDetails WHERE JobName = @j", "ToExchange"));
                 Assert.Equal(new[] { "ToExchange" }, ListedJobs(form));
             }
         }
