@@ -865,6 +865,10 @@ namespace QuavaVex
                 {
                     GlobalApp.mCurrentJob.AutoSplit = 1;
                 }
+                else
+                {
+                    GlobalApp.mCurrentJob.AutoSplit = 0;
+                }
             }
 
             GlobalApp.mCurrentJob.CreateDate = DateTime.Now.ToString();

@@ -153,6 +153,7 @@ namespace QuavaVex.Tests
         [Fact]
         public void AutoSplitContinuesInNumberedFilesWithEveryItemOnceAndOnlyWhenTheJobAsksForIt()
         {
+            Workspace.Fresh();
             // A store in the stand-in's format whose sub-folder Inbox\Big passes the 500th mail,
             // with a folder after it: "Folder/n" is the subject of each mail.
             string dir = Workspace.NewFolder("split"), src = Path.Combine(dir, "big.ost");
@@ -180,9 +181,12 @@ namespace QuavaVex.Tests
                 return store.Keys.SelectMany(k => Subjects(store, k));
             }).OrderBy(x => x).ToList();
 
-            using (var form = new Form1())
+            // Jobs made in one run of the wizard, "Auto split PST" ticked and then left unticked;
+            // Start hands the job to the workers.
+            using (var form = Jobs.Open())
             {
-                GlobalApp.mThreadJob.AutoSplit = 1;
+                WizardTests.MakePstJob(form, "Split", src, dir, autoSplit: true);
+                GlobalApp.mThreadJob = GlobalApp.mCurrentJob;
                 // A second source of the same window numbers its files from 1 again.
                 foreach (var name in new[] { "first", "second" })
                 {
@@ -192,11 +196,20 @@ namespace QuavaVex.Tests
                     Assert.Equal(expected.OrderBy(x => x), Items(name));
                 }
 
-                GlobalApp.mThreadJob.AutoSplit = 0;
+                WizardTests.MakePstJob(form, "Whole", src, dir);
+                GlobalApp.mThreadJob = GlobalApp.mCurrentJob;
                 Export(form, src, Path.Combine(dir, "whole.pst"), 4096);
                 Assert.Equal(new[] { "whole.pst" }, Written("whole"));
                 Assert.Equal(expected.OrderBy(x => x), Items("whole"));
             }
+
+            // After a restart the first job is picked on opening; a new job left unticked is stored without.
+            using (var form = Jobs.Open())
+            {
+                Assert.Equal(1, GlobalApp.mCurrentJob.AutoSplit);
+                WizardTests.MakePstJob(form, "After", src, dir);
+            }
+            Assert.Equal(new[] { "1", "0", "0" }, new[] { "Split", "Whole", "After" }.SelectMany(j => Jobs.Rows("SELECT AutoSplit FROM JobDetails WHERE jobinfo = @j", j)));
         }
 
         [Fact]

@@ -60,8 +60,9 @@ namespace QuavaVex.Tests
             Ui.Answering(() => Priv.Call(w, "OutputPSTGrid_CellClick", grid, new DataGridViewCellEventArgs(grid.Columns[column].Index, 0)), answer);
         }
 
-        /// <summary>Step 1 to the summary for a PST job of one store file, then Finish.</summary>
-        static List<string> MakePstJob(Form1 form, string name, string source, string output, Action<JobForm> dates = null) => Wizard(form, "NewButton_Click", w =>
+        /// <summary>Step 1 to the summary for a PST job of one store file, "Auto split PST" ticked or
+        /// left as the new wizard shows it, then Finish.</summary>
+        internal static List<string> MakePstJob(Form1 form, string name, string source, string output, Action<JobForm> dates = null, bool autoSplit = false) => Wizard(form, "NewButton_Click", w =>
         {
             Get<TextBox>(w, "textBox1").Text = name;
             Next(w);
@@ -78,6 +79,7 @@ namespace QuavaVex.Tests
                 Priv.Get<FolderBrowserDialog>(f, "owner").SelectedPath = output;
                 return DialogResult.OK;
             });
+            if (autoSplit) Get<CheckBox>(w, "checkBox1").Checked = true;
             ToSummaryAndFinish(w, dates);
         });
 
