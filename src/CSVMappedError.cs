@@ -110,9 +110,9 @@ namespace QuavaVex
                 // Trimming the trailing backslash keeps the path from getting a doubled separator
                 // when the file name is appended.
                 text = text.TrimEnd('\\');
-                // The timestamp uses a 12-hour clock without AM/PM, so two saves twelve hours
-                // apart on the same day produce the same file name.
-                text = text + "\\CSVMappedSummary_" + DateTime.Now.ToString("MMddyyyy_hhmmss") + ".htm";
+                // The timestamp uses a 24-hour clock, so saves at different times of one day get
+                // different file names.
+                text = text + "\\CSVMappedSummary_" + DateTime.Now.ToString("MMddyyyy_HHmmss") + ".htm";
 
 
                 var report = new HTMLReportEngine.Report

@@ -45,9 +45,9 @@ namespace QuavaVex
                 con = new SQLiteConnection(connectionString);
                 con.Open();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                MessageBox.Show("unable to open DB ex.Message");
+                MessageBox.Show("unable to open DB " + ex.Message);
             }
         }
         public void InsertJobData(GlobalApp.structjob structjob)
@@ -167,6 +167,10 @@ namespace QuavaVex
             catch(Exception ex)
             {
                 LogManager.Logs(ex.Message);
+            }
+            finally
+            {
+                con?.Close();
             }
         }
 
@@ -391,6 +395,10 @@ namespace QuavaVex
             catch (Exception ex)
             {
                 LogManager.Logs(ex.Message);
+            }
+            finally
+            {
+                con?.Close();
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
@@ -8,16 +9,30 @@ namespace QuavaVex
 {
     class EncryptionHelper
     {
-        private static readonly byte[] Key = Encoding.UTF8.GetBytes("Your32CharLongEncryptionKey!1234"); // 32 chars
-        private static readonly byte[] IV = Encoding.UTF8.GetBytes("16CharInitVector");               // 16 chars
+        // A random 32-byte key made once for this user, kept in a file that DPAPI protects for
+        // the user; each message gets its own random IV, stored in front of its ciphertext.
+        private static readonly Lazy<byte[]> Key = new Lazy<byte[]>(LoadKey);
+
+        private static byte[] LoadKey()
+        {
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "QuavaVex", "EncryptionHelper.key");
+            if (File.Exists(path))
+                return ProtectedData.Unprotect(File.ReadAllBytes(path), null, DataProtectionScope.CurrentUser);
+            byte[] key = new byte[32];
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+                rng.GetBytes(key);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, ProtectedData.Protect(key, null, DataProtectionScope.CurrentUser));
+            return key;
+        }
 
         public static string Encrypt(string plainText)
         {
             try { 
             using (Aes aes = Aes.Create())
             {
-                aes.Key = Key;
-                aes.IV = IV;
+                aes.Key = Key.Value;
+                aes.GenerateIV();
 
                 using (MemoryStream ms = new MemoryStream())
                 using (CryptoStream cs = new CryptoStream(ms, aes.CreateEncryptor(), CryptoStreamMode.Write))
@@ -25,13 +40,13 @@ namespace QuavaVex
                 {
                     sw.Write(plainText);
                     sw.Close();
-                    return Convert.ToBase64String(ms.ToArray());
+                    return Convert.ToBase64String(aes.IV.Concat(ms.ToArray()).ToArray());
                 }
             }
             }catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-                return ex.Message;
+                return null;
             }
         }
 
@@ -40,10 +55,11 @@ namespace QuavaVex
             try { 
             using (Aes aes = Aes.Create())
             {
-                aes.Key = Key;
-                aes.IV = IV;
+                aes.Key = Key.Value;
+                byte[] data = Convert.FromBase64String(cipherText);
+                aes.IV = data.Take(16).ToArray();
 
-                using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(cipherText)))
+                using (MemoryStream ms = new MemoryStream(data, 16, data.Length - 16))
                 using (CryptoStream cs = new CryptoStream(ms, aes.CreateDecryptor(), CryptoStreamMode.Read))
                 using (StreamReader sr = new StreamReader(cs))
                 {
@@ -54,7 +70,7 @@ namespace QuavaVex
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-                return ex.Message;
+                return null;
             }
         }
 

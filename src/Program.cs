@@ -35,10 +35,10 @@ namespace QuavaVex
         }
         private static bool IsApplicationAlreadyRunning()
         {
-            // GetProcessesByName takes the name without ".exe". The count includes this process,
-            // so one match means only this copy is running.
+            // GetProcessesByName takes the name without ".exe". The matches may include this
+            // process, which the loop skips, so one match under the other name is a rival.
             Process[] processes = Process.GetProcessesByName("Cylarel Migrator for Outlook");
-            if (processes.Length > 1)
+            if (processes.Length > 0)
             {
                 foreach (Process process in processes)
                 {
@@ -60,7 +60,7 @@ namespace QuavaVex
         private static bool IsApplicationAlreadyRunning1()
         {
             Process[] processes = Process.GetProcessesByName("smfo");
-            if (processes.Length > 1)
+            if (processes.Length > 0)
             {
                 foreach (Process process in processes)
                 {

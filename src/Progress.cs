@@ -90,10 +90,10 @@ namespace QuavaVex
             }
             public void Close()
             {
-                // Waits one second first so the worker thread has time to create the form. If
-                // Close runs before the form is created, nothing is closed and the window stays
-                // open.
-                Thread.Sleep(1000);
+                // Waits until the worker thread has created the form (or has ended), however long
+                // that takes; a form not yet created could not be closed and would stay open.
+                while (loadthread != null && loadthread.IsAlive && (progress == null || !progress.Created))
+                    Thread.Sleep(50);
                 if (progress != null && !progress.IsDisposed && progress.Created)
                 {
                     // The form belongs to the worker thread, so closing it has to be marshalled

@@ -145,9 +145,10 @@ namespace QuavaVex
                 });
                 this.SlctMboxListGrid.DataSource = obj;
             }
-            // Clears the highlight only. CurrentRow may still point to a row, so Select can return
-            // a row the user did not click.
+            // Clears the highlight and the current row too, so Select returns only a row the user
+            // clicked.
             this.SlctMboxListGrid.ClearSelection();
+            this.SlctMboxListGrid.CurrentCell = null;
 
 
 
@@ -155,8 +156,8 @@ namespace QuavaVex
 
         private void SlctMboxSelectBtn_Click(object sender, EventArgs e)
         {
-            // With an empty grid there is no CurrentRow, so the click does nothing and the dialog
-            // stays open.
+            // With no row clicked, or an empty grid, there is no CurrentRow, so the click does
+            // nothing and the dialog stays open.
             if (SlctMboxListGrid.CurrentRow != null)
             {
                 SelectedMailbox = SlctMboxListGrid.CurrentRow.Cells["TargetMailbox"].Value?.ToString();
@@ -237,7 +238,7 @@ namespace QuavaVex
                 // Clearing the text raises TextChanged with an empty string, which shows the full
                 // list.
                 SearchTextBox1.Text = "";
-                SearchTextBox1.ForeColor = System.Drawing.Color.Gray;
+                SearchTextBox1.ForeColor = System.Drawing.SystemColors.WindowText;
             }
         }
 

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -131,6 +133,31 @@ namespace QuavaVex.Tests
 
                 var jobs = Priv.Get<DataGridView>(form, "dataGridViewJob");
                 Assert.Equal("Not Started", Priv.Get<ToolTip>(form, "toolTip").GetToolTip(jobs));
+            }
+        }
+
+        [Fact]
+        public void WaitWindowClosesWhenItsFormIsCreatedMoreThanASecondLate()
+        {
+            Workspace.Fresh();
+            using (var form = Jobs.Open())
+            {
+                // The display kept busy for 1.5 s (its X11 lock held) delays the wait window's form.
+                object display = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("XlibLock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                var busy = new ManualResetEvent(false);
+                new Thread(() => { lock (display) { busy.Set(); Thread.Sleep(1500); } }).Start();
+                busy.WaitOne();
+
+                // As the Stop button does: Show, then Close.
+                var wait = new Progress.WaitWndFun();
+                wait.Show(form);
+                var thread = Priv.Get<Thread>(wait, "loadthread");
+                wait.Close();
+
+                bool closed = thread.Join(10000);
+                var left = Priv.Get<Progress>(wait, "progress");
+                if (!closed) left.BeginInvoke(new Action(left.CloseLoadingForm));
+                Assert.True(closed);
             }
         }
 

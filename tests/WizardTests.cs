@@ -189,8 +189,16 @@ namespace QuavaVex.Tests
                     Assert.Equal(new[] { admin, target }, listed.OrderBy(a => a));
                     Next(w);
                     Assert.Equal(6, Step(w));
+                    var unclicked = DialogResult.None;
                     ClickMapping(w, "Edit", f =>
                     {
+                        // Select with no row clicked, on opening and after a tab switch, picks nothing.
+                        var select = Priv.Get<Button>(f, "SlctMboxSelectBtn");
+                        select.PerformClick();
+                        Priv.Call(f, "ArchiveMbox_Click_1", null, EventArgs.Empty);
+                        Priv.Call(f, "PrimaryMbox_Click_1", null, EventArgs.Empty);
+                        select.PerformClick();
+                        unclicked = f.DialogResult;
                         // Searched for, the target is the one row left to select.
                         Priv.Get<TextBox>(f, "SearchTextBox1").Text = target;
                         var boxes = Priv.Get<DataGridView>(f, "SlctMboxListGrid");
@@ -198,6 +206,7 @@ namespace QuavaVex.Tests
                         Priv.Get<Button>(f, "SlctMboxSelectBtn").PerformClick();
                         return f.DialogResult == DialogResult.OK ? DialogResult.OK : DialogResult.Cancel;
                     });
+                    Assert.Equal(DialogResult.None, unclicked);
                     Assert.Equal(target, w.mappingList.Single().TargetMailbox);
                     ToSummaryAndFinish(w);
                 });
