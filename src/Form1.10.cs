@@ -254,7 +254,8 @@ namespace QuavaVex
                                     attachmentFileName = Guid.NewGuid().ToString() + ".bin";
                                 }
 
-                                string filePath = Path.Combine(folderPath, attachmentFileName);
+                                // A GUID before the name keeps two attachments of one name apart.
+                                string filePath = Path.Combine(folderPath, Guid.NewGuid().ToString("N") + "_" + attachmentFileName);
                                 string baseFolder = Path.GetFullPath(folderPath)
                                                         .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) +
                                                     Path.DirectorySeparatorChar;
@@ -296,7 +297,7 @@ namespace QuavaVex
                         if (File.Exists(filePath))
                         {
                             byte[] fileBytes = File.ReadAllBytes(filePath);
-                            microsoftTask.Attachments.AddFileAttachment(Path.GetFileName(filePath), fileBytes);
+                            microsoftTask.Attachments.AddFileAttachment(Path.GetFileName(filePath).Split(new[] { '_' }, 2)[1], fileBytes);
                         }
                     }
                     catch (Exception)
@@ -380,7 +381,8 @@ namespace QuavaVex
                     if (e.Message.StartsWith(
                             "The request failed. The remote server returned an error: (401) Unauthorized"))
                     {
-                        service = RecreateService(ostpath);
+                        // microsoftTask stays bound to its service, which takes the rebuilt one's credentials.
+                        service.Credentials = RecreateService(ostpath).Credentials;
                         Thread.Sleep(3000);
                     }
                     else if (e.Message.StartsWith("The server cannot service this request right now. Try again later."))

@@ -49,7 +49,7 @@ namespace QuavaVex
 
             if (!emlcontent.Contains(validate))
             {
-                string newcontent = validate + "\n " + recievetime.ToString() + " \n " + emlcontent + " ";
+                string newcontent = validate + "\n " + recievetime.ToString() + " \n" + emlcontent + " ";
                 File.WriteAllText(emlfilepath, newcontent);
                 return emlfilepath;
             }
@@ -343,7 +343,7 @@ namespace QuavaVex
         /// Returns the existing folder ID for the path, or creates the path when the lookup returns
         /// null. A lookup exception is also treated as "not found", so a transient error leads to a
         /// create attempt, and EnsureFolder reuses a folder if it finds one. An exception here is
-        /// returned in place of a FolderId, which relies on a conversion from string.
+        /// logged and gives null, as a failed create does.
         /// </summary>
         public FolderId Check_createFolder(String Folderpath, String FolderType, ExchangeService TargetService, String sourceostpath, int conntype)
         {
@@ -390,8 +390,8 @@ namespace QuavaVex
             }
             catch (Exception ex)
             {
-
-                return ex.Message;
+                LogManager.Logs("Exception in Check_createFolder: " + ex.Message);
+                return null;
             }
         }
 
@@ -873,15 +873,14 @@ namespace QuavaVex
 
                 if (message != null)
                 {
-                    // On 401 the service is rebuilt. The message object is still bound to the old
-                    // service instance, so the save further down goes through the service it was
-                    // constructed with.
+                    // On 401 the service is rebuilt. The message stays bound to the service it was
+                    // constructed with, so that service takes the rebuilt one's credentials for the
+                    // save further down.
                     if (ex.Message.Contains("(401) Unauthorized"))
                     {
                         System.Threading.Thread.Sleep(5000);
 
-                        TargetService = null;
-                        TargetService = RecreateService(ostpath);
+                        TargetService.Credentials = RecreateService(ostpath).Credentials;
                         System.Threading.Thread.Sleep(3000);
                     }
                     else if (ex.Message.Contains("The server cannot service this request right now. Try again later."))
@@ -892,8 +891,7 @@ namespace QuavaVex
                     {
                         LogManager.Logs("Mailbox DB unavailable. Recreating service and retrying...");
 
-                        TargetService = null;
-                        TargetService = RecreateService(ostpath);
+                        TargetService.Credentials = RecreateService(ostpath).Credentials;
 
                         // The mailbox-unavailable path makes exactly one retry and then returns,
                         // so the IPM.Note fallback below is not reached on this path.

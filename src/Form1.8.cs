@@ -680,21 +680,20 @@ namespace QuavaVex
                         contact.SetExtendedProperty(customerIdProp, mapiOut.PersonalInfo.CustomerId);
                     }
 
-                    // If WorkAddress is null this throws, and every extended property after it in
-                    // this block is skipped.
-                    if (mapiOut.PhysicalAddresses.WorkAddress.PostOfficeBox != null)
+                    // An address the contact lacks is null and is skipped here.
+                    if (mapiOut.PhysicalAddresses.WorkAddress?.PostOfficeBox != null)
                     {
                         ExtendedPropertyDefinition otbProp = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.Address, 0x804A, MapiPropertyType.String);
                         contact.SetExtendedProperty(otbProp, mapiOut.PhysicalAddresses.WorkAddress.PostOfficeBox);
                     }
 
-                    if (mapiOut.PhysicalAddresses.HomeAddress.PostOfficeBox != null)
+                    if (mapiOut.PhysicalAddresses.HomeAddress?.PostOfficeBox != null)
                     {
                         ExtendedPropertyDefinition homeBuildingProp = new ExtendedPropertyDefinition(0x3A5E, MapiPropertyType.String); // 0x3A5E is the property ID for PR_HOME_ADDRESS_POST_OFFICE_BOX
                         contact.SetExtendedProperty(homeBuildingProp, mapiOut.PhysicalAddresses.HomeAddress.PostOfficeBox);
                     }
 
-                    if (mapiOut.PhysicalAddresses.OtherAddress.PostOfficeBox != null)
+                    if (mapiOut.PhysicalAddresses.OtherAddress?.PostOfficeBox != null)
                     {
                         ExtendedPropertyDefinition otherBuildingProp = new ExtendedPropertyDefinition(0x3A64, MapiPropertyType.String); // 0x3A64 is the property ID for PR_OTHER_ADDRESS_POST_OFFICE_BOX
                         contact.SetExtendedProperty(otherBuildingProp, mapiOut.PhysicalAddresses.OtherAddress.PostOfficeBox);
@@ -815,7 +814,8 @@ namespace QuavaVex
 									{
 										fileName = Guid.NewGuid().ToString() + ".bin";
 									}
-									string filePath = Path.Combine(attachmentOutputFolder, fileName);
+									// A GUID before the name keeps two attachments of one name apart.
+									string filePath = Path.Combine(attachmentOutputFolder, Guid.NewGuid().ToString("N") + "_" + fileName);
 									// The trailing separator makes the prefix test match whole
 									// folder names only. For example, C:\Temp\SMO\ does not match
 									// C:\Temp\SMOX\a.txt.
@@ -853,7 +853,7 @@ namespace QuavaVex
 							if (File.Exists(filePath))
 							{
 								byte[] fileData = File.ReadAllBytes(filePath); // Read file into byte array
-								contact.Attachments.AddFileAttachment(Path.GetFileName(filePath), fileData); // Add file as attachment
+								contact.Attachments.AddFileAttachment(Path.GetFileName(filePath).Split(new[] { '_' }, 2)[1], fileData); // Add file as attachment, named without its GUID
 							}
 						}
 						catch (Exception ex)
@@ -937,11 +937,11 @@ namespace QuavaVex
                     }
                     else if (ex.Message.StartsWith("The request failed. The remote server returned an error: (401) Unauthorized"))
                     {
-                        // On 401, waits 5 seconds, builds a new service for this offline file,
-                        // then waits 3 more seconds before the retry.
+                        // On 401, waits 5 seconds, builds a new service for this offline file and
+                        // gives its credentials to the service the contact is bound to, then waits
+                        // 3 more seconds before the retry.
                         Thread.Sleep(5000);
-                        service = null;
-                        service = RecreateService(ostpath);
+                        service.Credentials = RecreateService(ostpath).Credentials;
                         Thread.Sleep(3000);
                     }
                     else if (ex.Message.StartsWith("The server cannot service this request right now. Try again later."))
@@ -953,6 +953,11 @@ namespace QuavaVex
                     // attempt.
                     service.TraceEnabled = true;
                     service.TraceFlags = TraceFlags.All;
+                    // The attachment bytes are already in the contact, so its temp files go now.
+                    foreach (string filePath in attachmentFilePaths)
+                    {
+                        File.Delete(filePath);
+                    }
                     try
                     {
                         LogManager.Logs("Itemclass:  " + contact.ItemClass.ToString());

@@ -142,11 +142,11 @@ namespace QuavaVex
                     {
 
                         // Each attachment is named by its long name, then its short name, then a
-                        // new GUID. Two attachments with the same name overwrite each other's temp
-                        // file, and only the last one's bytes are attached twice.
+                        // new GUID. Its temp file gets a GUID before that name, so two attachments
+                        // with the same name keep apart.
                         string LongFileName = AttachmentFileName(attachment.LongFileName ?? attachment.FileName ?? Guid.NewGuid().ToString(), Guid.NewGuid().ToString());
 
-                        string TempFilepath = Path.Combine(tempDirectory, LongFileName);
+                        string TempFilepath = Path.Combine(tempDirectory, Guid.NewGuid().ToString("N") + "_" + LongFileName);
 
 
                         var data = attachment.BinaryData;
@@ -170,7 +170,7 @@ namespace QuavaVex
                 {
                     if (File.Exists(file))
                     {
-                        myApp.Attachments.AddFileAttachment(Path.GetFileName(file), file);
+                        myApp.Attachments.AddFileAttachment(Path.GetFileName(file).Split(new[] { '_' }, 2)[1], file);
                     }
                 }
 
@@ -270,12 +270,11 @@ namespace QuavaVex
                     }
                     else if (ex.Message.StartsWith("The request failed. The remote server returned an error: (401) Unauthorized"))
                     {
-                        // The service is rebuilt after waiting. Only the local parameter is
-                        // replaced, and myApp keeps the service it was built with, so the later
-                        // Save still uses the old binding.
+                        // The service is rebuilt after waiting. myApp keeps the service it was
+                        // built with, so that service takes the rebuilt one's credentials for the
+                        // later Save.
                         Thread.Sleep(5000);
-                        service = null;
-                        service = RecreateService(ostpath);
+                        service.Credentials = RecreateService(ostpath).Credentials;
 
                         Thread.Sleep(3000);
                     }
@@ -340,8 +339,8 @@ namespace QuavaVex
                     }
 
                     // Tracing is turned on before the resave. If RecreateService returned null,
-                    // this line throws inside the catch, before the null check below runs, and the
-                    // exception leaves the method.
+                    // the 401 branch above throws inside the catch, before the null check below
+                    // runs, and the exception leaves the method.
                     service.TraceEnabled = true;
                     service.TraceFlags = TraceFlags.All;
                     try
@@ -556,8 +555,8 @@ namespace QuavaVex
                     {
 
                         // The service is rebuilt for a retry. myMsg was created with the earlier
-                        // service, so the resave below does not use the new one.
-                        service = RecreateService(ostpath);
+                        // service, so that service takes the new one's credentials for the resave.
+                        service.Credentials = RecreateService(ostpath).Credentials;
 
                         Thread.Sleep(3000);
 
@@ -709,11 +708,12 @@ namespace QuavaVex
                 try
                 {
 
-                    // A flag status of 1 is mapped to Complete. Any other value, or no value,
-                    // becomes Flagged. In both cases the dates are set to the migration time, not
-                    // to dates from the source.
+                    // A flag status of 1 (complete) is mapped to Complete and 2 (flagged) to
+                    // Flagged; an unflagged entry gets no flag. The status is read from the
+                    // property's 32-bit value. The dates are set to the migration time, not to
+                    // dates from the source.
                     var flagStatus = journalItem.Properties[Aspose.Email.Mapi.MapiPropertyTag.PR_FLAG_STATUS];
-                    if (flagStatus != null && Convert.ToInt32(flagStatus) == 1)
+                    if (flagStatus != null && BitConverter.ToInt32(flagStatus.Data, 0) == 1)
                     {
                         myMsg.Flag = new Flag
                         {
@@ -723,7 +723,7 @@ namespace QuavaVex
                             DueDate = DateTime.UtcNow
                         };
                     }
-                    else
+                    else if (flagStatus != null && BitConverter.ToInt32(flagStatus.Data, 0) == 2)
                     {
                         myMsg.Flag = new Flag
                         {
@@ -747,7 +747,7 @@ namespace QuavaVex
                 {
                     if (mapi.Properties.ContainsKey(MapiPropertyTag.PR_IMPORTANCE))
                     {
-                        int importance = Convert.ToInt32(mapi.Properties[MapiPropertyTag.PR_IMPORTANCE]);
+                        int importance = BitConverter.ToInt32(mapi.Properties[MapiPropertyTag.PR_IMPORTANCE].Data, 0);
                         // Maps source importance 0/1/2 to Low/Normal/High. A missing or unknown
                         // value falls back to Normal.
                         switch (importance)
@@ -810,7 +810,7 @@ namespace QuavaVex
                                 // carry a ".bin" extension.
                                 string LongFileName = AttachmentFileName(attachment.LongFileName ?? attachment.FileName ?? Guid.NewGuid().ToString() + ".bin", Guid.NewGuid().ToString() + ".bin");
 
-                                var FilePath = System.IO.Path.Combine(DirectoryPath, LongFileName);
+                                var FilePath = System.IO.Path.Combine(DirectoryPath, Guid.NewGuid().ToString("N") + "_" + LongFileName);
 
 
                                 var data = attachment.BinaryData;
@@ -854,7 +854,7 @@ namespace QuavaVex
                             // The bytes are read into memory. This means the file is no longer
                             // needed after this point, though it is still deleted only after the
                             // save.
-                            FileAttachment attachmentPath = myMsg.Attachments.AddFileAttachment(System.IO.Path.GetFileName(file), mydata);
+                            FileAttachment attachmentPath = myMsg.Attachments.AddFileAttachment(System.IO.Path.GetFileName(file).Split(new[] { '_' }, 2)[1], mydata);
                         }
                     }
                     catch (Exception ex) { }
@@ -1002,7 +1002,8 @@ namespace QuavaVex
                     else if (ex.Message.StartsWith("The request failed. The remote server returned an error: (401) Unauthorized"))
                     {
 
-                        service = RecreateService(ostpath);
+                        // myMsg stays bound to its service, which takes the rebuilt one's credentials.
+                        service.Credentials = RecreateService(ostpath).Credentials;
 
                         Thread.Sleep(3000);
 

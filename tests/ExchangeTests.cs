@@ -227,5 +227,99 @@ namespace QuavaVex.Tests
                 Assert.Single(Items(family));
             }
         }
+
+        /// <summary>The sample store with the first item of the named folder changed by edit.</summary>
+        static string SourceWith(string folder, Action<JObject> edit)
+        {
+            string ost = Jobs.Source("box");
+            var lines = File.ReadAllLines(ost).Select(l => JObject.Parse(l)).ToList();
+            string id = (string)lines.First(o => (string)o["displayName"] == folder)["entryId"];
+            edit(lines.First(o => (string)o["folderId"] == id));
+            File.WriteAllLines(ost, lines.Select(o => o.ToString(Newtonsoft.Json.Formatting.None)));
+            return ost;
+        }
+
+        /// <summary>The admin's password changes after the row's service signed in, and the job holds the new one:
+        /// each kind's first save gets the server's 401, and its retry saves with the rebuilt service's credentials.</summary>
+        [Theory]
+        [InlineData("Inbox", 4)]
+        [InlineData("Contacts", 2)]
+        [InlineData("Calendar", 1)]
+        [InlineData("Tasks", 1)]
+        [InlineData("Notes", 1)]
+        [InlineData("Journal", 1)]
+        public void AfterA401TheRetrySavesWithTheRebuiltServicesCredentials(string folder, int items)
+        {
+            string ost = Jobs.Source("box");
+            var (form, row) = ExchangeJob(ost, Target);
+            using (form)
+            {
+                var connection = Priv.Get<Connection>(form, "Connection2");
+                Assert.True(connection.ExConnection(1, false, Admin, Pass, out string reason, Host, Target), reason);
+                var signedIn = connection.Ex_autoService;
+                File.WriteAllText(Path.Combine(data, Host, "accounts.txt"), Admin + " New" + Pass + "\n");
+                GlobalApp.mCurrentJob.EncryptPassEX = "New" + Pass;
+
+                var counts = CopyPastTheGate(form, signedIn, row, folder);
+
+                Assert.Equal((items, 0), (counts.MigratedItems, counts.FailedItems));
+                Assert.Equal(items, AllItems(Path.Combine(Mailbox(Target), folder)));
+            }
+        }
+
+        /// <summary>Two attachments of one file name keep their own contents and name.</summary>
+        [Theory]
+        [InlineData("Contacts")]
+        [InlineData("Calendar")]
+        [InlineData("Tasks")]
+        [InlineData("Journal")]
+        public void TwoAttachmentsOfOneNameKeepTheirOwnContents(string folder)
+        {
+            string ost = SourceWith(folder, item => item["attachments"] = JArray.FromObject(new[] { "one", "two" }
+                .Select(t => new { longFileName = "notes.txt", binaryData = System.Text.Encoding.ASCII.GetBytes(t) })));
+            var (form, row) = ExchangeJob(ost, Target);
+            using (form)
+            {
+                var connection = Priv.Get<Connection>(form, "Connection2");
+                Assert.True(connection.ExConnection(1, false, Admin, Pass, out string reason, Host, Target), reason);
+                CopyPastTheGate(form, connection.Ex_autoService, row, folder);
+
+                var saved = Items(Path.Combine(Mailbox(Target), folder)).Select(f => JObject.Parse(File.ReadAllText(f)))
+                    .Single(o => o["Attachments"] != null)["Attachments"];
+                Assert.Equal(new[] { "notes.txt:one", "notes.txt:two" },
+                    saved.Select(a => a["Name"] + ":" + System.Text.Encoding.ASCII.GetString((byte[])a["Content"])).OrderBy(x => x));
+            }
+        }
+
+        /// <summary>A journal entry keeps its flag status: none stays unflagged, 1 is complete, 2 is flagged.</summary>
+        [Theory]
+        [InlineData(null, null)]
+        [InlineData(1, "Complete")]
+        [InlineData(2, "Flagged")]
+        public void AJournalEntryKeepsItsFlagStatus(int? flagStatus, string flag)
+        {
+            string ost = SourceWith("Journal", item => item["flagStatus"] = flagStatus);
+            var (form, row) = ExchangeJob(ost, Target);
+            using (form)
+            {
+                var connection = Priv.Get<Connection>(form, "Connection2");
+                Assert.True(connection.ExConnection(1, false, Admin, Pass, out string reason, Host, Target), reason);
+                CopyPastTheGate(form, connection.Ex_autoService, row, "Journal");
+
+                var saved = JObject.Parse(File.ReadAllText(Items(Path.Combine(Mailbox(Target), "Journal")).Single()));
+                Assert.Equal(flag, (string)saved["Flag"]?["FlagStatus"]);
+            }
+        }
+
+        [Fact]
+        public void AnEmlWithoutAReceivedMarkerKeepsItsFirstHeaderLine()
+        {
+            string eml = Path.Combine(Workspace.NewFolder("eml"), "a.eml");
+            File.WriteAllText(eml, "From: sam.lee@example.com\r\nSubject: Hi\r\n\r\nBody");
+            using (var form = new Form1())
+                form.validateEMl(eml, new DateTime(2024, 10, 3));
+
+            Assert.Contains("\nFrom: sam.lee@example.com\r\n", File.ReadAllText(eml));
+        }
     }
 }
