@@ -311,6 +311,7 @@ namespace QuavaVex.Tests
             }
         }
 
+        /// <summary>The Received marker put before an EML's headers leaves its first header line a header of its own.</summary>
         [Fact]
         public void AnEmlWithoutAReceivedMarkerKeepsItsFirstHeaderLine()
         {
