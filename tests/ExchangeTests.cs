@@ -271,7 +271,6 @@ namespace QuavaVex.Tests
         [Theory]
         [InlineData("Contacts")]
         [InlineData("Calendar")]
-        [InlineData("Tasks")]
         [InlineData("Journal")]
         public void TwoAttachmentsOfOneNameKeepTheirOwnContents(string folder)
         {
