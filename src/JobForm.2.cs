@@ -1089,6 +1089,7 @@ namespace QuavaVex
             FilterPanel.Hide();
             FolderFilterpanel.Hide();
             CreateJobPanel.Show();
+            MaxConcurrPanel.Hide();
             SummaryPanel.Hide();
 
             CreateJobLabel.BackColor = Color.FromArgb(221, 230, 242);

@@ -42,6 +42,7 @@ namespace QuavaVex
             TargetMailboxPanel.Hide();
             FilterPanel.Hide();
             FolderFilterpanel.Hide();
+            MaxConcurrPanel.Hide();
             SummaryPanel.Hide();
             CreateJobLabel.BackColor = SystemColors.Control;
             SelectSourceLabel.BackColor = Color.FromArgb(221, 230, 242);
@@ -69,6 +70,8 @@ namespace QuavaVex
             TargetMailboxPanel.Hide();
             FilterPanel.Hide();
             FolderFilterpanel.Hide();
+            MaxConcurrPanel.Hide();
+            SummaryPanel.Hide();
             counter = 3;
             CreateJobLabel.BackColor = SystemColors.Control;
             SelectSourceLabel.BackColor = SystemColors.Control;
@@ -144,6 +147,8 @@ namespace QuavaVex
             TargetMailboxPanel.Hide();
             FilterPanel.Hide();
             FolderFilterpanel.Hide();
+            MaxConcurrPanel.Hide();
+            SummaryPanel.Hide();
             CreateJobLabel.BackColor = SystemColors.Control;
             SelectSourceLabel.BackColor = SystemColors.Control;
             SelectTargetLabel.BackColor = SystemColors.Control;
@@ -171,6 +176,8 @@ namespace QuavaVex
             TargetMailboxPanel.Show();
             FilterPanel.Hide();
             FolderFilterpanel.Hide();
+            MaxConcurrPanel.Hide();
+            SummaryPanel.Hide();
             if (ExchangeTargetRadio.Checked || M365TargetRadio.Checked)
             {
                 if(allUsers.Count > 0)
@@ -219,6 +226,8 @@ namespace QuavaVex
             TargetMailboxPanel.Hide();
             FilterPanel.Hide();
             FolderFilterpanel.Hide();
+            MaxConcurrPanel.Hide();
+            SummaryPanel.Hide();
             if (PSTTargetRadio.Checked)
             {                
                 if(selectedFiles.Count >= 1)
@@ -271,6 +280,8 @@ namespace QuavaVex
             TargetMailboxPanel.Hide();
             FilterPanel.Show();
             FolderFilterpanel.Hide();
+            MaxConcurrPanel.Hide();
+            SummaryPanel.Hide();
             CreateJobLabel.BackColor = SystemColors.Control;
             SelectSourceLabel.BackColor = SystemColors.Control;
             SelectTargetLabel.BackColor = SystemColors.Control;
@@ -298,6 +309,8 @@ namespace QuavaVex
             TargetMailboxPanel.Hide();
             FilterPanel.Hide();
             FolderFilterpanel.Show();
+            MaxConcurrPanel.Hide();
+            SummaryPanel.Hide();
             CreateJobLabel.BackColor = SystemColors.Control;
             SelectSourceLabel.BackColor = SystemColors.Control;
             SelectTargetLabel.BackColor = SystemColors.Control;
@@ -332,6 +345,7 @@ namespace QuavaVex
             TargetMailboxPanel.Hide();
             FilterPanel.Hide();
             FolderFilterpanel.Hide();
+            SummaryPanel.Hide();
             MaxConcurrPanel.Show();
             MaxConcurrCmbBox.Items.Clear();
             MaxConcurrCmbBox.Items.AddRange(Enumerable.Range(1, 10).Cast<object>().ToArray());
@@ -508,44 +522,60 @@ namespace QuavaVex
         private void ImportButton_Click(object sender, System.EventArgs e)
         {
             string CSVdirectoryPath = "";
-            OpenFileDialog safeFile = new OpenFileDialog();
-            safeFile.Title = "Select already mapped CSV";
-            safeFile.Filter = "CSV files (*.csv)|*.csv";
-            safeFile.FilterIndex = 2;
-            safeFile.RestoreDirectory = true;
-            invalidCsv = 0;
-            CSVImported = false;
-            if (safeFile.ShowDialog() == DialogResult.OK)
+            using (OpenFileDialog safeFile = new OpenFileDialog())
             {
-                CSVImported = true;
-                CSVdirectoryPath = safeFile.FileName;
-                string extraRow = "";
-                string exportCheckFirstRow = File.ReadLines(CSVdirectoryPath).First();
-                string[] items = exportCheckFirstRow.Split(',');
-                if (items.Length > 1)
+                safeFile.Title = "Select already mapped CSV";
+                safeFile.Filter = "CSV files (*.csv)|*.csv";
+                safeFile.FilterIndex = 2;
+                safeFile.RestoreDirectory = true;
+                invalidCsv = 0;
+                CSVImported = false;
+                if (safeFile.ShowDialog() == DialogResult.OK)
                 {
-                    extraRow = items[1];
-                }
-                if (extraRow == "Destination Path")
-                {
-                    ParsePSTCsv(CSVdirectoryPath);
-                }
-                else if (extraRow == "Destination mailbox")
-                {
-                    ParseLive_M365csv(CSVdirectoryPath);
-                }
+                    CSVImported = true;
+                    CSVdirectoryPath = safeFile.FileName;
+                    string extraRow = "";
+                    // An empty file, or one another program holds, has no header to read and
+                    // falls to the invalid CSV message below.
+                    string exportCheckFirstRow = "";
+                    try
+                    {
+                        exportCheckFirstRow = File.ReadLines(CSVdirectoryPath).FirstOrDefault() ?? "";
+                    }
+                    catch (IOException)
+                    {
+                        invalidCsv = 1;
+                    }
+                    string[] items = exportCheckFirstRow.Split(',');
+                    if (items.Length > 1)
+                    {
+                        extraRow = items[1];
+                    }
+                    if (extraRow == "Destination Path")
+                    {
+                        ParsePSTCsv(CSVdirectoryPath);
+                    }
+                    else if (extraRow == "Destination mailbox")
+                    {
+                        ParseLive_M365csv(CSVdirectoryPath);
+                    }
+                    else
+                    {
+                        invalidCsv = 1;
+                    }
 
-                if (invalidCsv == 1)
-                {
-                    MessageForm messageForm = new MessageForm(2, "Invalid CSV", "Failed to load CSV \n\nDownload the sample template and use it as reference to create a valid CSV.");
-                    messageForm.ShowDialog();
-                    this.DialogResult = DialogResult.None;
-                    ImportMapUsingCSV = false;
-                    return;
+                    if (invalidCsv == 1)
+                    {
+                        MessageForm messageForm = new MessageForm(2, "Invalid CSV", "Failed to load CSV \n\nDownload the sample template and use it as reference to create a valid CSV.");
+                        messageForm.ShowDialog();
+                        this.DialogResult = DialogResult.None;
+                        ImportMapUsingCSV = false;
+                        return;
+                    }
+                    MessageForm fetchSuccessfull = new MessageForm(1, "CSV imported successfully", "Successfully fetched list of all mailboxes from CSV.");
+                    fetchSuccessfull.ShowDialog();
+                    ImportMapUsingCSV = true;
                 }
-                MessageForm fetchSuccessfull = new MessageForm(1, "CSV imported successfully", "Successfully fetched list of all mailboxes from CSV.");
-                fetchSuccessfull.ShowDialog();
-                ImportMapUsingCSV = true;
             }
         }
 

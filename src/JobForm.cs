@@ -374,9 +374,7 @@ namespace QuavaVex
                 if (saveReport.ShowDialog() == DialogResult.OK)
                 {
                     string tmpPath = System.Windows.Forms.Application.StartupPath;
-                    // A trailing backslash is trimmed from the chosen folder before it is joined
-                    // with the file name.
-                    string storepath = saveReport.strpath.TrimEnd('\\');
+                    string storepath = saveReport.strpath;
                     string filePath = Path.Combine(tmpPath, "csvLive&M365.csv");
                     string filePath1 = Path.Combine(tmpPath, "csvPST.csv");
 
@@ -647,13 +645,19 @@ namespace QuavaVex
                 TenantId = GlobalApp.Auto_SourcetenantId;
                 SecretValue = GlobalApp.Auto_SourceclientSecretValue;
 
-                // The status flag is only ever set to true here; on failure it keeps whatever
-                // value it had before, while the icon was already reset to not validated at the
+                // The status flag follows this attempt: a failure clears a connection made
+                // earlier and says why, while the icon was already reset to not validated at the
                 // start.
                 if (_service != null)
                 {
                     M365Connection_status = true;
                     M365GlobalAdminPicBox.Image = Properties.Resources.validate;
+                }
+                else
+                {
+                    M365Connection_status = false;
+                    MessageForm messageForm = new MessageForm(3, "Failed", "Connection failed\n\n" + ErrorMessage);
+                    messageForm.ShowDialog();
                 }
             }
             else

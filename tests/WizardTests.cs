@@ -42,7 +42,7 @@ namespace QuavaVex.Tests
 
         /// <summary>Picks the store file in the open-file dialog (under Mono a Form: its name box and
         /// Open button); null cancels the dialog.</summary>
-        static List<string> PickFile(JobForm w, string file) => Press(w, "SelectFileButton", f =>
+        static List<string> PickFile(JobForm w, string file, string button = "SelectFileButton") => Press(w, button, f =>
         {
             var name = All(f).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown && c.GetType() == typeof(ComboBox));
             if (file == null || name == null || f.AcceptButton == null) return DialogResult.Cancel;
@@ -99,6 +99,69 @@ namespace QuavaVex.Tests
         static string[] ListedJobs(Form1 form) =>
             Priv.Get<DataGridView>(form, "dataGridViewJob").Rows.Cast<DataGridViewRow>()
                 .Select(r => r.Cells["JobNameCol"].Value?.ToString()).ToArray();
+
+        /// <summary>Step 1's mapping CSV: an empty file, one whose header is neither template's, or one
+        /// that another program holds, is reported as invalid and leaves CSV mapping off.</summary>
+        [Theory]
+        [InlineData("", false)]
+        [InlineData("Source file,Destination\nC:\\box.ost,D:\\out", false)]
+        [InlineData("Source,Destination Path,Custom name", true)]
+        public void AnUnreadableMappingCsvIsReportedInvalid(string text, bool locked)
+        {
+            Workspace.Fresh();
+            string csv = Path.Combine(Workspace.NewFolder("csv"), "map.csv");
+            File.WriteAllText(csv, text);
+            using (var form = Jobs.Open())
+            using (locked ? File.Open(csv, FileMode.Open, FileAccess.ReadWrite, FileShare.None) : null)
+                Wizard(form, "NewButton_Click", w =>
+                {
+                    Get<RadioButton>(w, "CSVOptionRadio").PerformClick();
+                    var seen = PickFile(w, csv, "ImportButton");
+                    Assert.Contains(seen, s => s.StartsWith("MessageForm: Invalid CSV"));
+                    Assert.DoesNotContain(seen, s => s.Contains("CSV imported successfully"));
+                    Assert.False(w.ImportMapUsingCSV);
+                });
+        }
+
+        /// <summary>Going back from the concurrency or summary step by the step labels leaves only
+        /// the chosen step's panel shown.</summary>
+        [Fact]
+        public void StepLabelsBackFromTheSummaryHideTheLaterPanels()
+        {
+            Workspace.Fresh();
+            using (var form = Jobs.Open())
+                Wizard(form, "NewButton_Click", w =>
+                {
+                    Get<TextBox>(w, "textBox1").Text = "Back";
+                    Next(w);
+                    PickFile(w, Jobs.Source("back"));
+                    Next(w);
+                    Get<RadioButton>(w, "PSTTargetRadio").Checked = true;
+                    for (int step = 6; step <= 10; step++) Next(w);
+                    Assert.Equal(10, Step(w));
+                    Priv.Call(w, "MaxConcurrLabel_Click", null, EventArgs.Empty);
+                    Assert.False(Get<Panel>(w, "SummaryPanel").Visible);
+                    Priv.Call(w, "DateFilterLabel_Click", null, EventArgs.Empty);
+                    Assert.Equal(new[] { "FilterPanel" }, w.Controls.OfType<Panel>().Where(p => p.Visible && p.Name.EndsWith("anel")).Select(p => p.Name));
+                });
+        }
+
+        /// <summary>A global admin registration that returns OK but whose connection fails, after an
+        /// earlier login had connected, leaves the step not connected and says why.</summary>
+        [Fact]
+        public void GlobalAdminRegistrationWhoseConnectionFailsIsNotConnected()
+        {
+            Workspace.Fresh();
+            using (var w = new JobForm())
+            {
+                Ui.Answering(() => w.Show());
+                Priv.Set(w, "M365Connection_status", true);
+                // The registration returns OK without an app to connect with.
+                var seen = Ui.Answering(() => Priv.Call(w, "LoginGlblAdminBtn_Click", null, EventArgs.Empty), f => DialogResult.OK);
+                Assert.False(Priv.Get<bool>(w, "M365Connection_status"));
+                Assert.Contains(seen, s => s.StartsWith("MessageForm: Failed"));
+            }
+        }
 
         [Fact]
         public void PstJobMadeThroughEveryStepIsSavedAndListed()
