@@ -227,11 +227,11 @@ namespace QuavaVex
                 CreateJobPanel.Hide();
                 SelectSourcePanel.Hide();
                 MapMailboxPanel.Hide();
-                // When editing, either an attempted Exchange validation or a working Microsoft 365
-                // connection lets the user go on to the date filter.
+                // When editing, either an Exchange validation that succeeded or a working Microsoft
+                // 365 connection lets the user go on to the date filter.
                 if (beditButtonFlag == 1)
                 {
-                    if (Exvalidate != true && M365Connection_status != true)
+                    if ((Exvalidate != true || ExConnection_status != true) && M365Connection_status != true)
                     {
                         MessageForm messageForm = new MessageForm(1, "Validation Required", "Please validate the connection first");
                         messageForm.ShowDialog();
@@ -345,7 +345,6 @@ namespace QuavaVex
                             {
                                 MessageForm messageForm = new MessageForm(1, "Validation Required", "Please validate the connection first");
                                 messageForm.ShowDialog();
-                                textBox1.Clear();
                                 return;
                             }
 
@@ -741,8 +740,8 @@ namespace QuavaVex
         /// </summary>
         private void SelectFileButton_Click(object sender, EventArgs e)
         {
-            // The grid is cleared first. selectedFiles is not cleared, so earlier picks stay in
-            // the list.
+            // The grid is cleared first. In multiple mode selectedFiles is not cleared, so earlier
+            // picks stay in the list; in single mode the new pick replaces them.
             SelectSourcePSTListGrid.Rows.Clear();
 
             using (OpenFileDialog openFileDialog = new OpenFileDialog())
@@ -761,6 +760,7 @@ namespace QuavaVex
                     if (SingleMailboxRadio.Checked == true)
                     {
                         singleselectedfile = openFileDialog.FileName;
+                        selectedFiles.Clear();
                         selectedFiles.Add(singleselectedfile);
                         SelectSourceAddFileBtn.Hide();
                     }
@@ -768,7 +768,10 @@ namespace QuavaVex
                     {
                         foreach (string selectedFilePath in openFileDialog.FileNames)
                         {
-                            selectedFiles.Add(selectedFilePath);
+                            if (!selectedFiles.Contains(selectedFilePath))
+                            {
+                                selectedFiles.Add(selectedFilePath);
+                            }
                         }
                         SelectSourceAddFileBtn.Show();
 
@@ -799,8 +802,7 @@ namespace QuavaVex
                     selectSourceColumn.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
                 }
                 string filepath = "";
-                // In single mode only the last chosen file is listed, even if selectedFiles holds
-                // earlier picks.
+                // In single mode only the chosen file is listed.
                 if (SingleMailboxRadio.Checked == true)
                 {
                     filepath = singleselectedfile;
@@ -907,7 +909,6 @@ namespace QuavaVex
                     ExValidateButtonPicBox.Image = Properties.Resources.not_validate;
                     MessageForm messageForm = new MessageForm(3, "Failed", "Connection failed");
                     messageForm.ShowDialog();
-                    textBox1.Clear();
                     toolTip1.SetToolTip(ExValidateButtonPicBox, "Provide your credentials and click 'Validate'");
                 }
             }
@@ -919,7 +920,7 @@ namespace QuavaVex
         }
         /// <summary>
         /// Exvalidate is set before the field check, so it records that validation was attempted,
-        /// not that it succeeded. The step 4 edit path checks it.
+        /// not that it succeeded. The step 4 edit path checks it with ExConnection_status.
         /// </summary>
         private void ExValidateButton_click(object sender, EventArgs e)
         {
@@ -941,7 +942,6 @@ namespace QuavaVex
             {
                 MessageForm messageForm = new MessageForm(3, "Error", "Some or All the fields are Empty.");
                 messageForm.ShowDialog();
-                textBox1.Clear();
                 return;
             }
             StartProcessWithLoaderEx();

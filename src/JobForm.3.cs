@@ -568,7 +568,6 @@ namespace QuavaVex
                     else
                     {
                         ContactChckBox.Checked = false;
-                        ContactChckBox.Enabled = false;
                     }
 
                     EmailChkbox.Enabled = true;
@@ -667,7 +666,7 @@ namespace QuavaVex
             if (textBox6.Text == "Search for mailbox")
             {
                 textBox6.Text = "";
-                textBox6.ForeColor = System.Drawing.Color.Gray;
+                textBox6.ForeColor = System.Drawing.Color.Black;
             }
         }
         /// <summary>

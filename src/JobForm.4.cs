@@ -21,6 +21,8 @@ namespace QuavaVex
 {
     public partial class JobForm : Form
     {
+        // Set once InitializeOutputPSTGrid has attached its grid handlers.
+        private bool outputPSTGridHandlersAdded;
 
         /// <summary>
         /// This rebuilds the grid's columns to fit the chosen target. Exchange and M365 show
@@ -217,6 +219,13 @@ namespace QuavaVex
 
             OutputPSTGrid.EditMode = DataGridViewEditMode.EditOnKeystrokeOrF2;
 
+            // The grid keeps the handlers below across calls, so they are attached only once.
+            if (outputPSTGridHandlersAdded)
+            {
+                return;
+            }
+            outputPSTGridHandlersAdded = true;
+
             // Combo and checkbox edits are committed at once, so CellValueChanged fires on
             // selection and not only when the cell loses focus.
             OutputPSTGrid.CurrentCellDirtyStateChanged += (s, e) =>
@@ -338,12 +347,12 @@ namespace QuavaVex
                             if (e.RowIndex >= 0 && !string.IsNullOrEmpty(newFileName))
                             {
 
-                                // The new name keeps the folder of the current path and always
-                                // gets ".pst" added. Example: "C:\Out\a.pst" renamed to "b"
-                                // becomes "C:\Out\b.pst".
+                                // The new name keeps the folder of the current path and gets
+                                // ".pst" added unless it ends with it. Example: "C:\Out\a.pst"
+                                // renamed to "b" or "b.pst" becomes "C:\Out\b.pst".
                                 string dir = Path.GetDirectoryName(SourcePath);
                                 SourcePath = string.Empty;
-                                SourcePath = dir + @"\" + newFileName + ".pst";
+                                SourcePath = dir + @"\" + newFileName + (newFileName.EndsWith(".pst", StringComparison.OrdinalIgnoreCase) ? "" : ".pst");
 
                             }
 
@@ -710,6 +719,7 @@ namespace QuavaVex
                         }
                     }
                 }
+                objCustomFolderName.Dispose();
 
 
             }
@@ -980,13 +990,10 @@ namespace QuavaVex
         {
             try
             {
-                // The user list is replaced, not added to. Only rows with at least three columns
-                // and a non-empty third value give an address.
+                // The user list is replaced, not added to, once the file gives an address. Only rows
+                // with at least three columns and a non-empty third value give one.
                 bTargetMailboxCsv = true;
-                if (allUsers.Count > 0)
-                {
-                    allUsers.Clear();
-                }
+                List<EmailAddress> csvUsers = new List<EmailAddress>();
                 using (OpenFileDialog openFileDialog = new OpenFileDialog())
                 {
     
@@ -1011,7 +1018,7 @@ namespace QuavaVex
                                     {
                                         if(!String.IsNullOrEmpty(values[2]))
                                         {
-                                            allUsers.Add(values[2]);
+                                            csvUsers.Add(values[2]);
                                         }
                                         
                                     }
@@ -1019,15 +1026,16 @@ namespace QuavaVex
                                     {
                                         if (!String.IsNullOrEmpty(values[2]))
                                         {
-                                            allUsers.Add(values[2]);
+                                            csvUsers.Add(values[2]);
                                         }
                                     }
                                 }
                             }
                         }
                     }
-                    if (allUsers.Count > 0)
+                    if (csvUsers.Count > 0)
                     {
+                        allUsers = csvUsers;
                         LoadMailboxesToGrid();
                         StyleMailboxListGrid();
                     }

@@ -246,9 +246,9 @@ namespace QuavaVex
                     }
                     else
                     {
-                        // ".pst" is always added, so a custom name "mail.pst" becomes
-                        // "mail.pst.pst".
-                        parts2 = parts[2] + ".pst";
+                        // ".pst" is added unless the custom name already ends with it, so
+                        // "mail" and "mail.pst" both become "mail.pst".
+                        parts2 = parts[2].EndsWith(".pst", StringComparison.OrdinalIgnoreCase) ? parts[2] : parts[2] + ".pst";
                     }
 
                     var row = new MailboxMappingRow
@@ -457,6 +457,7 @@ namespace QuavaVex
             catch (Exception ex)
             {
                 LogManager.Logs("Error:select * from jobinfo - " + ex.Message.ToString());
+                CloseSQLiteConnJobform(mSQLitejobsCylarel);
                 // Any database error lets the name through as unique.
                 return true;
             }
@@ -551,9 +552,9 @@ namespace QuavaVex
 
             if (!string.IsNullOrWhiteSpace(fileName))
             {
-                // Contains rather than EndsWith is used, so "box.pst.bak" also passes. Case is
+                // The name must end with the extension, so "box.pst.bak" does not pass. Case is
                 // ignored.
-                if (fileName.ToLower().Contains(".ost") || fileName.ToLower().Contains(".pst"))
+                if (fileName.ToLower().EndsWith(".ost") || fileName.ToLower().EndsWith(".pst"))
                 {
                     return true;
                 }

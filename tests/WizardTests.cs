@@ -267,5 +267,105 @@ namespace QuavaVex.Tests
                     Assert.True(Get<Panel>(w, "SelectSourcePanel").Visible);
                 });
         }
+
+        [Fact]
+        public void PickingAgainOnTheSourceStepKeepsEachFileOnce()
+        {
+            Workspace.Fresh();
+            string first = Jobs.Source("first"), second = Jobs.Source("second");
+            using (var form = Jobs.Open())
+                foreach (bool single in new[] { true, false })
+                    Wizard(form, "NewButton_Click", w =>
+                    {
+                        Get<TextBox>(w, "textBox1").Text = "Again";
+                        if (single) Get<RadioButton>(w, "SingleMailboxRadio").PerformClick();
+                        Next(w);
+                        // A single mailbox's second pick replaces the first; the same files picked again are listed once.
+                        PickFile(w, first);
+                        PickFile(w, single ? second : first);
+                        Assert.Equal(new[] { single ? second : first }, Get<List<string>>(w, "selectedFiles"));
+                        Assert.Equal(1, Get<DataGridView>(w, "SelectSourcePSTListGrid").Rows.Count);
+                    });
+        }
+
+        [Fact]
+        public void EditedJobsUntickedContactsCanBeTickedAgain()
+        {
+            Workspace.Fresh();
+            using (var setup = Jobs.Open())
+                MakePstJob(setup, "NoContacts", Jobs.Source("nocontacts"), Workspace.NewFolder("out"), w => Get<CheckBox>(w, "ContactChckBox").Checked = false);
+            using (var form = Jobs.Open())
+                Wizard(form, "EditButton_Click", w =>
+                {
+                    var contacts = Get<CheckBox>(w, "ContactChckBox");
+                    Assert.False(contacts.Checked);
+                    Assert.True(contacts.Enabled);
+                });
+        }
+
+        /// <summary>An Exchange job of one store file to the stand-in's mailbox admin@HOST (a host of
+        /// its own), made through every step; onMailboxes runs on the target-mailbox step.</summary>
+        static void MakeExchangeJob(Form1 form, string name, Action<JobForm> onMailboxes = null)
+        {
+            string host = "wiz-" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".test", admin = "admin@" + host;
+            string hostDir = Path.Combine(Environment.GetEnvironmentVariable("QUAVAVEX_EWS_DATA"), host);
+            foreach (var box in new[] { admin, "target@" + host }) Directory.CreateDirectory(Path.Combine(hostDir, box));
+            File.WriteAllText(Path.Combine(hostDir, "accounts.txt"), admin + " Wiz-pass1\n");
+            Wizard(form, "NewButton_Click", w =>
+            {
+                Get<TextBox>(w, "textBox1").Text = name;
+                Next(w);
+                PickFile(w, Jobs.Source(name));
+                Next(w);
+                Next(w);
+                Get<TextBox>(w, "MailAddTextBox").Text = admin;
+                Assert.Empty(ExValidate(w, "Wiz-pass1"));
+                Next(w);
+                Assert.Equal(5, Step(w));
+                onMailboxes?.Invoke(w);
+                Next(w);
+                ToSummaryAndFinish(w);
+            });
+        }
+
+        /// <summary>Validates the Exchange step with the password; returns the dialogs it opened.</summary>
+        static List<string> ExValidate(JobForm w, string password)
+        {
+            Get<TextBox>(w, "PassTextBox").Text = password;
+            return Ui.Answering(() =>
+            {
+                Get<Button>(w, "ExValidateButton").PerformClick();
+                Assert.True(Ui.WaitFor(() => !Application.OpenForms.Cast<Form>().Any(f => f.Name == "LoadingDialog")));
+            });
+        }
+
+        [Fact]
+        public void CancelledTargetMailboxCsvKeepsTheListedMailboxes()
+        {
+            Workspace.Fresh();
+            using (var form = Jobs.Open())
+                MakeExchangeJob(form, "CsvCancelled", w =>
+                {
+                    Press(w, "LoadTargetMailbxCSVBtn");
+                    Assert.Equal(2, Get<List<Microsoft.Exchange.WebServices.Data.EmailAddress>>(w, "allUsers").Count);
+                    Assert.Equal(2, Get<DataGridView>(w, "MailboxListGrid").Rows.Count);
+                });
+        }
+
+        [Fact]
+        public void EditWhoseExchangeValidationFailsStaysOnTheConnectionStep()
+        {
+            Workspace.Fresh();
+            using (var setup = Jobs.Open()) MakeExchangeJob(setup, "BadPass");
+            using (var form = Jobs.Open())
+                Wizard(form, "EditButton_Click", w =>
+                {
+                    Next(w);
+                    Assert.Equal(4, Step(w));
+                    Assert.Contains(ExValidate(w, "wrong"), s => s.Contains("Connection failed"));
+                    Assert.Contains(Next(w), s => s.Contains("Please validate the connection first"));
+                    Assert.Equal(4, Step(w));
+                });
+        }
     }
 }
