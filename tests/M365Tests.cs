@@ -180,6 +180,10 @@ namespace QuavaVex.Tests
                 Assert.Equal((GlobalApp.Auto_SourceappId, GlobalApp.Auto_SourceclientSecretValue, "1", "1"),
                     (GlobalApp.mCurrentJob.ClientId, GlobalApp.mCurrentJob.EncryptSecretM365,
                      GlobalApp.mCurrentJob.M365MannualRegistration, GlobalApp.mCurrentJob.M365AutoRegistration));
+                // Finished again as an edit, where only the registration's values are stored.
+                wizard.beditButtonFlag = 1;
+                Finish(wizard);
+                Assert.Equal(GlobalApp.Auto_SourceappId, GlobalApp.mCurrentJob.ClientId);
             }
         }
 
