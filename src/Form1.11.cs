@@ -260,7 +260,7 @@ namespace QuavaVex
                             {
                                 int jobId = Convert.ToInt32(reader["jobid"]);
                                 string jobInfo = reader["jobinfo"].ToString();
-                                int state = Convert.ToInt32(reader["state"]);
+                                int state = reader["state"] == DBNull.Value ? 0 : Convert.ToInt32(reader["state"]);
                                 // These fields are overwritten on every row. After the loop they
                                 // hold the last job read, which is the highest jobid because of
                                 // the ORDER BY.
@@ -274,9 +274,8 @@ namespace QuavaVex
                                 dataGridViewJob.Rows[rowIndex].Cells[0].Value = Resources.notstart;
                                 dataGridViewJob.Rows[rowIndex].Cells[1].Value = jobInfo;
 
-                                // State 1 means partial and 0 means completed. Any other value,
-                                // including a NULL converted to 0 by Convert.ToInt32, is not "not
-                                // started". A NULL becomes 0 and so shows as completed.
+                                // State 1 means partial and 0 means completed; any other value is
+                                // "not started". A NULL is read as 0 and so shows as completed.
                                 if (state == 1)
                                 {
                                     dataGridViewJob.Rows[rowIndex].Cells[0].Value = Resources.partial;

@@ -174,10 +174,10 @@ namespace QuavaVex
                 {
                     string strPath = saveReport.strpath;
                     // A trailing backslash is removed so exactly one separator precedes the file
-                    // name. The hh format is the 12-hour clock with no AM/PM, so names from
-                    // morning and evening can repeat.
+                    // name. The HH format is the 24-hour clock, so morning and evening names
+                    // differ.
                     strPath = strPath.TrimEnd('\\');
-                    strPath = strPath + "\\" + "JobMigrationReport_" + DateTime.Now.ToString("MMddyyyy_hhmmss") + ".htm";
+                    strPath = strPath + "\\" + "JobMigrationReport_" + DateTime.Now.ToString("MMddyyyy_HHmmss") + ".htm";
 
                     HTMLReportEngine.Report myHTMLReport = new HTMLReportEngine.Report();
                     // The check runs after the folder is chosen, so an empty grid still shows the

@@ -92,17 +92,21 @@ namespace QuavaVex
 
                 // Every slot start repeats this, so the job row's icon, its "Running" tooltip and
                 // the database state "2" are written again for each mailbox row, not only once per
-                // job. The grid is matched on the job-name text in column 1.
-                for (int li = 0; li < dataGridViewJob.Rows.Count; li++)
+                // job. The grid is matched on the job-name text in column 1. A slot refilled from a
+                // worker's finally block hands this to the window's thread.
+                Invoke((MethodInvoker)(() =>
                 {
-                    if (dataGridViewJob.Rows[li].Cells[1].Value?.ToString() == GlobalApp.mThreadJob.job_name)
+                    for (int li = 0; li < dataGridViewJob.Rows.Count; li++)
                     {
-                        dataGridViewJob.Rows[li].Cells[0].Value = QuavaVex.Properties.Resources.start;
-                        dataGridViewJob.Rows[li].Cells[0].ToolTipText = "Running";
-                        GlobalApp.mThreadJob.JobState = "2"; // Running
-                        UpdateJobStatus(nDatabaseClass.dbPath, GlobalApp.mThreadJob.job_name, "2");
+                        if (dataGridViewJob.Rows[li].Cells[1].Value?.ToString() == GlobalApp.mThreadJob.job_name)
+                        {
+                            dataGridViewJob.Rows[li].Cells[0].Value = QuavaVex.Properties.Resources.start;
+                            dataGridViewJob.Rows[li].Cells[0].ToolTipText = "Running";
+                            GlobalApp.mThreadJob.JobState = "2"; // Running
+                            UpdateJobStatus(nDatabaseClass.dbPath, GlobalApp.mThreadJob.job_name, "2");
+                        }
                     }
-                }
+                }));
 
                 oThreadArray[threadSlot] = new Thread(() =>
                 {
@@ -333,16 +337,19 @@ namespace QuavaVex
                         if (GlobalApp.bPartialComplete == true || GlobalApp.stopThread == true)
                         {
 
-                            for (int index = 0; index < dataGridViewJob.Rows.Count; index++)
+                            Invoke((MethodInvoker)(() =>
                             {
-                                // Unlike the earlier scan, this uses Value.ToString() without ?.
-                                // and throws on a row whose column 1 is null.
-                                if (dataGridViewJob.Rows[index].Cells[1].Value.ToString() == GlobalApp.mThreadJob.job_name)
+                                for (int index = 0; index < dataGridViewJob.Rows.Count; index++)
                                 {
-                                    dataGridViewJob.Rows[index].Cells[0].Value = QuavaVex.Properties.Resources.partial;
-                                    dataGridViewJob.Rows[index].Cells[0].ToolTipText = "Partially migrated";
+                                    // Unlike the earlier scan, this uses Value.ToString() without ?.
+                                    // and throws on a row whose column 1 is null.
+                                    if (dataGridViewJob.Rows[index].Cells[1].Value.ToString() == GlobalApp.mThreadJob.job_name)
+                                    {
+                                        dataGridViewJob.Rows[index].Cells[0].Value = QuavaVex.Properties.Resources.partial;
+                                        dataGridViewJob.Rows[index].Cells[0].ToolTipText = "Partially migrated";
+                                    }
                                 }
-                            }
+                            }));
                             UpdateJobStatus(nDatabaseClass.dbPath, GlobalApp.mThreadJob.job_name, "1");
                             apiUpsertJob("/api/migrator/upsert", GlobalApp.mThreadJob.JobGUID, GlobalApp.mThreadJob.job_name, 3, GlobalApp.CurrentdateTime, 1, GlobalApp.JobEndDateTime);
                             GlobalApp.isjobRunning = false;
@@ -354,11 +361,15 @@ namespace QuavaVex
                             {
                                 message5.ShowDialog(this);
                             }));
-                            MessageForm messageForm8 = new MessageForm(1, "Stop job \"" + GlobalApp.mThreadJob.job_name + "\"", "Migration job \"" + GlobalApp.mThreadJob.job_name + "\" aborted by user at " + DateTime.Now.ToString() + ".");
-                            Invoke((MethodInvoker)(() =>
+                            // Only a job the user stopped is reported as aborted by the user.
+                            if (GlobalApp.stopThread == true)
                             {
-                                messageForm8.ShowDialog(this);
-                            }));
+                                MessageForm messageForm8 = new MessageForm(1, "Stop job \"" + GlobalApp.mThreadJob.job_name + "\"", "Migration job \"" + GlobalApp.mThreadJob.job_name + "\" aborted by user at " + DateTime.Now.ToString() + ".");
+                                Invoke((MethodInvoker)(() =>
+                                {
+                                    messageForm8.ShowDialog(this);
+                                }));
+                            }
                         }
                         else
                         {
@@ -372,15 +383,18 @@ namespace QuavaVex
                                 {
                                     message5.ShowDialog(this);
                                 }));
-                                for (int index = 0; index < dataGridViewJob.Rows.Count; index++)
+                                Invoke((MethodInvoker)(() =>
                                 {
-                                    if (dataGridViewJob.Rows[index].Cells[1].Value.ToString() == GlobalApp.mThreadJob.job_name)
+                                    for (int index = 0; index < dataGridViewJob.Rows.Count; index++)
                                     {
-                                        dataGridViewJob.Rows[index].Cells[0].Value = QuavaVex.Properties.Resources.finish;
-                                        dataGridViewJob.Rows[index].Cells[0].ToolTipText = "Completed";
-                                    }
+                                        if (dataGridViewJob.Rows[index].Cells[1].Value.ToString() == GlobalApp.mThreadJob.job_name)
+                                        {
+                                            dataGridViewJob.Rows[index].Cells[0].Value = QuavaVex.Properties.Resources.finish;
+                                            dataGridViewJob.Rows[index].Cells[0].ToolTipText = "Completed";
+                                        }
 
-                                }
+                                    }
+                                }));
                             }
                             // Reached on every non-partial, non-stopped completion, after the
                             // success dialog has closed.

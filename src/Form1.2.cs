@@ -539,6 +539,7 @@ namespace QuavaVex
                 {
                     StopReport.Close();
                 }
+                StopReport.Dispose();
 
                 // This goes ahead whenever stopThread is true, whether it was set by the dialog
                 // just above or was already set before.

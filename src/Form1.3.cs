@@ -748,11 +748,10 @@ namespace QuavaVex
                     m_PstName = row.OutputPSTName;
                     if (!String.IsNullOrWhiteSpace(m_PstName))
                     {
-                        // GetDirectoryName drops the trailing separator, and no separator is added
-                        // back here. For example, "C:\out\a.pst" with the name "b" gives
-                        // "C:\outb.pst".
+                        // The name goes into the target's folder. For example, "C:\out\a.pst" with
+                        // the name "b" gives "C:\out\b.pst".
                         m_tempPath = Path.GetDirectoryName(target);
-                        m_tempPath = m_tempPath + m_PstName + ".pst";
+                        m_tempPath = Path.Combine(m_tempPath, m_PstName + ".pst");
                         target = m_tempPath;
                     }
                     if (mailboxtype == "PST")

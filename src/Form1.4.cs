@@ -52,6 +52,7 @@ namespace QuavaVex
         /// </summary>
         public ExchangeService NewAutoIndiservice()
         {
+            LoadingDialog dialog = new LoadingDialog();
             try
             {
                 string clientId = "YOUR_CLIENT_ID";
@@ -60,7 +61,6 @@ namespace QuavaVex
 
                 string[] scope = new string[] { "https://outlook.office365.com/EWS.AccessAsUser.All" };
 
-                LoadingDialog dialog = new LoadingDialog();
                 dialog.Show();
                 IPublicClientApplication application = PublicClientApplicationBuilder
                     .Create(clientId)
@@ -98,12 +98,13 @@ namespace QuavaVex
                 // long runs depend on its lifetime.
                 service.Credentials = new OAuthCredentials(authResult.AccessToken);
 
-                // The dialog is closed only on success. The catch path returns without closing it.
                 dialog.Close();
                 return service;
             }
             catch (Exception ex)
             {
+                // A failed or cancelled sign-in closes the dialog too.
+                dialog.Close();
                 LogManager.Logs("Exception: " + ex.Message);
 
                 return null;
@@ -333,6 +334,9 @@ namespace QuavaVex
                             // continues in the file ProcessFolder switched to.
                             ProcessFolder(folder, destinationPst.RootFolder, ref destinationPst, sourceOst, sourceFilePath, ref destinationFile, destDirectory, destFilenameWithoutExt, ref counter, ref sixtyFiveGB, cloudData);
                         }
+                        // The store the last folder was written to is closed, so its file is complete
+                        // and free once the row ends.
+                        destinationPst.Dispose();
 
                         lock (rowStatusLock)
                         {
@@ -360,11 +364,11 @@ namespace QuavaVex
                                 }
                                 {
                                     // When the counters do not add up to the total, MigratedItems
-                                    // is raised by the difference, so the grid shows every item as
-                                    // migrated.
+                                    // is raised by the difference, so migrated, failed and filtered
+                                    // items sum to the total.
                                     if (totalItems != info.MigratedItems + info.FailedItems + info.FilteredItems)
                                     {
-                                        info.MigratedItems += totalItems - info.MigratedItems;
+                                        info.MigratedItems += totalItems - (info.MigratedItems + info.FailedItems + info.FilteredItems);
                                         cloudData.endDate = DateTime.Now.ToString();
                                         UpdateGrid(
                                             jobname: GlobalApp.mThreadJob.job_name,
@@ -404,17 +408,21 @@ namespace QuavaVex
                                     }
                                     // The grid is matched on column 1 as the source path. Column 0
                                     // is set to "Don't migrate" and the database copy of the state
-                                    // is also set to "1".
-                                    for (int i = 0; i < dataGridView1.Rows.Count; i++)
+                                    // is also set to "1". The worker thread hands this to the
+                                    // grid's own thread.
+                                    dataGridView1.Invoke((MethodInvoker)(() =>
                                     {
-                                        if ((dataGridView1.Rows[i].Cells[1].Value as string) == sourceFilePath)
+                                        for (int i = 0; i < dataGridView1.Rows.Count; i++)
                                         {
-                                            dataGridView1.Rows[i].Cells[0].Value = "Don't migrate";
-                                            RefreshRow(dataGridView1, i);
-                                            UpdateMigrationStatusWithJobId(nDatabaseClass.dbPath, GlobalApp.mThreadJob.job_name, sourceFilePath, "1");
-                                            break;
+                                            if ((dataGridView1.Rows[i].Cells[1].Value as string) == sourceFilePath)
+                                            {
+                                                dataGridView1.Rows[i].Cells[0].Value = "Don't migrate";
+                                                RefreshRow(dataGridView1, i);
+                                                UpdateMigrationStatusWithJobId(nDatabaseClass.dbPath, GlobalApp.mThreadJob.job_name, sourceFilePath, "1");
+                                                break;
+                                            }
                                         }
-                                    }
+                                    }));
                                     // Keeps the in-memory mapping consistent with the grid and
                                     // database. Only the first matching path is marked.
                                     foreach (var m in jobform.mappingList)
@@ -519,12 +527,12 @@ namespace QuavaVex
                         apiUpsertFolder(1, 3, 0, "", cloudData);
                         return false;
                     }
-                    LogManager.Logs("Total Number of mail count in File : " + nTotalCount.ToString());
                     lock (rowStatusLock)
                     {
                         // The count is taken inside the lock so the total and the row entry are
                         // updated together.
                         if (rootFolder != null) { nTotalCount = GetTotalItemCount(rootFolder, GlobalApp.FolderMap); }
+                        LogManager.Logs("Total Number of mail count in File : " + nTotalCount.ToString());
                         // An entry is created when missing, so the indexer reads later in this
                         // method always find one.
                         if (!rowStatus.ContainsKey(OstFilePath))
@@ -655,16 +663,19 @@ namespace QuavaVex
                                     // when some items failed.
                                     if (info.FailedItems <= 0)
                                     {
-                                        for (int i = 0; i < dataGridView1.Rows.Count; i++)
+                                        dataGridView1.Invoke((MethodInvoker)(() =>
                                         {
-                                            if ((dataGridView1.Rows[i].Cells[1].Value as string) == OstFilePath)
+                                            for (int i = 0; i < dataGridView1.Rows.Count; i++)
                                             {
-                                                dataGridView1.Rows[i].Cells[0].Value = "Don't migrate";
-                                                RefreshRow(dataGridView1, i);
-                                                UpdateMigrationStatusWithJobId(nDatabaseClass.dbPath, GlobalApp.mThreadJob.job_name, OstFilePath, "1");
-                                                break;
+                                                if ((dataGridView1.Rows[i].Cells[1].Value as string) == OstFilePath)
+                                                {
+                                                    dataGridView1.Rows[i].Cells[0].Value = "Don't migrate";
+                                                    RefreshRow(dataGridView1, i);
+                                                    UpdateMigrationStatusWithJobId(nDatabaseClass.dbPath, GlobalApp.mThreadJob.job_name, OstFilePath, "1");
+                                                    break;
+                                                }
                                             }
-                                        }
+                                        }));
                                     }
                                     foreach (var m in jobform.mappingList)
                                     {

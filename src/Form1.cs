@@ -242,10 +242,9 @@ namespace QuavaVex
                         // The trailing backslash is stripped so that a root such as C:\ does not
                         // end up with a doubled separator.
                         strFinalDir = strFinalDir.TrimEnd('\\');
-                        // Example name: JobMigrationReport_03072024_021530.htm. The hh format is a
-                        // 12 hour clock with no AM or PM, so two exports twelve hours apart in the
-                        // same second get the same name.
-                        strFinalDir = strFinalDir + "\\JobMigrationReport_" + (DateTime.Now.ToString("MMddyyyy_hhmmss")) + ".htm";
+                        // Example name: JobMigrationReport_03072024_141530.htm. The HH format is a
+                        // 24 hour clock, so exports twelve hours apart get different names.
+                        strFinalDir = strFinalDir + "\\JobMigrationReport_" + (DateTime.Now.ToString("MMddyyyy_HHmmss")) + ".htm";
                         HTMLReportEngine.Report Obj = new HTMLReportEngine.Report();
                         // The report rows come from dataGridView2, so an empty one has nothing to save.
                         if (dataGridView2.RowCount == 0)

@@ -37,12 +37,25 @@ namespace QuavaVex.Tests
                 pause.Enabled = true;
                 string logFile = Path.Combine(Workspace.NewFolder("log"), "run.log");
                 GlobalApp.mLogHandle = new System.Diagnostics.TextWriterTraceListener(logFile);
+                // The job list is changed on the window's thread only, also by a worker that
+                // takes the next row while the job is paused.
+                var jobs = Priv.Get<DataGridView>(form, "dataGridViewJob");
+                bool offThread = false;
+                jobs.CellValueChanged += (s, e) => offThread |= jobs.InvokeRequired;
+                var rowStatus = Priv.Get<System.Collections.Generic.Dictionary<string, RowMigrationInfo>>(form, "rowStatus");
+                bool Begun(string row) { lock (Priv.Get<object>(form, "rowStatusLock")) return rowStatus.ContainsKey(row); }
                 var seen = Ui.Answering(() =>
                 {
                     form.StartMigrationForAllRows();
+                    // Row a has begun (its grid update waits for this thread) when Pause is clicked.
+                    Assert.True(System.Threading.SpinWait.SpinUntil(() => Begun(a), 10000));
+                    pause.PerformClick();
+                    Assert.True(Ui.WaitFor(() => jobs.Rows[0].Cells[0].Value == QuavaVex.Properties.Resources.start));
+                    pause.PerformClick();
                     // The completion handling ends by disabling Pause.
                     Assert.True(Ui.WaitFor(() => !pause.Enabled));
                 }, f => DialogResult.OK);
+                Assert.False(offThread);
 
                 GlobalApp.mLogHandle.Close();
                 string log = File.ReadAllText(logFile);
@@ -132,7 +145,25 @@ namespace QuavaVex.Tests
         }
 
         [Fact]
-        public void DeletingOneOfTwoJobsLeavesTheOtherListedAndCurrent()
+        public void AJobStoredWithoutAStateIsListedWithTheOthers()
+        {
+            Workspace.Fresh();
+            using (var setup = new Form1())
+            {
+                Jobs.Save(setup, "NoState", 1, (Jobs.Source("first"), true));
+                Jobs.Save(setup, "Other", 1, (Jobs.Source("second"), true));
+            }
+            Jobs.Rows("UPDATE JobDetails SET State = NULL WHERE jobinfo = @j", "NoState");
+
+            using (var form = Jobs.Open())
+            {
+                Assert.Equal(new[] { "NoState", "Other" }, ListedJobs(form));
+                Assert.Equal("NoState", GlobalApp.mCurrentJob.job_name);
+            }
+        }
+
+        [Fact]
+        public void DeletingOneOfThreeJobsLeavesTheOthersListedAndTheNextCurrent()
         {
             Workspace.Fresh();
             string first = Jobs.Source("first"), second = Jobs.Source("second");
@@ -140,6 +171,7 @@ namespace QuavaVex.Tests
             {
                 Jobs.Save(setup, "Gone", 1, (first, true));
                 Jobs.Save(setup, "Kept", 1, (second, true));
+                Jobs.Save(setup, "Last", 1, (Jobs.Source("last"), true));
             }
 
             using (var form = Jobs.Open())
@@ -148,7 +180,7 @@ namespace QuavaVex.Tests
                 var seen = Ui.Answering(() => Priv.Call(form, "DeleteButton_Click", null, EventArgs.Empty), f => DialogResult.Yes);
 
                 Assert.Contains(seen, s => s.StartsWith("StartStop"));
-                Assert.Equal(new[] { "Kept" }, ListedJobs(form));
+                Assert.Equal(new[] { "Kept", "Last" }, ListedJobs(form));
                 Assert.Equal("Kept", GlobalApp.mCurrentJob.job_name);
                 Assert.Equal(new[] { second }, MappedSources(form));
                 Assert.Null(Jobs.State("Gone"));
