@@ -36,6 +36,9 @@ namespace QuavaVex
         /// </summary>
         void ProcessFolder(FolderInfo source, FolderInfo dest, ref PersonalStorage pst, PersonalStorage ost, string sourceostpath, ref string bOutputPSTPath, string baseDir, string baseName, ref int pstIndex, ref long currentLimit,GlobalApp.structCloudData tmpThreadVariables)
         {
+            // The folder's relative path, set once the folder is taken for migration; the catch
+            // below counts a failure under it.
+            string f = null;
             try
             {
                 string bItemId = null;
@@ -54,10 +57,8 @@ namespace QuavaVex
                 {
                     // Strips the localized root prefixes so the same relative path is produced
                     // whatever the mailbox language was. Replace calls run in order, so a longer
-                    // "\\IPM_SUBTREE\\" form must be removed before its shorter root prefix. The
-                    // public-root pair is listed shorter-first, so the IPM_SUBTREE form of that
-                    // root is only partly stripped.
-                    string f = source.RetrieveFullPath().Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "").Replace("\\Root - Mailbox\\", "").Replace("\\Root - Public\\", "").Replace("\\Root - Public\\IPM_SUBTREE\\", "")
+                    // "\\IPM_SUBTREE\\" form must be removed before its shorter root prefix.
+                    f = source.RetrieveFullPath().Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "").Replace("\\Root - Mailbox\\", "").Replace("\\Root - Public\\IPM_SUBTREE\\", "").Replace("\\Root - Public\\", "")
                         .Replace("\\Radice - Cassetta postale\\IPM_SUBTREE\\", "").Replace("\\Radice - Cassetta postale\\", "").Replace("\\Radice - Pubblico\\IPM_SUBTREE\\", "").Replace("\\Radice - Pubblico\\", "")
                         .Replace("\\Hoofdmap - Postvak\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Postvak\\", "").Replace("\\Hoofdmap - Openbaar\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Openbaar\\", "")
                         .Replace("\\Stamm - Postfach\\IPM_SUBTREE\\", "").Replace("\\Stamm - Postfach\\", "").Replace("\\Stamm - Öffentlich\\IPM_SUBTREE\\", "").Replace("\\Stamm - Öffentlich\\", "")
@@ -204,10 +205,9 @@ namespace QuavaVex
                         catch (Exception innerEx)
                         {
                             LogManager.Logs("Exception: " + innerEx.Message);
-                            // A folder whose messages cannot be enumerated is skipped along with
-                            // all of its subfolders, because the return also bypasses the
-                            // recursion below.
-                            return; // Skip this folder on error
+                            // A folder whose messages cannot be enumerated goes to the catch
+                            // below, which counts its items as failed; its subfolders still follow.
+                            throw;
                         }
 
                         foreach (MessageInfo messageInfo in enumMessages)
@@ -226,27 +226,24 @@ namespace QuavaVex
                                 bItemId = null;
                                 msg = ost.ExtractMessage(messageInfo);
 
-                                // An item that extracts as null is counted as migrated and sends a
-                                // folder status to the API on every such item. Status 2 is sent
-                                // when FailedReason is non-empty and status 3 when it is empty,
-                                // which is the reverse of the final per-folder report below.
+                                // An item that extracts as null is counted as failed and sends a
+                                // folder status to the API on every such item: status 3 with the
+                                // reason when FailedReason is non-empty, else status 2, as the
+                                // final per-folder report below.
                                 if (msg == null)
                                 {
                                     lock (rowStatusLock)
                                     {
                                         var migRowFolder = rowStatus[sourceostpath];//sourceOSTPath
                                         var folderReportItem = migRowFolder.FolderItemCounts[f];
-                                        folderReportItem.MigratedItems++;
-                                        migRowFolder.MigratedItems++;
+                                        folderReportItem.FailedItems++;
+                                        migRowFolder.FailedItems++;
 
 
                                         int t = migRowFolder.TotalItems;
                                         int m = migRowFolder.MigratedItems;
-                                        // This percentage leaves out failed and filtered items,
-                                        // unlike the others, and passes 0 as the filtered count to
-                                        // the grid.
-                                        int pct = t > 0 ? (m * 100 / t) : 100;
-                                        UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, migRowFolder.FailedItems, 0,0, "", new DateTime(), new DateTime());
+                                        int pct = t > 0 ? ((m + migRowFolder.FailedItems + migRowFolder.FilteredItems) * 100 / t) : 100;
+                                        UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, migRowFolder.FailedItems, migRowFolder.FilteredItems,0, "", new DateTime(), new DateTime());
                                         nDatabaseClass.UpdateFolder(dbFile, sourceostpath, f, folderReportItem.TotalItems, folderReportItem.MigratedItems, folderReportItem.FailedItems, folderReportItem.FilteredItems,0, GlobalApp.mThreadJob.CurrentJobId, folderReportItem.FailedReason);
                                         if (!(string.IsNullOrEmpty(folderReportItem.FailedReason)))
                                         {
@@ -255,7 +252,7 @@ namespace QuavaVex
                                             tmpThreadVariables.iFolderFailed = folderReportItem.FailedItems;
                                             tmpThreadVariables.iFolderAlreadyMigrated = folderReportItem.AlreadyItems;
                                             tmpThreadVariables.endDate = DateTime.Now.ToString();
-                                            apiUpsertFolder(1, 1, 2, "", tmpThreadVariables);
+                                            apiUpsertFolder(1, 1, 3, folderReportItem.FailedReason, tmpThreadVariables);
                                         }
                                         else
                                         {
@@ -264,7 +261,7 @@ namespace QuavaVex
                                             tmpThreadVariables.iFolderFailed = folderReportItem.FailedItems;
                                             tmpThreadVariables.iFolderAlreadyMigrated = folderReportItem.AlreadyItems;
                                             tmpThreadVariables.endDate = DateTime.Now.ToString();
-                                            apiUpsertFolder(1, 1, 3, folderReportItem.FailedReason, tmpThreadVariables);
+                                            apiUpsertFolder(1, 1, 2, "", tmpThreadVariables);
                                         }
                                     }
                                     continue;
@@ -407,6 +404,10 @@ namespace QuavaVex
                                 }
                                 continue;
                             }
+                            finally
+                            {
+                                msg?.Dispose();
+                            }
 
                             // Refreshes the folder grid from the database after each item, but
                             // only while this source is the one selected in the view.
@@ -455,19 +456,62 @@ namespace QuavaVex
                     
                 }
 
-                
-                // The recursion passes pst.RootFolder as dest, and the current output file and
-                // its index by ref, so the subfolders continue in the file of the latest switch.
-                foreach (FolderInfo subSource in source.GetSubFolders())
-                {
-                    if(GlobalApp.stopThread)
-                        break;
-                    ProcessFolder(subSource, pst.RootFolder, ref pst, ost, sourceostpath, ref bOutputPSTPath, baseDir, baseName, ref pstIndex, ref currentLimit,tmpThreadVariables);
-                }
             }
             catch (System.Exception Ex)
             {
                 Console.WriteLine(Ex.Message);
+                // A folder that throws is not skipped unseen: its items not counted yet count as
+                // failed with the reason, in the grid, the folder table and the report to the API.
+                if (f != null)
+                {
+                    lock (rowStatusLock)
+                    {
+                        var migRow = rowStatus[sourceostpath];//sourceOSTPath
+                        if (!migRow.FolderItemCounts.ContainsKey(f))
+                        {
+                            migRow.FolderItemCounts[f] = new FolderProgress { TotalItems = GlobalApp.FolderMap[source.EntryIdString].TotalItems };
+                        }
+                        var folderReport = migRow.FolderItemCounts[f];
+                        int left = folderReport.TotalItems - folderReport.MigratedItems - folderReport.FailedItems - folderReport.FilteredItems;
+                        migRow.FailedItems += left;
+                        folderReport.FailedItems += left;
+                        folderReport.FailedReason = Ex.Message;
+                        int t = migRow.TotalItems;
+                        int m = migRow.MigratedItems;
+                        int fail = migRow.FailedItems;
+                        int exp = migRow.FilteredItems;
+                        int pct = t > 0 ? ((m + fail + exp) * 100 / t) : 100;
+                        UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, fail, exp, 0, Ex.Message, new DateTime(), DateTime.Now);
+                        nDatabaseClass.UpdateFolder(GetDatabasePathForFile(sourceostpath), sourceostpath, f, folderReport.TotalItems, folderReport.MigratedItems, folderReport.FailedItems, folderReport.FilteredItems, 0, GlobalApp.mThreadJob.CurrentJobId, folderReport.FailedReason);
+                        // A folder that failed before its own report was begun gets one of its own.
+                        if (tmpThreadVariables.sFolderPath != f)
+                        {
+                            tmpThreadVariables.sFolderPath = f;
+                            tmpThreadVariables.iFolderTotal = folderReport.TotalItems;
+                            tmpThreadVariables.sFolderGuid = Guid.NewGuid().ToString();
+                        }
+                        tmpThreadVariables.iFolderMigrated = folderReport.MigratedItems;
+                        tmpThreadVariables.iFolderFilter = folderReport.FilteredItems;
+                        tmpThreadVariables.iFolderFailed = folderReport.FailedItems;
+                        tmpThreadVariables.iFolderAlreadyMigrated = folderReport.AlreadyItems;
+                        tmpThreadVariables.iMailboxMigrated = migRow.MigratedItems;
+                        tmpThreadVariables.iMailboxFailed = migRow.FailedItems;
+                        tmpThreadVariables.iMailboxAlreadyMigrated = migRow.AlreadyMigrated;
+                        tmpThreadVariables.iMailboxFilter = migRow.FilteredItems;
+                        tmpThreadVariables.endDate = DateTime.Now.ToString();
+                        apiUpsertFolder(1, 1, 3, folderReport.FailedReason, tmpThreadVariables);
+                    }
+                }
+            }
+
+            // The recursion comes after the catch, so the subfolders are copied even when this
+            // folder failed. It passes pst.RootFolder as dest, and the current output file and
+            // its index by ref, so the subfolders continue in the file of the latest switch.
+            foreach (FolderInfo subSource in source.GetSubFolders())
+            {
+                if(GlobalApp.stopThread)
+                    break;
+                ProcessFolder(subSource, pst.RootFolder, ref pst, ost, sourceostpath, ref bOutputPSTPath, baseDir, baseName, ref pstIndex, ref currentLimit,tmpThreadVariables);
             }
         }
 

@@ -17,6 +17,7 @@ using System.Net.Http;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
@@ -33,10 +34,10 @@ namespace QuavaVex
     {
         /// <summary>
         /// Copies one source folder into the target mailbox, then calls itself for each subfolder.
-        /// Everything, the subfolder loop included, sits inside one try block. An exception thrown
-        /// before the item loop is only logged, and that folder's whole subtree is then skipped.
-        /// Exceptions thrown while copying a single item are caught per item further down and do
-        /// not reach that outer catch.
+        /// The folder's own part sits inside one try block. An exception thrown outside the item
+        /// loop counts the folder's items not counted yet as failed, and its subfolders are still
+        /// copied. Exceptions thrown while copying a single item are caught per item further down
+        /// and do not reach that outer catch.
         /// </summary>
         private void ProcessEx_M365Folder(FolderInfo source, PersonalStorage ost, string target, string sourceostpath, ExchangeService TargetService, structCloudData tmpThreadVariables, int connTo, string MoveToFolder = "")
         {
@@ -56,6 +57,9 @@ namespace QuavaVex
             bool needMigration = true;
             if (Migrated != 0)
             {
+                // The folder key, set once the folder is taken for migration; the catch below
+                // counts a failure under it.
+                string rootFolder = null;
                 try
                 {
                     var folderEntryId = source.EntryIdString;
@@ -80,7 +84,7 @@ namespace QuavaVex
                             // "...\\IPM_SUBTREE\\" form has to be replaced before the bare root
                             // form. Otherwise "IPM_SUBTREE\\" would be left at the front of the
                             // key. Trim only strips surrounding whitespace, not backslashes.
-                            string rootFolder = path.Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "").Replace("\\Root - Mailbox\\", "").Replace("\\Root - Public\\", "").Replace("\\Root - Public\\IPM_SUBTREE\\", "").Replace("\\Radice - Cassetta postale\\IPM_SUBTREE\\", "").Replace("\\Radice - Cassetta postale\\", "").Replace("\\Radice - Pubblico\\IPM_SUBTREE\\", "").Replace("\\Radice - Pubblico\\", "").Replace("\\Hoofdmap - Postvak\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Postvak\\", "").Replace("\\Hoofdmap - Openbaar\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Openbaar\\", "").Replace("\\Stamm - Postfach\\IPM_SUBTREE\\", "").Replace("\\Stamm - Postfach\\", "").Replace("\\Stamm - Öffentlich\\IPM_SUBTREE\\", "").Replace("\\Stamm - Öffentlich\\", "").Replace("\\Racine - Boîte aux lettres\\IPM_SUBTREE\\", "").Replace("\\Racine - Boîte aux lettres\\", "").Replace("\\Racine - Public\\IPM_SUBTREE\\", "").Replace("\\Racine - Public\\", "").Replace("\\Raíz - Buzón\\IPM_SUBTREE\\", "").Replace("\\Raíz - Buzón\\", "").Replace("\\Raíz - Público\\IPM_SUBTREE\\", "").Replace("\\Raíz - Público\\", "").Replace("\\Raiz - Caixa de Correio\\IPM_SUBTREE\\", "").Replace("\\Raiz - Caixa de Correio\\", "").Replace("\\Raiz - Público\\IPM_SUBTREE\\", "").Replace("\\Raiz - Público\\", "").Replace("\\Kök - Posta Kutusu\\IPM_SUBTREE\\", "").Replace("\\Kök - Posta Kutusu\\", "").Replace("\\Kök - Ortak\\IPM_SUBTREE\\", "").Replace("\\Kök - Ortak\\", "").Trim();
+                            rootFolder = path.Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "").Replace("\\Root - Mailbox\\", "").Replace("\\Root - Public\\IPM_SUBTREE\\", "").Replace("\\Root - Public\\", "").Replace("\\Radice - Cassetta postale\\IPM_SUBTREE\\", "").Replace("\\Radice - Cassetta postale\\", "").Replace("\\Radice - Pubblico\\IPM_SUBTREE\\", "").Replace("\\Radice - Pubblico\\", "").Replace("\\Hoofdmap - Postvak\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Postvak\\", "").Replace("\\Hoofdmap - Openbaar\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Openbaar\\", "").Replace("\\Stamm - Postfach\\IPM_SUBTREE\\", "").Replace("\\Stamm - Postfach\\", "").Replace("\\Stamm - Öffentlich\\IPM_SUBTREE\\", "").Replace("\\Stamm - Öffentlich\\", "").Replace("\\Racine - Boîte aux lettres\\IPM_SUBTREE\\", "").Replace("\\Racine - Boîte aux lettres\\", "").Replace("\\Racine - Public\\IPM_SUBTREE\\", "").Replace("\\Racine - Public\\", "").Replace("\\Raíz - Buzón\\IPM_SUBTREE\\", "").Replace("\\Raíz - Buzón\\", "").Replace("\\Raíz - Público\\IPM_SUBTREE\\", "").Replace("\\Raíz - Público\\", "").Replace("\\Raiz - Caixa de Correio\\IPM_SUBTREE\\", "").Replace("\\Raiz - Caixa de Correio\\", "").Replace("\\Raiz - Público\\IPM_SUBTREE\\", "").Replace("\\Raiz - Público\\", "").Replace("\\Kök - Posta Kutusu\\IPM_SUBTREE\\", "").Replace("\\Kök - Posta Kutusu\\", "").Replace("\\Kök - Ortak\\IPM_SUBTREE\\", "").Replace("\\Kök - Ortak\\", "").Trim();
                             string strPath = GetDatabasePathForFile(sourceostpath);
                             nDatabaseClass.Init(strPath);
 
@@ -205,23 +209,24 @@ namespace QuavaVex
                             // "Click to specify" is the placeholder for no choice and gets the
                             // same mapping as an empty MoveToFolder. For example, "\\Root -
                             // Mailbox\\IPM_SUBTREE\\Inbox" becomes "Mailbox\\Inbox", and with
-                            // MoveToFolder "Old" it becomes "Mailbox\\Old\\Inbox". Only the
-                            // English mailbox root is rewritten here, unlike the folder key above.
+                            // MoveToFolder "Old" it becomes "Mailbox\\Old\\Inbox". The root is
+                            // matched by its place before IPM_SUBTREE, so a localized root such as
+                            // "\\Radice - Cassetta postale\\IPM_SUBTREE\\" is rewritten the same way.
                             if (!string.IsNullOrEmpty(MoveToFolder))
                             {
                                 if (MoveToFolder == "Click to specify")
                                 {
-                                    finaltargetPath = path.Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "Mailbox\\");
+                                    finaltargetPath = Regex.Replace(path, @"^\\[^\\]+\\IPM_SUBTREE\\", "Mailbox\\");
                                 }
                                 else
                                 {
-                                    var originalString = path.Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "\\");
+                                    var originalString = Regex.Replace(path, @"^\\[^\\]+\\IPM_SUBTREE\\", "\\");
                                     finaltargetPath = "Mailbox\\" + MoveToFolder + originalString;
                                 }
                             }
                             else
                             {
-                                finaltargetPath = path.Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "Mailbox\\");
+                                finaltargetPath = Regex.Replace(path, @"^\\[^\\]+\\IPM_SUBTREE\\", "Mailbox\\");
                             }
                             LogManager.Logs("Final folder path : " + finaltargetPath);
                             FolderId folderID = null;
@@ -703,7 +708,7 @@ namespace QuavaVex
                                                         // Extracts a second copy of the same message from
                                                         // the store. This branch works on that copy rather
                                                         // than on msg.
-                                                        MapiMessage msg1 = ost.ExtractMessage(messageInfo);
+                                                        using MapiMessage msg1 = ost.ExtractMessage(messageInfo);
                                                         if (msg1 == null)
                                                         {
                                                             continue;
@@ -740,7 +745,7 @@ namespace QuavaVex
                                                     else
                                                     {
                                                         LogManager.Logs("No item type hence in else condition");
-                                                        MapiMessage msg1 = ost.ExtractMessage(messageInfo);
+                                                        using MapiMessage msg1 = ost.ExtractMessage(messageInfo);
                                                         if (msg1 == null)
                                                         {
                                                             continue;
@@ -875,9 +880,7 @@ namespace QuavaVex
                                                 fp.FailedReason = ex.Message;
                                                 LogManager.Logs("Catch block of fetching message from outlook data file : " + sourceostpath);
                                                 LogManager.Logs($"Counts description : Migrated items : {fp.MigratedItems}, Failed Items : {fp.FailedItems} ");
-                                                // The already-migrated count is written as 0 on this
-                                                // path, unlike the other folder updates.
-                                                nDatabaseClass.UpdateFolder(strPath, sourceostpath, rootFolder, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, 0, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
+                                                nDatabaseClass.UpdateFolder(strPath, sourceostpath, rootFolder, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
                                                 tmpThreadVariables.iFolderMigrated = fp.MigratedItems;
                                                 tmpThreadVariables.iFolderFilter = fp.FilteredItems;
                                                 tmpThreadVariables.iFolderFailed = fp.FailedItems;
@@ -935,23 +938,69 @@ namespace QuavaVex
                             }
                         }
                     }
-
-                    // Children receive this call's TargetService variable, so a service recreated
-                    // or renewed while copying this folder is passed down to its subfolders. It
-                    // does not flow back up to the parent or across to sibling folders, because
-                    // each call holds its own copy of the parameter.
-                    foreach (FolderInfo subFolder in source.GetSubFolders())
-                    {
-                        if (GlobalApp.stopThread)
-                        {
-                            break;
-                        }
-                        ProcessEx_M365Folder(subFolder, ost, target, sourceostpath, TargetService, tmpThreadVariables, connTo, MoveToFolder);
-                    }
                 }
                 catch (Exception e)
                 {
                     LogManager.Logs("Error processing folder : " + e.Message);
+                    // A folder that throws is not skipped unseen: its items not counted yet count
+                    // as failed with the reason, in the grid, the folder table and the report to
+                    // the API.
+                    if (rootFolder != null)
+                    {
+                        lock (rowStatusLock)
+                        {
+                            var rowInfo = rowStatus[sourceostpath];
+                            if (!rowInfo.FolderItemCounts.ContainsKey(rootFolder))
+                            {
+                                rowInfo.FolderItemCounts[rootFolder] = new FolderProgress { TotalItems = GlobalApp.FolderMap[source.EntryIdString].TotalItems };
+                            }
+                            FolderProgress fp = rowInfo.FolderItemCounts[rootFolder];
+                            int left = fp.TotalItems - fp.MigratedItems - fp.FailedItems - fp.FilteredItems - fp.AlreadyItems;
+                            rowInfo.FailedItems = rowInfo.FailedItems + left;
+                            fp.FailedItems = fp.FailedItems + left;
+                            fp.FailedReason = e.Message;
+                            int total = rowInfo.TotalItems;
+                            int migrated = rowInfo.MigratedItems;
+                            int failed = rowInfo.FailedItems;
+                            int filtered = rowInfo.FilteredItems;
+                            int already = rowInfo.AlreadyMigrated;
+                            int percent = total > 0 ? ((migrated + failed + filtered + already) * 100) / total : 100;
+                            UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, total, migrated, percent, failed, filtered, already, e.Message);
+                            nDatabaseClass.UpdateFolder(GetDatabasePathForFile(sourceostpath), sourceostpath, rootFolder, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
+                            // A folder that failed before its own report was begun gets one of
+                            // its own.
+                            if (tmpThreadVariables.sFolderPath != rootFolder)
+                            {
+                                tmpThreadVariables.sFolderPath = rootFolder;
+                                tmpThreadVariables.iFolderTotal = fp.TotalItems;
+                                tmpThreadVariables.sFolderGuid = Guid.NewGuid().ToString();
+                            }
+                            tmpThreadVariables.iFolderMigrated = fp.MigratedItems;
+                            tmpThreadVariables.iFolderFilter = fp.FilteredItems;
+                            tmpThreadVariables.iFolderFailed = fp.FailedItems;
+                            tmpThreadVariables.iFolderAlreadyMigrated = fp.AlreadyItems;
+                            tmpThreadVariables.iMailboxMigrated = rowInfo.MigratedItems;
+                            tmpThreadVariables.iMailboxFailed = rowInfo.FailedItems;
+                            tmpThreadVariables.iMailboxAlreadyMigrated = rowInfo.AlreadyMigrated;
+                            tmpThreadVariables.iMailboxFilter = rowInfo.FilteredItems;
+                            tmpThreadVariables.endDate = DateTime.Now.ToString();
+                            apiUpsertFolder(1, 1, 3, fp.FailedReason, tmpThreadVariables);
+                        }
+                    }
+                }
+
+                // The subfolder loop comes after the catch, so the subfolders are copied even
+                // when this folder failed. Children receive this call's TargetService variable,
+                // so a service recreated or renewed while copying this folder is passed down to
+                // its subfolders. It does not flow back up to the parent or across to sibling
+                // folders, because each call holds its own copy of the parameter.
+                foreach (FolderInfo subFolder in source.GetSubFolders())
+                {
+                    if (GlobalApp.stopThread)
+                    {
+                        break;
+                    }
+                    ProcessEx_M365Folder(subFolder, ost, target, sourceostpath, TargetService, tmpThreadVariables, connTo, MoveToFolder);
                 }
             }
         }

@@ -194,6 +194,28 @@ namespace QuavaVex.Tests
             }
         }
 
+        /// <summary>A store made in another language copies into the same target folders as an English one.</summary>
+        [Theory]
+        [InlineData("Radice - Cassetta postale")]
+        [InlineData("Stamm - Postfach")]
+        public void AStoreWithALocalizedRootFillsTheSameTargetFolders(string root)
+        {
+            string ost = Jobs.Source("box");
+            File.WriteAllLines(ost, File.ReadAllLines(ost).Select(l => l.Replace("\"Root - Mailbox\"", "\"" + root + "\"")));
+            var (form, row) = ExchangeJob(ost, Target);
+            using (form)
+            {
+                var connection = Priv.Get<Connection>(form, "Connection2");
+                Assert.True(connection.ExConnection(1, false, Admin, Pass, out string reason, Host, Target), reason);
+                var counts = CopyPastTheGate(form, connection.Ex_autoService, row);
+
+                Assert.Equal((11, 11, 0), (counts.TotalItems, counts.MigratedItems, counts.FailedItems));
+                Assert.False(Directory.Exists(Path.Combine(Mailbox(Target), root, "IPM_SUBTREE")));
+                Assert.Equal(3, Directory.GetFiles(Path.Combine(Mailbox(Target), "Inbox"), "*.eml").Length);
+                Assert.Single(Directory.GetFiles(Path.Combine(Mailbox(Target), "Inbox", "Projects"), "*.eml"));
+            }
+        }
+
         /// <summary>A subfolder the target lacks is made with its source folder's class, so its items fit it.</summary>
         [Theory]
         [InlineData("Contacts", "IPF.Contact")]

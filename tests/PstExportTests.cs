@@ -213,6 +213,21 @@ namespace QuavaVex.Tests
         }
 
         [Fact]
+        public void AFolderThatFailsCountsItsItemsAsFailedAndItsSubfoldersStillFollow()
+        {
+            using (var form = new Form1())
+            {
+                // A job named with a slash: the file of its folder table can't be made, so each folder fails.
+                GlobalApp.mThreadJob.job_name = GlobalApp.mCurrentJob.job_name = "Sales/Marketing";
+                var row = Export(form, Sample, Path.Combine(Workspace.NewFolder("failing"), "out.pst"));
+
+                Assert.Equal((11, 0, 11), (row.TotalItems, row.MigratedItems, row.FailedItems));
+                Assert.Equal((3, 1), (row.FolderItemCounts["Inbox"].FailedItems, row.FolderItemCounts["Inbox\\Projects"].FailedItems));
+                Assert.NotEmpty(row.FolderItemCounts["Inbox"].FailedReason);
+            }
+        }
+
+        [Fact]
         public void MissingSourceFileIsReportedAndNothingIsWritten()
         {
             string dir = Workspace.NewFolder("missing");
