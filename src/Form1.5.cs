@@ -83,7 +83,7 @@ namespace QuavaVex
                     {
                         // rowStatus is shared between worker threads, so every read or write of
                         // the counters happens under rowStatusLock. A missing source key throws,
-                        // and the outer catch then skips the folder and its subfolders.
+                        // and throws again in the outer catch, so it goes on to the caller.
                         var migRowFolder = rowStatus[sourceostpath];//sourceOSTPath
                         if (!migRowFolder.FolderItemCounts.ContainsKey(f))
                         {
