@@ -34,10 +34,10 @@ namespace QuavaVex
     {
         /// <summary>
         /// Copies one source folder into the target mailbox, then calls itself for each subfolder.
-        /// The folder's own part sits inside one try block. An exception thrown outside the item
-        /// loop counts the folder's items not counted yet as failed, and its subfolders are still
-        /// copied. Exceptions thrown while copying a single item are caught per item further down
-        /// and do not reach that outer catch.
+        /// Everything, the subfolder loop included, sits inside one try block. An exception thrown
+        /// before the item loop is only logged, and that folder's whole subtree is then skipped.
+        /// Exceptions thrown while copying a single item are caught per item further down and do
+        /// not reach that outer catch.
         /// </summary>
         private void ProcessEx_M365Folder(FolderInfo source, PersonalStorage ost, string target, string sourceostpath, ExchangeService TargetService, structCloudData tmpThreadVariables, int connTo, string MoveToFolder = "")
         {
@@ -57,9 +57,6 @@ namespace QuavaVex
             bool needMigration = true;
             if (Migrated != 0)
             {
-                // The folder key, set once the folder is taken for migration; the catch below
-                // counts a failure under it.
-                string rootFolder = null;
                 try
                 {
                     var folderEntryId = source.EntryIdString;
@@ -84,7 +81,7 @@ namespace QuavaVex
                             // "...\\IPM_SUBTREE\\" form has to be replaced before the bare root
                             // form. Otherwise "IPM_SUBTREE\\" would be left at the front of the
                             // key. Trim only strips surrounding whitespace, not backslashes.
-                            rootFolder = path.Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "").Replace("\\Root - Mailbox\\", "").Replace("\\Root - Public\\IPM_SUBTREE\\", "").Replace("\\Root - Public\\", "").Replace("\\Radice - Cassetta postale\\IPM_SUBTREE\\", "").Replace("\\Radice - Cassetta postale\\", "").Replace("\\Radice - Pubblico\\IPM_SUBTREE\\", "").Replace("\\Radice - Pubblico\\", "").Replace("\\Hoofdmap - Postvak\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Postvak\\", "").Replace("\\Hoofdmap - Openbaar\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Openbaar\\", "").Replace("\\Stamm - Postfach\\IPM_SUBTREE\\", "").Replace("\\Stamm - Postfach\\", "").Replace("\\Stamm - Öffentlich\\IPM_SUBTREE\\", "").Replace("\\Stamm - Öffentlich\\", "").Replace("\\Racine - Boîte aux lettres\\IPM_SUBTREE\\", "").Replace("\\Racine - Boîte aux lettres\\", "").Replace("\\Racine - Public\\IPM_SUBTREE\\", "").Replace("\\Racine - Public\\", "").Replace("\\Raíz - Buzón\\IPM_SUBTREE\\", "").Replace("\\Raíz - Buzón\\", "").Replace("\\Raíz - Público\\IPM_SUBTREE\\", "").Replace("\\Raíz - Público\\", "").Replace("\\Raiz - Caixa de Correio\\IPM_SUBTREE\\", "").Replace("\\Raiz - Caixa de Correio\\", "").Replace("\\Raiz - Público\\IPM_SUBTREE\\", "").Replace("\\Raiz - Público\\", "").Replace("\\Kök - Posta Kutusu\\IPM_SUBTREE\\", "").Replace("\\Kök - Posta Kutusu\\", "").Replace("\\Kök - Ortak\\IPM_SUBTREE\\", "").Replace("\\Kök - Ortak\\", "").Trim();
+                            string rootFolder = path.Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "").Replace("\\Root - Mailbox\\", "").Replace("\\Root - Public\\IPM_SUBTREE\\", "").Replace("\\Root - Public\\", "").Replace("\\Radice - Cassetta postale\\IPM_SUBTREE\\", "").Replace("\\Radice - Cassetta postale\\", "").Replace("\\Radice - Pubblico\\IPM_SUBTREE\\", "").Replace("\\Radice - Pubblico\\", "").Replace("\\Hoofdmap - Postvak\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Postvak\\", "").Replace("\\Hoofdmap - Openbaar\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Openbaar\\", "").Replace("\\Stamm - Postfach\\IPM_SUBTREE\\", "").Replace("\\Stamm - Postfach\\", "").Replace("\\Stamm - Öffentlich\\IPM_SUBTREE\\", "").Replace("\\Stamm - Öffentlich\\", "").Replace("\\Racine - Boîte aux lettres\\IPM_SUBTREE\\", "").Replace("\\Racine - Boîte aux lettres\\", "").Replace("\\Racine - Public\\IPM_SUBTREE\\", "").Replace("\\Racine - Public\\", "").Replace("\\Raíz - Buzón\\IPM_SUBTREE\\", "").Replace("\\Raíz - Buzón\\", "").Replace("\\Raíz - Público\\IPM_SUBTREE\\", "").Replace("\\Raíz - Público\\", "").Replace("\\Raiz - Caixa de Correio\\IPM_SUBTREE\\", "").Replace("\\Raiz - Caixa de Correio\\", "").Replace("\\Raiz - Público\\IPM_SUBTREE\\", "").Replace("\\Raiz - Público\\", "").Replace("\\Kök - Posta Kutusu\\IPM_SUBTREE\\", "").Replace("\\Kök - Posta Kutusu\\", "").Replace("\\Kök - Ortak\\IPM_SUBTREE\\", "").Replace("\\Kök - Ortak\\", "").Trim();
                             string strPath = GetDatabasePathForFile(sourceostpath);
                             nDatabaseClass.Init(strPath);
 
@@ -938,69 +935,23 @@ namespace QuavaVex
                             }
                         }
                     }
+
+                    // Children receive this call's TargetService variable, so a service recreated
+                    // or renewed while copying this folder is passed down to its subfolders. It
+                    // does not flow back up to the parent or across to sibling folders, because
+                    // each call holds its own copy of the parameter.
+                    foreach (FolderInfo subFolder in source.GetSubFolders())
+                    {
+                        if (GlobalApp.stopThread)
+                        {
+                            break;
+                        }
+                        ProcessEx_M365Folder(subFolder, ost, target, sourceostpath, TargetService, tmpThreadVariables, connTo, MoveToFolder);
+                    }
                 }
                 catch (Exception e)
                 {
                     LogManager.Logs("Error processing folder : " + e.Message);
-                    // A folder that throws is not skipped unseen: its items not counted yet count
-                    // as failed with the reason, in the grid, the folder table and the report to
-                    // the API.
-                    if (rootFolder != null)
-                    {
-                        lock (rowStatusLock)
-                        {
-                            var rowInfo = rowStatus[sourceostpath];
-                            if (!rowInfo.FolderItemCounts.ContainsKey(rootFolder))
-                            {
-                                rowInfo.FolderItemCounts[rootFolder] = new FolderProgress { TotalItems = GlobalApp.FolderMap[source.EntryIdString].TotalItems };
-                            }
-                            FolderProgress fp = rowInfo.FolderItemCounts[rootFolder];
-                            int left = fp.TotalItems - fp.MigratedItems - fp.FailedItems - fp.FilteredItems - fp.AlreadyItems;
-                            rowInfo.FailedItems = rowInfo.FailedItems + left;
-                            fp.FailedItems = fp.FailedItems + left;
-                            fp.FailedReason = e.Message;
-                            int total = rowInfo.TotalItems;
-                            int migrated = rowInfo.MigratedItems;
-                            int failed = rowInfo.FailedItems;
-                            int filtered = rowInfo.FilteredItems;
-                            int already = rowInfo.AlreadyMigrated;
-                            int percent = total > 0 ? ((migrated + failed + filtered + already) * 100) / total : 100;
-                            UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, total, migrated, percent, failed, filtered, already, e.Message);
-                            nDatabaseClass.UpdateFolder(GetDatabasePathForFile(sourceostpath), sourceostpath, rootFolder, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
-                            // A folder that failed before its own report was begun gets one of
-                            // its own.
-                            if (tmpThreadVariables.sFolderPath != rootFolder)
-                            {
-                                tmpThreadVariables.sFolderPath = rootFolder;
-                                tmpThreadVariables.iFolderTotal = fp.TotalItems;
-                                tmpThreadVariables.sFolderGuid = Guid.NewGuid().ToString();
-                            }
-                            tmpThreadVariables.iFolderMigrated = fp.MigratedItems;
-                            tmpThreadVariables.iFolderFilter = fp.FilteredItems;
-                            tmpThreadVariables.iFolderFailed = fp.FailedItems;
-                            tmpThreadVariables.iFolderAlreadyMigrated = fp.AlreadyItems;
-                            tmpThreadVariables.iMailboxMigrated = rowInfo.MigratedItems;
-                            tmpThreadVariables.iMailboxFailed = rowInfo.FailedItems;
-                            tmpThreadVariables.iMailboxAlreadyMigrated = rowInfo.AlreadyMigrated;
-                            tmpThreadVariables.iMailboxFilter = rowInfo.FilteredItems;
-                            tmpThreadVariables.endDate = DateTime.Now.ToString();
-                            apiUpsertFolder(1, 1, 3, fp.FailedReason, tmpThreadVariables);
-                        }
-                    }
-                }
-
-                // The subfolder loop comes after the catch, so the subfolders are copied even
-                // when this folder failed. Children receive this call's TargetService variable,
-                // so a service recreated or renewed while copying this folder is passed down to
-                // its subfolders. It does not flow back up to the parent or across to sibling
-                // folders, because each call holds its own copy of the parameter.
-                foreach (FolderInfo subFolder in source.GetSubFolders())
-                {
-                    if (GlobalApp.stopThread)
-                    {
-                        break;
-                    }
-                    ProcessEx_M365Folder(subFolder, ost, target, sourceostpath, TargetService, tmpThreadVariables, connTo, MoveToFolder);
                 }
             }
         }
