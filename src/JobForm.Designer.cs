@@ -522,60 +522,58 @@ namespace QuavaVex
         private void ImportButton_Click(object sender, System.EventArgs e)
         {
             string CSVdirectoryPath = "";
-            using (OpenFileDialog safeFile = new OpenFileDialog())
+            using OpenFileDialog safeFile = new OpenFileDialog();
+            safeFile.Title = "Select already mapped CSV";
+            safeFile.Filter = "CSV files (*.csv)|*.csv";
+            safeFile.FilterIndex = 2;
+            safeFile.RestoreDirectory = true;
+            invalidCsv = 0;
+            CSVImported = false;
+            if (safeFile.ShowDialog() == DialogResult.OK)
             {
-                safeFile.Title = "Select already mapped CSV";
-                safeFile.Filter = "CSV files (*.csv)|*.csv";
-                safeFile.FilterIndex = 2;
-                safeFile.RestoreDirectory = true;
-                invalidCsv = 0;
-                CSVImported = false;
-                if (safeFile.ShowDialog() == DialogResult.OK)
+                CSVImported = true;
+                CSVdirectoryPath = safeFile.FileName;
+                string extraRow = "";
+                // An empty file, or one another program holds, has no header to read and
+                // falls to the invalid CSV message below.
+                string exportCheckFirstRow = "";
+                try
                 {
-                    CSVImported = true;
-                    CSVdirectoryPath = safeFile.FileName;
-                    string extraRow = "";
-                    // An empty file, or one another program holds, has no header to read and
-                    // falls to the invalid CSV message below.
-                    string exportCheckFirstRow = "";
-                    try
-                    {
-                        exportCheckFirstRow = File.ReadLines(CSVdirectoryPath).FirstOrDefault() ?? "";
-                    }
-                    catch (IOException)
-                    {
-                        invalidCsv = 1;
-                    }
-                    string[] items = exportCheckFirstRow.Split(',');
-                    if (items.Length > 1)
-                    {
-                        extraRow = items[1];
-                    }
-                    if (extraRow == "Destination Path")
-                    {
-                        ParsePSTCsv(CSVdirectoryPath);
-                    }
-                    else if (extraRow == "Destination mailbox")
-                    {
-                        ParseLive_M365csv(CSVdirectoryPath);
-                    }
-                    else
-                    {
-                        invalidCsv = 1;
-                    }
-
-                    if (invalidCsv == 1)
-                    {
-                        MessageForm messageForm = new MessageForm(2, "Invalid CSV", "Failed to load CSV \n\nDownload the sample template and use it as reference to create a valid CSV.");
-                        messageForm.ShowDialog();
-                        this.DialogResult = DialogResult.None;
-                        ImportMapUsingCSV = false;
-                        return;
-                    }
-                    MessageForm fetchSuccessfull = new MessageForm(1, "CSV imported successfully", "Successfully fetched list of all mailboxes from CSV.");
-                    fetchSuccessfull.ShowDialog();
-                    ImportMapUsingCSV = true;
+                    exportCheckFirstRow = File.ReadLines(CSVdirectoryPath).FirstOrDefault() ?? "";
                 }
+                catch (IOException)
+                {
+                    invalidCsv = 1;
+                }
+                string[] items = exportCheckFirstRow.Split(',');
+                if (items.Length > 1)
+                {
+                    extraRow = items[1];
+                }
+                if (extraRow == "Destination Path")
+                {
+                    ParsePSTCsv(CSVdirectoryPath);
+                }
+                else if (extraRow == "Destination mailbox")
+                {
+                    ParseLive_M365csv(CSVdirectoryPath);
+                }
+                else
+                {
+                    invalidCsv = 1;
+                }
+
+                if (invalidCsv == 1)
+                {
+                    MessageForm messageForm = new MessageForm(2, "Invalid CSV", "Failed to load CSV \n\nDownload the sample template and use it as reference to create a valid CSV.");
+                    messageForm.ShowDialog();
+                    this.DialogResult = DialogResult.None;
+                    ImportMapUsingCSV = false;
+                    return;
+                }
+                MessageForm fetchSuccessfull = new MessageForm(1, "CSV imported successfully", "Successfully fetched list of all mailboxes from CSV.");
+                fetchSuccessfull.ShowDialog();
+                ImportMapUsingCSV = true;
             }
         }
 

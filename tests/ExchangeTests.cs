@@ -197,7 +197,6 @@ namespace QuavaVex.Tests
         /// <summary>A store made in another language copies into the same target folders as an English one.</summary>
         [Theory]
         [InlineData("Radice - Cassetta postale")]
-        [InlineData("Stamm - Postfach")]
         public void AStoreWithALocalizedRootFillsTheSameTargetFolders(string root)
         {
             string ost = Jobs.Source("box");

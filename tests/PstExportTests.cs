@@ -217,8 +217,8 @@ namespace QuavaVex.Tests
         {
             using (var form = new Form1())
             {
-                // A job named with a slash: the file of its folder table can't be made, so each folder fails.
-                GlobalApp.mThreadJob.job_name = GlobalApp.mCurrentJob.job_name = "Sales/Marketing";
+                // A folder stands where the file of the job's folder table goes, so each folder fails.
+                Directory.CreateDirectory((string)Priv.Call(form, "GetDatabasePathForFile", Sample));
                 var row = Export(form, Sample, Path.Combine(Workspace.NewFolder("failing"), "out.pst"));
 
                 Assert.Equal((11, 0, 11), (row.TotalItems, row.MigratedItems, row.FailedItems));
