@@ -218,12 +218,17 @@ namespace QuavaVex.Tests
             using (var form = new Form1())
             {
                 // A folder stands where the file of the job's folder table goes, so each folder fails.
-                Directory.CreateDirectory((string)Priv.Call(form, "GetDatabasePathForFile", Sample));
-                var row = Export(form, Sample, Path.Combine(Workspace.NewFolder("failing"), "out.pst"));
+                string table = (string)Priv.Call(form, "GetDatabasePathForFile", Sample);
+                Directory.CreateDirectory(table);
+                try
+                {
+                    var row = Export(form, Sample, Path.Combine(Workspace.NewFolder("failing"), "out.pst"));
 
-                Assert.Equal((11, 0, 11), (row.TotalItems, row.MigratedItems, row.FailedItems));
-                Assert.Equal((3, 1), (row.FolderItemCounts["Inbox"].FailedItems, row.FolderItemCounts["Inbox\\Projects"].FailedItems));
-                Assert.NotEmpty(row.FolderItemCounts["Inbox"].FailedReason);
+                    Assert.Equal((11, 0, 11), (row.TotalItems, row.MigratedItems, row.FailedItems));
+                    Assert.Equal((3, 1), (row.FolderItemCounts["Inbox"].FailedItems, row.FolderItemCounts["Inbox\\Projects"].FailedItems));
+                    Assert.NotEmpty(row.FolderItemCounts["Inbox"].FailedReason);
+                }
+                finally { Directory.Delete(table); }
             }
         }
 
