@@ -50,7 +50,8 @@ namespace QuavaVex
                 MessageBox.Show("unable to open DB " + ex.Message);
             }
         }
-        public void InsertJobData(GlobalApp.structjob structjob)
+        /// <summary>Stores a new job's row; false, after showing why, when it was not stored.</summary>
+        public bool InsertJobData(GlobalApp.structjob structjob)
         {
             try
             {
@@ -162,21 +163,26 @@ namespace QuavaVex
                         cnd.ExecuteNonQuery();
                     }
                     con.Close();
+                    return true;
                 }
             }
             catch(Exception ex)
             {
                 LogManager.Logs(ex.Message);
+                MessageBox.Show("unable to save job " + ex.Message);
             }
             finally
             {
                 con?.Close();
             }
+            return false;
         }
 
 
 
-        public void UpdateJobDetails(GlobalApp.structjob structjob)
+        /// <summary>Stores an edited job's settings; false, after showing why, when they were not
+        /// stored.</summary>
+        public bool UpdateJobDetails(GlobalApp.structjob structjob)
         {
             try
             {
@@ -220,10 +226,13 @@ namespace QuavaVex
                         Console.WriteLine($"{rowsAffected} row(s) updated.");
                     }
                 }
+                return true;
             }
             catch(Exception ex)
             {
                 LogManager.Logs(ex.Message);
+                MessageBox.Show("unable to save job " + ex.Message);
+                return false;
             }
         }
         public void DeleteJob(string dbPath, string jobName)
@@ -458,7 +467,8 @@ namespace QuavaVex
 
         public void Init(string dbFile)
         {
-            if (!File.Exists(dbFile))
+            // An empty file, as opening a missing one leaves it, holds no table yet.
+            if (!File.Exists(dbFile) || new FileInfo(dbFile).Length == 0)
             {
                 SQLiteConnection.CreateFile(dbFile);
 

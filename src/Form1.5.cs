@@ -36,8 +36,8 @@ namespace QuavaVex
         /// </summary>
         void ProcessFolder(FolderInfo source, FolderInfo dest, ref PersonalStorage pst, PersonalStorage ost, string sourceostpath, ref string bOutputPSTPath, string baseDir, string baseName, ref int pstIndex, ref long currentLimit,GlobalApp.structCloudData tmpThreadVariables)
         {
-            // The folder's relative path, set once the folder is taken for migration; the catch
-            // below counts a failure under it.
+            // The folder's relative path (its name until that path is read), set once the folder
+            // is taken for migration; the catch below counts a failure under it.
             string f = null;
             try
             {
@@ -55,6 +55,7 @@ namespace QuavaVex
                     source.DisplayName != "LinkedIn Folders"
                     )
                 {
+                    f = source.DisplayName;
                     // Strips the localized root prefixes so the same relative path is produced
                     // whatever the mailbox language was. Replace calls run in order, so a longer
                     // "\\IPM_SUBTREE\\" form must be removed before its shorter root prefix.
@@ -67,6 +68,10 @@ namespace QuavaVex
                         .Replace("\\Raiz - Caixa de Correio\\IPM_SUBTREE\\", "").Replace("\\Raiz - Caixa de Correio\\", "").Replace("\\Raiz - Público\\IPM_SUBTREE\\", "").Replace("\\Raiz - Público\\", "")
                         .Replace("\\Kök - Posta Kutusu\\IPM_SUBTREE\\", "").Replace("\\Kök - Posta Kutusu\\", "").Replace("\\Kök - Ortak\\IPM_SUBTREE\\", "").Replace("\\Kök - Ortak\\", "")
                         .Trim();
+                    // The folder table is made before the folder's copy can fail, so the catch
+                    // below does not open a missing table file, which SQLite would leave empty.
+                    string dbFile = GetDatabasePathForFile(sourceostpath);
+                    nDatabaseClass.Init(dbFile);
 
                     // Creates or finds the matching folder in the output store; the same relative
                     // path f keys the grid, database and API records.
@@ -74,8 +79,6 @@ namespace QuavaVex
                     MessageInfoCollection messages = source.GetContents();
                     int totalItems = source.ContentCount;
                     string folderPath = source.RetrieveFullPath();
-                    string dbFile = GetDatabasePathForFile(sourceostpath);
-                    nDatabaseClass.Init(dbFile);
                     // Registers the folder in the per-source database before any item is counted,
                     // so that the later UpdateFolder calls have a row to update.
                     nDatabaseClass.SetFolderTotal(dbFile, sourceostpath, f, messages.Count, 0, 0, 0, 0, GlobalApp.mThreadJob.CurrentJobId);

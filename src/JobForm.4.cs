@@ -969,9 +969,10 @@ namespace QuavaVex
             // stored GUID.
             Guid jobGuid = Guid.NewGuid();
             GlobalApp.mCurrentJob.JobGUID = jobGuid.ToString();
+            // A job that could not be stored keeps the wizard open, as a failed check does.
             if (beditButtonFlag == 1)
             {
-                databaseClass.UpdateJobDetails(GlobalApp.mCurrentJob);
+                if (!databaseClass.UpdateJobDetails(GlobalApp.mCurrentJob)) { DialogResult = DialogResult.None; return; }
                 Close();
                 return;
             }
@@ -980,7 +981,7 @@ namespace QuavaVex
             if (!string.IsNullOrEmpty(job_name))
             {
                 GlobalApp.mCurrentJob.JobState = "3";
-                databaseClass.InsertJobData(GlobalApp.mCurrentJob);
+                if (!databaseClass.InsertJobData(GlobalApp.mCurrentJob)) { DialogResult = DialogResult.None; return; }
                 databaseClass.InsertMappingData(GlobalApp.mCurrentJob);
             }
             Close();

@@ -417,9 +417,7 @@ namespace QuavaVex
                 // connection that did not open, the query then throws, and the catch treats the
                 // name as unique.
                 if (mSQLitejobsCylarel == null) { return true; }
-                SQLiteCommand Sql_cmdsel = new SQLiteCommand();
-
-                Sql_cmdsel = mSQLitejobsCylarel.CreateCommand();
+                using SQLiteCommand Sql_cmdsel = mSQLitejobsCylarel.CreateCommand();
                 Sql_cmdsel.CommandText = "select jobinfo from JobDetails";
                 using (SQLiteDataReader Sql_rdrjobdetailsinfo = Sql_cmdsel.ExecuteReader())
                 {

@@ -228,6 +228,10 @@ namespace QuavaVex
             // The dialog opens on the Primary tab every time. The currentSelection argument is not
             // used.
             PrimaryMbox_Click_1(sender, e);
+            // The Select button takes the focus first, not the grid: on .NET Framework a grid that
+            // takes the focus with no current row makes its first row current, so Select would
+            // return a mailbox the user never clicked.
+            this.ActiveControl = this.SlctMboxSelectBtn;
         }
 
         private void SearchTextBox1_Enter(object sender, EventArgs e)

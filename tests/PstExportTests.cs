@@ -229,6 +229,11 @@ namespace QuavaVex.Tests
                     Assert.NotEmpty(row.FolderItemCounts["Inbox"].FailedReason);
                 }
                 finally { Directory.Delete(table); }
+
+                // A table file left empty, as opening it before it was made leaves it, is made again.
+                File.WriteAllBytes(table, new byte[0]);
+                Export(form, Sample, Path.Combine(Workspace.NewFolder("emptytable"), "out.pst"));
+                Assert.Contains("Inbox\\Projects", Priv.Get<DatabaseClass>(form, "nDatabaseClass").GetFolders(table, Sample).Select(r => r.FolderPath));
             }
         }
 

@@ -96,6 +96,24 @@ namespace QuavaVex.Tests
             Press(w, "FinishButtonJobForm");
         }
 
+        /// <summary>JobInfo.db with its write lock held, as by another program writing to it, until
+        /// disposed; reads still go through.</summary>
+        static IDisposable LockedJobs()
+        {
+            var con = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(Workspace.Dir, "JobInfo.db"));
+            con.Open();
+            new System.Data.SQLite.SQLiteCommand("BEGIN IMMEDIATE", con).ExecuteNonQuery();
+            return con;
+        }
+
+        /// <summary>Finish on the summary, answering its message; returns the message's text.</summary>
+        static string FinishAnswered(JobForm w)
+        {
+            string text = null;
+            Press(w, "FinishButtonJobForm", f => { text = Priv.Get<string>(f, "msgbox_text"); return DialogResult.OK; });
+            return text;
+        }
+
         static string[] ListedJobs(Form1 form) =>
             Priv.Get<DataGridView>(form, "dataGridViewJob").Rows.Cast<DataGridViewRow>()
                 .Select(r => r.Cells["JobNameCol"].Value?.ToString()).ToArray();
@@ -177,6 +195,23 @@ namespace QuavaVex.Tests
                 Assert.Equal(new[] { source + "|" + output + @"\archive.pst|PST" },
                     Jobs.Rows("SELECT SourceMailbox, Target, TargetType FROM MigrationDetails WHERE JobName = @j", "Archive"));
                 Assert.Equal(new[] { "Archive" }, ListedJobs(form));
+
+                // A job that can't be stored, JobInfo.db being locked, keeps the wizard open with the cause.
+                string text = null;
+                seen = Wizard(form, "NewButton_Click", w =>
+                {
+                    Get<TextBox>(w, "textBox1").Text = "Unsaved";
+                    Next(w);
+                    PickFile(w, source);
+                    Next(w);
+                    Get<RadioButton>(w, "PSTTargetRadio").Checked = true;
+                    for (int step = 6; step <= 10; step++) Next(w);
+                    using (LockedJobs()) text = FinishAnswered(w);
+                    Assert.Equal(DialogResult.None, w.DialogResult);
+                });
+                Assert.Contains("locked", text);
+                Assert.DoesNotContain(seen, s => s.Contains("created successfully"));
+                Assert.Equal(new[] { "Archive" }, ListedJobs(form));
             }
         }
 
@@ -256,7 +291,11 @@ namespace QuavaVex.Tests
                     ClickMapping(w, "Edit", f =>
                     {
                         // Select with no row clicked, on opening and after a tab switch, picks nothing.
+                        // A grid that has the focus on opening gets its first row made current, as
+                        // .NET Framework's grid does on taking the focus (Mono's does not).
                         var select = Priv.Get<Button>(f, "SlctMboxSelectBtn");
+                        var boxes = Priv.Get<DataGridView>(f, "SlctMboxListGrid");
+                        if (f.ActiveControl == boxes) boxes.CurrentCell = boxes.Rows[0].Cells[0];
                         select.PerformClick();
                         Priv.Call(f, "ArchiveMbox_Click_1", null, EventArgs.Empty);
                         Priv.Call(f, "PrimaryMbox_Click_1", null, EventArgs.Empty);
@@ -264,7 +303,6 @@ namespace QuavaVex.Tests
                         unclicked = f.DialogResult;
                         // Searched for, the target is the one row left to select.
                         Priv.Get<TextBox>(f, "SearchTextBox1").Text = target;
-                        var boxes = Priv.Get<DataGridView>(f, "SlctMboxListGrid");
                         boxes.CurrentCell = boxes.Rows[0].Cells[0];
                         Priv.Get<Button>(f, "SlctMboxSelectBtn").PerformClick();
                         return f.DialogResult == DialogResult.OK ? DialogResult.OK : DialogResult.Cancel;
@@ -304,6 +342,10 @@ namespace QuavaVex.Tests
                     // Source and target are fixed, so Next goes straight to the date filter.
                     Next(w);
                     Assert.Equal(7, Step(w));
+                    // An edit that can't be stored, JobInfo.db being locked, keeps the wizard open with the cause.
+                    for (int step = 8; step <= 10; step++) Next(w);
+                    using (LockedJobs()) Assert.Contains("locked", FinishAnswered(w));
+                    Assert.Equal(DialogResult.None, w.DialogResult);
                 });
         }
 
