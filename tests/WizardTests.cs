@@ -83,6 +83,17 @@ namespace QuavaVex.Tests
             ToSummaryAndFinish(w, dates);
         });
 
+        /// <summary>Step 1 to the summary for a PST job of one store file, its output beside it.</summary>
+        static void PstJobToSummary(JobForm w, string name, string source)
+        {
+            Get<TextBox>(w, "textBox1").Text = name;
+            Next(w);
+            PickFile(w, source);
+            Next(w);
+            Get<RadioButton>(w, "PSTTargetRadio").Checked = true;
+            for (int step = 6; step <= 10; step++) Next(w);
+        }
+
         /// <summary>From the mapping step through the filters (dates chosen on the date step) and
         /// concurrency to the summary, then Finish.</summary>
         static void ToSummaryAndFinish(JobForm w, Action<JobForm> dates = null)
@@ -150,12 +161,7 @@ namespace QuavaVex.Tests
             using (var form = Jobs.Open())
                 Wizard(form, "NewButton_Click", w =>
                 {
-                    Get<TextBox>(w, "textBox1").Text = "Back";
-                    Next(w);
-                    PickFile(w, Jobs.Source("back"));
-                    Next(w);
-                    Get<RadioButton>(w, "PSTTargetRadio").Checked = true;
-                    for (int step = 6; step <= 10; step++) Next(w);
+                    PstJobToSummary(w, "Back", Jobs.Source("back"));
                     Assert.Equal(10, Step(w));
                     Priv.Call(w, "MaxConcurrLabel_Click", null, EventArgs.Empty);
                     Assert.False(Get<Panel>(w, "SummaryPanel").Visible);
@@ -200,12 +206,7 @@ namespace QuavaVex.Tests
                 string text = null;
                 seen = Wizard(form, "NewButton_Click", w =>
                 {
-                    Get<TextBox>(w, "textBox1").Text = "Unsaved";
-                    Next(w);
-                    PickFile(w, source);
-                    Next(w);
-                    Get<RadioButton>(w, "PSTTargetRadio").Checked = true;
-                    for (int step = 6; step <= 10; step++) Next(w);
+                    PstJobToSummary(w, "Unsaved", source);
                     using (LockedJobs()) text = FinishAnswered(w);
                     Assert.Equal(DialogResult.None, w.DialogResult);
                 });
