@@ -252,7 +252,7 @@ namespace QuavaVex
                 
             }
             InitializeOutputPSTGrid();
-            LoadSampleData(selectedFiles, allUsers);
+            LoadMappingsToGrid(selectedFiles, allUsers);
             CreateJobLabel.BackColor = SystemColors.Control;
             SelectSourceLabel.BackColor = SystemColors.Control;
             SelectTargetLabel.BackColor = SystemColors.Control;

@@ -27,7 +27,7 @@ namespace QuavaVex
         /// <summary>
         /// This rebuilds the grid's columns to fit the chosen target. Exchange and M365 show
         /// mailbox, edit, type and move-to-folder columns, while PST shows destination, browse,
-        /// name and remove. The Priority column is added later by LoadSampleData at index 0, which
+        /// name and remove. The Priority column is added later by LoadMappingsToGrid at index 0, which
         /// moves every column here one place to the right.
         /// </summary>
         private void InitializeOutputPSTGrid()
@@ -198,7 +198,7 @@ namespace QuavaVex
 
 
                 // Add trash column
-                var deleteColumn2 = new DataGridViewImageColumn
+                var removeColumn = new DataGridViewImageColumn
                 {
                     HeaderText = "Remove",
                     Name = "Remove",
@@ -207,10 +207,10 @@ namespace QuavaVex
                     Width =95
 
                 };
-                deleteColumn2.DefaultCellStyle.NullValue = QuavaVex.Properties.Resources.Delete_125;
+                removeColumn.DefaultCellStyle.NullValue = QuavaVex.Properties.Resources.Delete_125;
 
            
-                OutputPSTGrid.Columns.Add(deleteColumn2);
+                OutputPSTGrid.Columns.Add(removeColumn);
                 
                 // This is set again after the column is added, because the Contains check above
                 // runs right after Columns.Clear and so never finds the column.
@@ -290,14 +290,14 @@ namespace QuavaVex
         }
         private void OutputPSTGrid_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
-            // Columns["Priority"] exists only after LoadSampleData has inserted it; before that,
+            // Columns["Priority"] exists only after LoadMappingsToGrid has inserted it; before that,
             // the indexer returns null and .Index throws.
             if (e.ColumnIndex == OutputPSTGrid.Columns["Priority"].Index && e.RowIndex >= 0)
             {
                 if (e.RowIndex >= 0)
                 {
                     // This assumes the grid is bound through a BindingSource over a BindingList;
-                    // if LoadSampleData has not run yet, these casts give null and the next line
+                    // if LoadMappingsToGrid has not run yet, these casts give null and the next line
                     // throws.
                     var bindingSource = OutputPSTGrid.DataSource as BindingSource;
                     var list = bindingSource.DataSource as BindingList<MailboxMappingRow>;
@@ -332,16 +332,16 @@ namespace QuavaVex
                 try
                 {
                     string newFileName = "";
-                    var newfullPath = "";
-                    string SourcePath = "";
+                    var sourceFilePath = "";
+                    string destinationPath = "";
                     
                         // An empty cell gives "" here, and the block below is skipped, so the
                         // destination path stays unchanged.
                         newFileName = $"{OutputPSTGrid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value?.ToString()}";
 
                         // Extract directory of current path
-                        SourcePath = OutputPSTGrid.Rows[e.RowIndex].Cells[2].Value?.ToString();
-                        newfullPath = OutputPSTGrid.Rows[e.RowIndex].Cells[1].Value?.ToString();
+                        destinationPath = OutputPSTGrid.Rows[e.RowIndex].Cells[2].Value?.ToString();
+                        sourceFilePath = OutputPSTGrid.Rows[e.RowIndex].Cells[1].Value?.ToString();
                         if (!string.IsNullOrEmpty(newFileName))
                         {
                             if (e.RowIndex >= 0 && !string.IsNullOrEmpty(newFileName))
@@ -350,9 +350,8 @@ namespace QuavaVex
                                 // The new name keeps the folder of the current path and gets
                                 // ".pst" added unless it ends with it. Example: "C:\Out\a.pst"
                                 // renamed to "b" or "b.pst" becomes "C:\Out\b.pst".
-                                string dir = Path.GetDirectoryName(SourcePath);
-                                SourcePath = string.Empty;
-                                SourcePath = dir + @"\" + newFileName + (newFileName.EndsWith(".pst", StringComparison.OrdinalIgnoreCase) ? "" : ".pst");
+                                string dir = Path.GetDirectoryName(destinationPath);
+                                destinationPath = dir + @"\" + newFileName + (newFileName.EndsWith(".pst", StringComparison.OrdinalIgnoreCase) ? "" : ".pst");
 
                             }
 
@@ -360,9 +359,9 @@ namespace QuavaVex
                             // same source file gets the new destination.
                             foreach (var row in mappingList)
                             {
-                                if (row.SourceFilePath == newfullPath)
+                                if (row.SourceFilePath == sourceFilePath)
                                 {
-                                    row.DestinationPath = SourcePath;
+                                    row.DestinationPath = destinationPath;
                                     break;
                                 }
                             }
@@ -386,7 +385,7 @@ namespace QuavaVex
         /// Files and users are paired by position, and the row count is the smaller of the two.
         /// Example: 3 files and 5 users give 3 rows.
         /// </summary>
-        private void LoadSampleData(List<string> selectedFiles, List<EmailAddress> allUsers)
+        private void LoadMappingsToGrid(List<string> selectedFiles, List<EmailAddress> allUsers)
         {
             try
             {
@@ -538,8 +537,8 @@ namespace QuavaVex
                     var bindingSource = OutputPSTGrid.DataSource as BindingSource;
                     BindingList<MailboxMappingRow> bindingList = bindingSource.DataSource as BindingList<MailboxMappingRow>;
                     var currentRow = bindingList[e.RowIndex];
-                    var strlist = allUsers.Select(u => u.Address).ToList();
-                    using (var selectForm = new SelectMailboxDialog(strlist, currentRow.TargetMailbox))
+                    var mailboxAddresses = allUsers.Select(u => u.Address).ToList();
+                    using (var selectForm = new SelectMailboxDialog(mailboxAddresses, currentRow.TargetMailbox))
                     {
                         if (selectForm.ShowDialog() == DialogResult.OK)
                         {
