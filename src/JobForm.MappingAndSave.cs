@@ -747,23 +747,23 @@ namespace QuavaVex
         {
             databaseClass.CheckDB();
 
-            int lastRow = 0;
+            int newJobId = 0;
 
             string lastjobId = databaseClass.GetLastJobIdIfDbExists(databaseClass.dbPath);
 
             if (lastjobId != null)
             {
                 // int.Parse throws if the stored id is not numeric.
-                lastRow = int.Parse(lastjobId);
-                lastRow++;
+                newJobId = int.Parse(lastjobId);
+                newJobId++;
             }
             else
             {
-                lastRow = 1;
+                newJobId = 1;
             }
 
-            GlobalApp.mCurrentJob.lastjobId = lastRow.ToString();
-            GlobalApp.mCurrentJob.CurrentJobId = lastRow; 
+            GlobalApp.mCurrentJob.lastjobId = newJobId.ToString();
+            GlobalApp.mCurrentJob.CurrentJobId = newJobId; 
             DialogResult = DialogResult.OK;
 
 
@@ -966,8 +966,7 @@ namespace QuavaVex
             GlobalApp.mCurrentJob.MaxConcourncey = maxConcurency;
             // A new JobGUID is made on every Finish, including edits, so an update replaces the
             // stored GUID.
-            Guid jobGuid = Guid.NewGuid();
-            GlobalApp.mCurrentJob.JobGUID = jobGuid.ToString();
+            GlobalApp.mCurrentJob.JobGUID = Guid.NewGuid().ToString();
             // A job that could not be stored keeps the wizard open, as a failed check does.
             if (beditButtonFlag == 1)
             {
