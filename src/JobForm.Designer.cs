@@ -232,9 +232,9 @@ namespace QuavaVex
             {                
                 if(selectedFiles.Count >= 1)
                 {
-                    foreach (string allUsersPST in selectedFiles)
+                    foreach (string sourceFile in selectedFiles)
                     {                        
-                        allUsers.Add((EmailAddress)allUsersPST);
+                        allUsers.Add(sourceFile);
                     }
                 }
                 label26.Text = "You can change the destination path where the"
@@ -521,25 +521,25 @@ namespace QuavaVex
 
         private void ImportButton_Click(object sender, System.EventArgs e)
         {
-            string CSVdirectoryPath = "";
-            using OpenFileDialog safeFile = new OpenFileDialog();
-            safeFile.Title = "Select already mapped CSV";
-            safeFile.Filter = "CSV files (*.csv)|*.csv";
-            safeFile.FilterIndex = 2;
-            safeFile.RestoreDirectory = true;
+            string csvFilePath = "";
+            using OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Title = "Select already mapped CSV";
+            openFileDialog.Filter = "CSV files (*.csv)|*.csv";
+            openFileDialog.FilterIndex = 2;
+            openFileDialog.RestoreDirectory = true;
             invalidCsv = 0;
             CSVImported = false;
-            if (safeFile.ShowDialog() == DialogResult.OK)
+            if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
                 CSVImported = true;
-                CSVdirectoryPath = safeFile.FileName;
-                string extraRow = "";
+                csvFilePath = openFileDialog.FileName;
+                string secondHeader = "";
                 // An empty file, or one another program holds, has no header to read and
                 // falls to the invalid CSV message below.
                 string exportCheckFirstRow = "";
                 try
                 {
-                    exportCheckFirstRow = File.ReadLines(CSVdirectoryPath).FirstOrDefault() ?? "";
+                    exportCheckFirstRow = File.ReadLines(csvFilePath).FirstOrDefault() ?? "";
                 }
                 catch (IOException)
                 {
@@ -548,15 +548,15 @@ namespace QuavaVex
                 string[] items = exportCheckFirstRow.Split(',');
                 if (items.Length > 1)
                 {
-                    extraRow = items[1];
+                    secondHeader = items[1];
                 }
-                if (extraRow == "Destination Path")
+                if (secondHeader == "Destination Path")
                 {
-                    ParsePSTCsv(CSVdirectoryPath);
+                    ParsePSTCsv(csvFilePath);
                 }
-                else if (extraRow == "Destination mailbox")
+                else if (secondHeader == "Destination mailbox")
                 {
-                    ParseLive_M365csv(CSVdirectoryPath);
+                    ParseLive_M365csv(csvFilePath);
                 }
                 else
                 {
@@ -609,9 +609,9 @@ namespace QuavaVex
                     else
                     {
                         var usersList = await connection.AutoFetchM365Users(ClientId, TenantId, SecretValue);
-                        foreach (var userss in usersList)
+                        foreach (var m365Address in usersList)
                         {
-                            allUsers.Add((EmailAddress)userss.Address);
+                            allUsers.Add(m365Address.Address);
                         }
                         var displayData = allUsers.Select(user => new { EmailAddress = user.Address }).ToList();
                         MailboxListGrid.DataSource = displayData;
@@ -631,9 +631,9 @@ namespace QuavaVex
                     else
                     {
                         var usersList = await connection.AutoFetchM365Users(ClientId, TenantId, SecretValue);
-                        foreach (var userss in usersList)
+                        foreach (var m365Address in usersList)
                         {
-                            allUsers.Add((EmailAddress)userss.Address);
+                            allUsers.Add(m365Address.Address);
                         }
                         var displayData = allUsers.Select(user => new { EmailAddress = user.Address }).ToList();
                         MailboxListGrid.DataSource = displayData;
