@@ -236,26 +236,26 @@ namespace QuavaVex
                     var parts = lines[i].Split(',');
 
                     //Auto renaming for default pst, if target mailbox value has no user defined name
-                    string parts2 = "";
+                    string pstFileName = "";
                     // "Click to specify" is the placeholder name. The PST is then named after the
                     // source file, for example "C:\a\box.ost", "D:\out", "Click to specify" gives
                     // "D:\out\box.pst".
                     if (parts[2] == "Click to specify")
                     {
-                        parts2 = Path.GetFileNameWithoutExtension(parts[0]) + ".pst";
+                        pstFileName = Path.GetFileNameWithoutExtension(parts[0]) + ".pst";
                     }
                     else
                     {
                         // ".pst" is added unless the custom name already ends with it, so
                         // "mail" and "mail.pst" both become "mail.pst".
-                        parts2 = parts[2].EndsWith(".pst", StringComparison.OrdinalIgnoreCase) ? parts[2] : parts[2] + ".pst";
+                        pstFileName = parts[2].EndsWith(".pst", StringComparison.OrdinalIgnoreCase) ? parts[2] : parts[2] + ".pst";
                     }
 
                     var row = new MailboxMappingRow
                     {
                         Priority = i,
                         SourceFilePath = parts[0],
-                        DestinationPath = parts[1] + "\\" + parts2,
+                        DestinationPath = parts[1] + "\\" + pstFileName,
                         MailboxType = "PST",
                         btotalItems = "0",
                         balreadyMigrated = "0",
@@ -532,9 +532,7 @@ namespace QuavaVex
                     return false;
 
                 var regexPattern = @"^[^@\s]+@[^@\s]+\.[^@\s]+$";
-                var returnValue = Regex.IsMatch(email, regexPattern, RegexOptions.IgnoreCase);
-
-                return returnValue;
+                return Regex.IsMatch(email, regexPattern, RegexOptions.IgnoreCase);
             }
             catch
             {
