@@ -436,7 +436,7 @@ namespace QuavaVex
                 {
                     // The match is exact and case-sensitive, so "Job1" and "job1" count as
                     // different names.
-                    if (stJobInfo[i].ToString() == strJobname)
+                    if (stJobInfo[i] == strJobname)
                     {
                         bNamefound = true;
                         break;
@@ -454,7 +454,7 @@ namespace QuavaVex
             }
             catch (Exception ex)
             {
-                LogManager.Logs("Error:select * from jobinfo - " + ex.Message.ToString());
+                LogManager.Logs("Error:select * from jobinfo - " + ex.Message);
                 CloseSQLiteConnJobform(mSQLitejobsCylarel);
                 // Any database error lets the name through as unique.
                 return true;
@@ -475,7 +475,7 @@ namespace QuavaVex
             }
             catch (Exception ex)
             {
-                LogManager.Logs("Error: CreateSQLiteConnJobform - " + ex.Message.ToString());
+                LogManager.Logs("Error: CreateSQLiteConnJobform - " + ex.Message);
                 // The connection that did not open is returned instead of null, and callers find
                 // out only when they use it.
                 return mSQLitejobsCylarel;
@@ -497,7 +497,7 @@ namespace QuavaVex
             }
             catch (Exception ex)
             {
-                LogManager.Logs("Error: CloseSQLiteConnJobform - " + ex.Message.ToString());
+                LogManager.Logs("Error: CloseSQLiteConnJobform - " + ex.Message);
                 return false;
             }
         }

@@ -53,7 +53,7 @@ namespace QuavaVex
                         textBox1.Clear();
                         return;
                     }
-                    else if (IsUniqueJobName(textBox1.Text.ToString()) != true)
+                    else if (IsUniqueJobName(textBox1.Text) != true)
                     {
                         MessageForm message = new MessageForm(1, "General", "Enter a unique Job name.");
                         message.ShowDialog();
@@ -811,7 +811,7 @@ namespace QuavaVex
                         FileInfo fi = new FileInfo(filepath);
                         string name = fi.Name;
                         string path = fi.DirectoryName;
-                        long size = int.Parse((fi.Length / 1024).ToString());
+                        long size = fi.Length / 1024;
                         SelectSourcePSTListGrid.AllowUserToAddRows = false;
                         SelectSourcePSTListGrid.Rows.Add(name, path, size);
                         SelectSourcePSTListGrid.ClearSelection();
@@ -831,7 +831,7 @@ namespace QuavaVex
                                 FileInfo fi = new FileInfo(filepath);
                                 string name = fi.Name;
                                 string path = fi.DirectoryName;
-                                long size = int.Parse((fi.Length / 1024).ToString());
+                                long size = fi.Length / 1024;
                                 SelectSourcePSTListGrid.AllowUserToAddRows = false;
                                 SelectSourcePSTListGrid.Rows.Add(name, path, size);
                                 SelectSourcePSTListGrid.ClearSelection();
@@ -1054,10 +1054,10 @@ namespace QuavaVex
             SecretValue = M365SecretId.Text.Trim();
 
             // The values are already trimmed, so a whitespace-only entry counts as empty.
-            bool defaultEmail = (M365Email.ToString().Length == 0); bool defaultClientId = (ClientId.ToString().Length == 0); bool defaultTenantId = (TenantId.ToString().Length == 0);
-            bool defaultSecret = (SecretValue.ToString().Length == 0);
+            bool emptyEmail = (M365Email.Length == 0); bool emptyClientId = (ClientId.Length == 0); bool emptyTenantId = (TenantId.Length == 0);
+            bool emptySecret = (SecretValue.Length == 0);
 
-            if (defaultEmail || defaultClientId || defaultTenantId || defaultSecret)
+            if (emptyEmail || emptyClientId || emptyTenantId || emptySecret)
             {
                 MessageBox.Show("Some or all the fields are empty");
             }
