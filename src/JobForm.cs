@@ -373,18 +373,18 @@ namespace QuavaVex
                 SaveReport saveReport = new SaveReport("Download sample CSV");
                 if (saveReport.ShowDialog() == DialogResult.OK)
                 {
-                    string tmpPath = System.Windows.Forms.Application.StartupPath;
+                    string startupPath = System.Windows.Forms.Application.StartupPath;
                     string storepath = saveReport.strpath;
-                    string filePath = Path.Combine(tmpPath, "csvLive&M365.csv");
-                    string filePath1 = Path.Combine(tmpPath, "csvPST.csv");
+                    string liveM365SamplePath = Path.Combine(startupPath, "csvLive&M365.csv");
+                    string pstSamplePath = Path.Combine(startupPath, "csvPST.csv");
 
-                    string destPath = Path.Combine(storepath, Path.GetFileName(filePath));
-                    string destPath1 = Path.Combine(storepath, Path.GetFileName(filePath1));
+                    string liveM365CopyPath = Path.Combine(storepath, Path.GetFileName(liveM365SamplePath));
+                    string pstCopyPath = Path.Combine(storepath, Path.GetFileName(pstSamplePath));
 
                     // If the first copy throws, the second file is not copied; the exception is
                     // only logged.
-                    System.IO.File.Copy(filePath, destPath, true);
-                    System.IO.File.Copy(filePath1, destPath1, true);
+                    System.IO.File.Copy(liveM365SamplePath, liveM365CopyPath, true);
+                    System.IO.File.Copy(pstSamplePath, pstCopyPath, true);
                 }
 
             }
@@ -731,7 +731,7 @@ namespace QuavaVex
         private void groupBox2_Paint(object sender, PaintEventArgs e)
         {
             GroupBox box = sender as GroupBox;
-            Color backgroundcolor = Color.White;
+            Color frameColor = Color.White;
 
             SizeF textSize = e.Graphics.MeasureString(box.Text, box.Font);
             Rectangle textBounds = new Rectangle(10, 0, (int)textSize.Width, (int)textSize.Height);
@@ -743,7 +743,7 @@ namespace QuavaVex
             e.Graphics.DrawString(box.Text, box.Font, Brushes.Black, textBounds);
 
             // The frame is drawn in white, so it is only visible against a non-white back colour.
-            using (Pen p = new Pen(backgroundcolor))
+            using (Pen p = new Pen(frameColor))
             {
                 int halfheight = textBounds.Height / 2;
                 e.Graphics.DrawLine(p, 0, halfheight, 10, halfheight);
