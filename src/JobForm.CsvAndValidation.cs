@@ -236,26 +236,26 @@ namespace QuavaVex
                     var parts = lines[i].Split(',');
 
                     //Auto renaming for default pst, if target mailbox value has no user defined name
-                    string parts2 = "";
+                    string pstFileName = "";
                     // "Click to specify" is the placeholder name. The PST is then named after the
                     // source file, for example "C:\a\box.ost", "D:\out", "Click to specify" gives
                     // "D:\out\box.pst".
                     if (parts[2] == "Click to specify")
                     {
-                        parts2 = Path.GetFileNameWithoutExtension(parts[0]) + ".pst";
+                        pstFileName = Path.GetFileNameWithoutExtension(parts[0]) + ".pst";
                     }
                     else
                     {
                         // ".pst" is added unless the custom name already ends with it, so
                         // "mail" and "mail.pst" both become "mail.pst".
-                        parts2 = parts[2].EndsWith(".pst", StringComparison.OrdinalIgnoreCase) ? parts[2] : parts[2] + ".pst";
+                        pstFileName = parts[2].EndsWith(".pst", StringComparison.OrdinalIgnoreCase) ? parts[2] : parts[2] + ".pst";
                     }
 
                     var row = new MailboxMappingRow
                     {
                         Priority = i,
                         SourceFilePath = parts[0],
-                        DestinationPath = parts[1] + "\\" + parts2,
+                        DestinationPath = parts[1] + "\\" + pstFileName,
                         MailboxType = "PST",
                         btotalItems = "0",
                         balreadyMigrated = "0",
@@ -436,7 +436,7 @@ namespace QuavaVex
                 {
                     // The match is exact and case-sensitive, so "Job1" and "job1" count as
                     // different names.
-                    if (stJobInfo[i].ToString() == strJobname)
+                    if (stJobInfo[i] == strJobname)
                     {
                         bNamefound = true;
                         break;
@@ -454,7 +454,7 @@ namespace QuavaVex
             }
             catch (Exception ex)
             {
-                LogManager.Logs("Error:select * from jobinfo - " + ex.Message.ToString());
+                LogManager.Logs("Error:select * from jobinfo - " + ex.Message);
                 CloseSQLiteConnJobform(mSQLitejobsCylarel);
                 // Any database error lets the name through as unique.
                 return true;
@@ -475,7 +475,7 @@ namespace QuavaVex
             }
             catch (Exception ex)
             {
-                LogManager.Logs("Error: CreateSQLiteConnJobform - " + ex.Message.ToString());
+                LogManager.Logs("Error: CreateSQLiteConnJobform - " + ex.Message);
                 // The connection that did not open is returned instead of null, and callers find
                 // out only when they use it.
                 return mSQLitejobsCylarel;
@@ -497,7 +497,7 @@ namespace QuavaVex
             }
             catch (Exception ex)
             {
-                LogManager.Logs("Error: CloseSQLiteConnJobform - " + ex.Message.ToString());
+                LogManager.Logs("Error: CloseSQLiteConnJobform - " + ex.Message);
                 return false;
             }
         }
@@ -532,9 +532,7 @@ namespace QuavaVex
                     return false;
 
                 var regexPattern = @"^[^@\s]+@[^@\s]+\.[^@\s]+$";
-                var returnValue = Regex.IsMatch(email, regexPattern, RegexOptions.IgnoreCase);
-
-                return returnValue;
+                return Regex.IsMatch(email, regexPattern, RegexOptions.IgnoreCase);
             }
             catch
             {
