@@ -38,28 +38,28 @@ namespace QuavaVex
         {
             // The folder's relative path (its name until that path is read), set once the folder
             // is taken for migration; the catch below counts a failure under it.
-            string f = null;
+            string folderKey = null;
             try
             {
                 string bItemId = null;
-                bool breaker = true;
-                FolderInfo sfInfo = null;
+                bool copyItems = true;
+                FolderInfo targetFolder = null;
                 string folderEntryId = source.EntryIdString;
-                FolderInfoDataAspose folderName;
+                FolderInfoDataAspose folderData;
                 // Only folders present in GlobalApp.FolderMap are migrated, and three display
                 // names are always excluded. Subfolders are still visited below even when this
                 // folder is skipped.
-                if (GlobalApp.FolderMap.TryGetValue(folderEntryId, out folderName) &&
+                if (GlobalApp.FolderMap.TryGetValue(folderEntryId, out folderData) &&
                     source.DisplayName != "Suggested Contacts" &&
                     source.DisplayName != "RSS" &&
                     source.DisplayName != "LinkedIn Folders"
                     )
                 {
-                    f = source.DisplayName;
+                    folderKey = source.DisplayName;
                     // Strips the localized root prefixes so the same relative path is produced
                     // whatever the mailbox language was. Replace calls run in order, so a longer
                     // "\\IPM_SUBTREE\\" form must be removed before its shorter root prefix.
-                    f = source.RetrieveFullPath().Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "").Replace("\\Root - Mailbox\\", "").Replace("\\Root - Public\\IPM_SUBTREE\\", "").Replace("\\Root - Public\\", "")
+                    folderKey = source.RetrieveFullPath().Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "").Replace("\\Root - Mailbox\\", "").Replace("\\Root - Public\\IPM_SUBTREE\\", "").Replace("\\Root - Public\\", "")
                         .Replace("\\Radice - Cassetta postale\\IPM_SUBTREE\\", "").Replace("\\Radice - Cassetta postale\\", "").Replace("\\Radice - Pubblico\\IPM_SUBTREE\\", "").Replace("\\Radice - Pubblico\\", "")
                         .Replace("\\Hoofdmap - Postvak\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Postvak\\", "").Replace("\\Hoofdmap - Openbaar\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Openbaar\\", "")
                         .Replace("\\Stamm - Postfach\\IPM_SUBTREE\\", "").Replace("\\Stamm - Postfach\\", "").Replace("\\Stamm - Öffentlich\\IPM_SUBTREE\\", "").Replace("\\Stamm - Öffentlich\\", "")
@@ -74,32 +74,32 @@ namespace QuavaVex
                     nDatabaseClass.Init(dbFile);
 
                     // Creates or finds the matching folder in the output store; the same relative
-                    // path f keys the grid, database and API records.
-                    sfInfo = EnsureAsposeFolderPath(pst, f, source.ContainerClass);
+                    // path in folderKey keys the grid, database and API records.
+                    targetFolder = EnsureAsposeFolderPath(pst, folderKey, source.ContainerClass);
                     MessageInfoCollection messages = source.GetContents();
                     int totalItems = source.ContentCount;
                     string folderPath = source.RetrieveFullPath();
                     // Registers the folder in the per-source database before any item is counted,
                     // so that the later UpdateFolder calls have a row to update.
-                    nDatabaseClass.SetFolderTotal(dbFile, sourceostpath, f, messages.Count, 0, 0, 0, 0, GlobalApp.mThreadJob.CurrentJobId);
+                    nDatabaseClass.SetFolderTotal(dbFile, sourceostpath, folderKey, messages.Count, 0, 0, 0, 0, GlobalApp.mThreadJob.CurrentJobId);
                     lock (rowStatusLock)
                     {
                         // rowStatus is shared between worker threads, so every read or write of
                         // the counters happens under rowStatusLock. A missing source key throws,
                         // and throws again in the outer catch, so it goes on to the caller.
                         var migRowFolder = rowStatus[sourceostpath];//sourceOSTPath
-                        if (!migRowFolder.FolderItemCounts.ContainsKey(f))
+                        if (!migRowFolder.FolderItemCounts.ContainsKey(folderKey))
                         {
-                            migRowFolder.FolderItemCounts[f] = new FolderProgress();
+                            migRowFolder.FolderItemCounts[folderKey] = new FolderProgress();
 
                         }
                         // Overwrites any total from an earlier pass over the same path, but the
                         // migrated, failed and filtered counts for that path are kept.
-                        migRowFolder.FolderItemCounts[f].TotalItems = messages.Count; // Reset total count
+                        migRowFolder.FolderItemCounts[folderKey].TotalItems = messages.Count; // Reset total count
                         // Each folder pass gets a fresh GUID for the API record, even when the
                         // path was seen before.
                         string folderGuid = Guid.NewGuid().ToString();
-                        tmpThreadVariables.sFolderPath = f;
+                        tmpThreadVariables.sFolderPath = folderKey;
                         tmpThreadVariables.iFolderTotal = messages.Count;
                         tmpThreadVariables.iFolderMigrated = 0;
                         tmpThreadVariables.iFolderFilter = 0;
@@ -109,7 +109,7 @@ namespace QuavaVex
                         
                     }
 
-                    breaker = true;
+                    copyItems = true;
                     // Entered when the folder's item type is enabled (filter value 0). A folder
                     // with an empty ContainerClass never matches any branch here and falls through
                     // to item-by-item copying.
@@ -127,35 +127,35 @@ namespace QuavaVex
                             ((!string.IsNullOrEmpty(source.ContainerClass)) && (GlobalApp.mThreadJob.DraftFilter == 1) && (source.DisplayName.StartsWith("Drafts"))) ||
                             ((!string.IsNullOrEmpty(source.ContainerClass)) && (GlobalApp.mThreadJob.JunkEmailFilter == 1) && (source.DisplayName.StartsWith("Junk Email"))))
                         {
-                            breaker = true;
+                            copyItems = true;
 
                         }
                         else
                         {
                             // The whole folder is counted as filtered in one step. An empty folder
-                            // leaves breaker true, so it falls through to the item loop, which
+                            // leaves copyItems true, so it falls through to the item loop, which
                             // then runs over no items.
                             if (totalItems > 0)
                             {
                                 lock (rowStatusLock)
                                 {
                                     var migRowFolder = rowStatus[sourceostpath];//sourceOSTPath
-                                    var folderReportItem = migRowFolder.FolderItemCounts[f];
+                                    var folderReportItem = migRowFolder.FolderItemCounts[folderKey];
                                     migRowFolder.FilteredItems += totalItems;
                                     folderReportItem.FilteredItems += totalItems;
 
                                     int t = migRowFolder.TotalItems;
                                     int m = migRowFolder.MigratedItems;
                                     int fail = migRowFolder.FailedItems;
-                                    int exp = migRowFolder.FilteredItems;
+                                    int filtered = migRowFolder.FilteredItems;
                                     // Percent covers every finished item, not just migrated ones.
-                                    // For example, t=200, m=50, fail=10, exp=40 gives 100*100/200
+                                    // For example, t=200, m=50, fail=10, filtered=40 gives 100*100/200
                                     // = 50.
-                                    int pct = t > 0 ? ((m + fail + exp) * 100 / t) : 100;
-                                    UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, fail, exp,0,"",new DateTime(), new DateTime());
-                                    nDatabaseClass.UpdateFolder(dbFile, sourceostpath, f, folderReportItem.TotalItems, folderReportItem.MigratedItems, folderReportItem.FailedItems, folderReportItem.FilteredItems,0,0,folderReportItem.FailedReason);
+                                    int pct = t > 0 ? ((m + fail + filtered) * 100 / t) : 100;
+                                    UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, fail, filtered,0,"",new DateTime(), new DateTime());
+                                    nDatabaseClass.UpdateFolder(dbFile, sourceostpath, folderKey, folderReportItem.TotalItems, folderReportItem.MigratedItems, folderReportItem.FailedItems, folderReportItem.FilteredItems,0,0,folderReportItem.FailedReason);
                             }
-                                breaker = false;
+                                copyItems = false;
                             }
 
 
@@ -176,28 +176,28 @@ namespace QuavaVex
                             lock (rowStatusLock)
                             {
                                 var migRowFolder = rowStatus[sourceostpath];//sourceOSTPath
-                                var folderReportItem = migRowFolder.FolderItemCounts[f];
+                                var folderReportItem = migRowFolder.FolderItemCounts[folderKey];
                                 migRowFolder.FilteredItems += totalItems;
                                 folderReportItem.FilteredItems += totalItems;
 
                                 int t = migRowFolder.TotalItems;
                                 int m = migRowFolder.MigratedItems;
                                 int fail = migRowFolder.FailedItems;
-                                int exp = migRowFolder.FilteredItems;
-                                int pct = t > 0 ? ((m + fail + exp) * 100 / t) : 100;
-                                UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, fail, exp, 0, "", new DateTime(), new DateTime());
-                                nDatabaseClass.UpdateFolder(dbFile, sourceostpath, f, folderReportItem.TotalItems, folderReportItem.MigratedItems, folderReportItem.FailedItems, folderReportItem.FilteredItems, 0, GlobalApp.mCurrentJob.CurrentJobId,folderReportItem.FailedReason);
+                                int filtered = migRowFolder.FilteredItems;
+                                int pct = t > 0 ? ((m + fail + filtered) * 100 / t) : 100;
+                                UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, fail, filtered, 0, "", new DateTime(), new DateTime());
+                                nDatabaseClass.UpdateFolder(dbFile, sourceostpath, folderKey, folderReportItem.TotalItems, folderReportItem.MigratedItems, folderReportItem.FailedItems, folderReportItem.FilteredItems, 0, GlobalApp.mCurrentJob.CurrentJobId,folderReportItem.FailedReason);
                             }
-                            breaker = false;
+                            copyItems = false;
                         }
 
                     }
                     else
                     {
-                        breaker = true;
+                        copyItems = true;
                     }
 
-                    if (breaker == true)
+                    if (copyItems)
                     {
                         IEnumerable<MessageInfo> enumMessages;
 
@@ -238,7 +238,7 @@ namespace QuavaVex
                                     lock (rowStatusLock)
                                     {
                                         var migRowFolder = rowStatus[sourceostpath];//sourceOSTPath
-                                        var folderReportItem = migRowFolder.FolderItemCounts[f];
+                                        var folderReportItem = migRowFolder.FolderItemCounts[folderKey];
                                         folderReportItem.FailedItems++;
                                         migRowFolder.FailedItems++;
 
@@ -247,7 +247,7 @@ namespace QuavaVex
                                         int m = migRowFolder.MigratedItems;
                                         int pct = t > 0 ? ((m + migRowFolder.FailedItems + migRowFolder.FilteredItems) * 100 / t) : 100;
                                         UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, migRowFolder.FailedItems, migRowFolder.FilteredItems,0, "", new DateTime(), new DateTime());
-                                        nDatabaseClass.UpdateFolder(dbFile, sourceostpath, f, folderReportItem.TotalItems, folderReportItem.MigratedItems, folderReportItem.FailedItems, folderReportItem.FilteredItems,0, GlobalApp.mThreadJob.CurrentJobId, folderReportItem.FailedReason);
+                                        nDatabaseClass.UpdateFolder(dbFile, sourceostpath, folderKey, folderReportItem.TotalItems, folderReportItem.MigratedItems, folderReportItem.FailedItems, folderReportItem.FilteredItems,0, GlobalApp.mThreadJob.CurrentJobId, folderReportItem.FailedReason);
                                         if (!(string.IsNullOrEmpty(folderReportItem.FailedReason)))
                                         {
                                             tmpThreadVariables.iFolderMigrated = folderReportItem.MigratedItems;
@@ -270,17 +270,17 @@ namespace QuavaVex
                                     continue;
                                 }
 
-                                string mType = msg.MessageClass;
+                                string messageClass = msg.MessageClass;
                                 bool filteredOut = false;
                                 // The date filter applies only to the IPM.Note class. Every other
                                 // message class is always copied. DateFilter 1 copies everything;
                                 // 2 copies items before StartDate, 3 copies items after StartDate,
                                 // and 4 copies items in an inclusive range.
-                                if (string.Equals(mType, "IPM.Note"))
+                                if (string.Equals(messageClass, "IPM.Note"))
                                 {
                                     if (GlobalApp.mThreadJob.DateFilter == 1)
                                     {
-                                        bItemId = sfInfo.AddMessage(msg);
+                                        bItemId = targetFolder.AddMessage(msg);
                                     }
                                     else if ((GlobalApp.mThreadJob.DateFilter == 2 || GlobalApp.mThreadJob.DateFilter == 3  || GlobalApp.mThreadJob.DateFilter == 4))
                                     {
@@ -289,15 +289,15 @@ namespace QuavaVex
                                         {
                                             if (GlobalApp.mThreadJob.DateFilter == 2 && msgDeliveryTime < GlobalApp.mThreadJob.StartDate)
                                             {
-                                                bItemId = sfInfo.AddMessage(msg);
+                                                bItemId = targetFolder.AddMessage(msg);
                                             }
                                             else if (GlobalApp.mThreadJob.DateFilter == 3 && msgDeliveryTime > GlobalApp.mThreadJob.StartDate)
                                             {
-                                                bItemId = sfInfo.AddMessage(msg);
+                                                bItemId = targetFolder.AddMessage(msg);
                                             }
                                             else if (GlobalApp.mThreadJob.DateFilter == 4 && msgDeliveryTime >= GlobalApp.mThreadJob.StartDate && msgDeliveryTime <= GlobalApp.mThreadJob.EndDate)
                                             {
-                                                bItemId = sfInfo.AddMessage(msg);
+                                                bItemId = targetFolder.AddMessage(msg);
                                             }else
                                             {
                                                 filteredOut = true;
@@ -305,19 +305,19 @@ namespace QuavaVex
                                         }
                                         else
                                         {
-                                            bItemId = sfInfo.AddMessage(msg);
+                                            bItemId = targetFolder.AddMessage(msg);
 
                                         }
                                     }
                                 }
-                                else { bItemId = sfInfo.AddMessage(msg); }
+                                else { bItemId = targetFolder.AddMessage(msg); }
 
                                                                
 
                                 lock (rowStatusLock)
                                 {
                                     var migRow = rowStatus[sourceostpath];//sourceOSTPath
-                                    var folderReport = migRow.FolderItemCounts[f];
+                                    var folderReport = migRow.FolderItemCounts[folderKey];
                                     // The outcome is decided by what AddMessage returned: a
                                     // non-empty id means migrated, no id with filteredOut set
                                     // means filtered, and anything else is counted as failed.
@@ -340,11 +340,11 @@ namespace QuavaVex
                                     int t = migRow.TotalItems;
                                     int m = migRow.MigratedItems;
                                     int fail = migRow.FailedItems;
-                                    int exp = migRow.FilteredItems;
-                                    int pct = t > 0 ? ((m + fail + exp) * 100 / t) : 100;
-                                    UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, fail, exp, 0, "", new DateTime(), new DateTime());
-                                    nDatabaseClass.UpdateMigrationDetails(GlobalApp.mThreadJob.job_name, sourceostpath, pct.ToString(), t.ToString(), m.ToString(), exp.ToString(), fail.ToString(), "0");
-                                    nDatabaseClass.UpdateFolder(dbFile, sourceostpath, f, folderReport.TotalItems, folderReport.MigratedItems, folderReport.FailedItems, folderReport.FilteredItems, 0,GlobalApp.mThreadJob.CurrentJobId,folderReport.FailedReason);
+                                    int filtered = migRow.FilteredItems;
+                                    int pct = t > 0 ? ((m + fail + filtered) * 100 / t) : 100;
+                                    UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, fail, filtered, 0, "", new DateTime(), new DateTime());
+                                    nDatabaseClass.UpdateMigrationDetails(GlobalApp.mThreadJob.job_name, sourceostpath, pct.ToString(), t.ToString(), m.ToString(), filtered.ToString(), fail.ToString(), "0");
+                                    nDatabaseClass.UpdateFolder(dbFile, sourceostpath, folderKey, folderReport.TotalItems, folderReport.MigratedItems, folderReport.FailedItems, folderReport.FilteredItems, 0,GlobalApp.mThreadJob.CurrentJobId,folderReport.FailedReason);
                                     // Only a job with Auto split PST on switches files. The
                                     // file size is only checked when the mailbox-wide migrated
                                     // count is a multiple of 500, so the output file can grow past
@@ -368,7 +368,7 @@ namespace QuavaVex
                                         // following items of the same folder continue in the new
                                         // file.
                                         CreateBaseFolders(pst);
-                                        sfInfo = EnsureAsposeFolderPath(pst, f, source.ContainerClass);
+                                        targetFolder = EnsureAsposeFolderPath(pst, folderKey, source.ContainerClass);
                                         Thread.Sleep(200);
                                     }
                                     tmpThreadVariables.iFolderMigrated = folderReport.MigratedItems;
@@ -388,18 +388,18 @@ namespace QuavaVex
                                 lock (rowStatusLock)
                                 {
                                     var migRow = rowStatus[sourceostpath];//sourceOSTPath
-                                    var folderReport = migRow.FolderItemCounts[f];
+                                    var folderReport = migRow.FolderItemCounts[folderKey];
                                     migRow.FailedItems++; // Increment global counter
                                     int t = migRow.TotalItems;
                                     int m = migRow.MigratedItems;
                                     int fail = migRow.FailedItems;
-                                    int exp = migRow.FilteredItems;
+                                    int filtered = migRow.FilteredItems;
                                     int alreadymig = migRow.AlreadyMigrated;
-                                    int pct = t > 0 ? ((m + fail + exp) * 100 / t) : 100;
-                                    UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, fail, exp, alreadymig, ex.Message, new DateTime(), DateTime.Now);
+                                    int pct = t > 0 ? ((m + fail + filtered) * 100 / t) : 100;
+                                    UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, fail, filtered, alreadymig, ex.Message, new DateTime(), DateTime.Now);
                                     folderReport.FailedItems++; // Increment folder-specific counter
                                     folderReport.FailedReason =  ex.Message;
-                                    nDatabaseClass.UpdateFolder(dbFile, sourceostpath, f, folderReport.TotalItems, folderReport.MigratedItems, folderReport.FailedItems, folderReport.FilteredItems, 0,GlobalApp.mThreadJob.CurrentJobId, folderReport.FailedReason);
+                                    nDatabaseClass.UpdateFolder(dbFile, sourceostpath, folderKey, folderReport.TotalItems, folderReport.MigratedItems, folderReport.FailedItems, folderReport.FilteredItems, 0,GlobalApp.mThreadJob.CurrentJobId, folderReport.FailedReason);
                                     tmpThreadVariables.iFolderMigrated = folderReport.MigratedItems;
                                     tmpThreadVariables.iFolderFilter = folderReport.FilteredItems;
                                     tmpThreadVariables.iFolderFailed = folderReport.FailedItems;
@@ -426,7 +426,7 @@ namespace QuavaVex
                         lock (rowStatusLock)
                         {
                             var migRow = rowStatus[sourceostpath];//sourceOSTPath
-                            var folderReport = migRow.FolderItemCounts[f];
+                            var folderReport = migRow.FolderItemCounts[folderKey];
                             if (!(string.IsNullOrEmpty(folderReport.FailedReason)))
                             {
                                 tmpThreadVariables.iFolderMigrated = folderReport.MigratedItems;
@@ -465,16 +465,16 @@ namespace QuavaVex
                 Console.WriteLine(Ex.Message);
                 // A folder that throws is not skipped unseen: its items not counted yet count as
                 // failed with the reason, in the grid, the folder table and the report to the API.
-                if (f != null)
+                if (folderKey != null)
                 {
                     lock (rowStatusLock)
                     {
                         var migRow = rowStatus[sourceostpath];//sourceOSTPath
-                        if (!migRow.FolderItemCounts.ContainsKey(f))
+                        if (!migRow.FolderItemCounts.ContainsKey(folderKey))
                         {
-                            migRow.FolderItemCounts[f] = new FolderProgress { TotalItems = GlobalApp.FolderMap[source.EntryIdString].TotalItems };
+                            migRow.FolderItemCounts[folderKey] = new FolderProgress { TotalItems = GlobalApp.FolderMap[source.EntryIdString].TotalItems };
                         }
-                        var folderReport = migRow.FolderItemCounts[f];
+                        var folderReport = migRow.FolderItemCounts[folderKey];
                         int left = folderReport.TotalItems - folderReport.MigratedItems - folderReport.FailedItems - folderReport.FilteredItems;
                         migRow.FailedItems += left;
                         folderReport.FailedItems += left;
@@ -482,14 +482,14 @@ namespace QuavaVex
                         int t = migRow.TotalItems;
                         int m = migRow.MigratedItems;
                         int fail = migRow.FailedItems;
-                        int exp = migRow.FilteredItems;
-                        int pct = t > 0 ? ((m + fail + exp) * 100 / t) : 100;
-                        UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, fail, exp, 0, Ex.Message, new DateTime(), DateTime.Now);
-                        nDatabaseClass.UpdateFolder(GetDatabasePathForFile(sourceostpath), sourceostpath, f, folderReport.TotalItems, folderReport.MigratedItems, folderReport.FailedItems, folderReport.FilteredItems, 0, GlobalApp.mThreadJob.CurrentJobId, folderReport.FailedReason);
+                        int filtered = migRow.FilteredItems;
+                        int pct = t > 0 ? ((m + fail + filtered) * 100 / t) : 100;
+                        UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, t, m, pct, fail, filtered, 0, Ex.Message, new DateTime(), DateTime.Now);
+                        nDatabaseClass.UpdateFolder(GetDatabasePathForFile(sourceostpath), sourceostpath, folderKey, folderReport.TotalItems, folderReport.MigratedItems, folderReport.FailedItems, folderReport.FilteredItems, 0, GlobalApp.mThreadJob.CurrentJobId, folderReport.FailedReason);
                         // A folder that failed before its own report was begun gets one of its own.
-                        if (tmpThreadVariables.sFolderPath != f)
+                        if (tmpThreadVariables.sFolderPath != folderKey)
                         {
-                            tmpThreadVariables.sFolderPath = f;
+                            tmpThreadVariables.sFolderPath = folderKey;
                             tmpThreadVariables.iFolderTotal = folderReport.TotalItems;
                             tmpThreadVariables.sFolderGuid = Guid.NewGuid().ToString();
                         }
