@@ -78,7 +78,6 @@ namespace QuavaVex
                     targetFolder = EnsureAsposeFolderPath(pst, folderKey, source.ContainerClass);
                     MessageInfoCollection messages = source.GetContents();
                     int totalItems = source.ContentCount;
-                    string folderPath = source.RetrieveFullPath();
                     // Registers the folder in the per-source database before any item is counted,
                     // so that the later UpdateFolder calls have a row to update.
                     nDatabaseClass.SetFolderTotal(dbFile, sourceostpath, folderKey, messages.Count, 0, 0, 0, 0, GlobalApp.mThreadJob.CurrentJobId);
