@@ -53,7 +53,7 @@ namespace QuavaVex
             }
             int Migrated = 1;
             string finaltargetPath = "";
-            int emailcinverted = 0;
+            int itemsTried = 0;
             bool needMigration = true;
             if (Migrated != 0)
             {
@@ -70,7 +70,7 @@ namespace QuavaVex
                         if (source.DisplayName != "Suggested Contacts" && source.DisplayName != "RSS" && source.DisplayName != "LinkedIn Folders")
                         {
                             string folderName = string.IsNullOrEmpty(source.DisplayName) ? SanitizeFolderName("Unknown Folder") : SanitizeFolderName(source.DisplayName);
-                            string itemType = source.ContainerClass;
+                            string folderClass = source.ContainerClass;
                             MessageInfoCollection folderContents = source.GetContents();
                             int itemCount = source.ContentCount;
                             string path = source.RetrieveFullPath();
@@ -81,33 +81,33 @@ namespace QuavaVex
                             // "...\\IPM_SUBTREE\\" form has to be replaced before the bare root
                             // form. Otherwise "IPM_SUBTREE\\" would be left at the front of the
                             // key. Trim only strips surrounding whitespace, not backslashes.
-                            string rootFolder = path.Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "").Replace("\\Root - Mailbox\\", "").Replace("\\Root - Public\\IPM_SUBTREE\\", "").Replace("\\Root - Public\\", "").Replace("\\Radice - Cassetta postale\\IPM_SUBTREE\\", "").Replace("\\Radice - Cassetta postale\\", "").Replace("\\Radice - Pubblico\\IPM_SUBTREE\\", "").Replace("\\Radice - Pubblico\\", "").Replace("\\Hoofdmap - Postvak\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Postvak\\", "").Replace("\\Hoofdmap - Openbaar\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Openbaar\\", "").Replace("\\Stamm - Postfach\\IPM_SUBTREE\\", "").Replace("\\Stamm - Postfach\\", "").Replace("\\Stamm - Öffentlich\\IPM_SUBTREE\\", "").Replace("\\Stamm - Öffentlich\\", "").Replace("\\Racine - Boîte aux lettres\\IPM_SUBTREE\\", "").Replace("\\Racine - Boîte aux lettres\\", "").Replace("\\Racine - Public\\IPM_SUBTREE\\", "").Replace("\\Racine - Public\\", "").Replace("\\Raíz - Buzón\\IPM_SUBTREE\\", "").Replace("\\Raíz - Buzón\\", "").Replace("\\Raíz - Público\\IPM_SUBTREE\\", "").Replace("\\Raíz - Público\\", "").Replace("\\Raiz - Caixa de Correio\\IPM_SUBTREE\\", "").Replace("\\Raiz - Caixa de Correio\\", "").Replace("\\Raiz - Público\\IPM_SUBTREE\\", "").Replace("\\Raiz - Público\\", "").Replace("\\Kök - Posta Kutusu\\IPM_SUBTREE\\", "").Replace("\\Kök - Posta Kutusu\\", "").Replace("\\Kök - Ortak\\IPM_SUBTREE\\", "").Replace("\\Kök - Ortak\\", "").Trim();
+                            string folderKey = path.Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "").Replace("\\Root - Mailbox\\", "").Replace("\\Root - Public\\IPM_SUBTREE\\", "").Replace("\\Root - Public\\", "").Replace("\\Radice - Cassetta postale\\IPM_SUBTREE\\", "").Replace("\\Radice - Cassetta postale\\", "").Replace("\\Radice - Pubblico\\IPM_SUBTREE\\", "").Replace("\\Radice - Pubblico\\", "").Replace("\\Hoofdmap - Postvak\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Postvak\\", "").Replace("\\Hoofdmap - Openbaar\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Openbaar\\", "").Replace("\\Stamm - Postfach\\IPM_SUBTREE\\", "").Replace("\\Stamm - Postfach\\", "").Replace("\\Stamm - Öffentlich\\IPM_SUBTREE\\", "").Replace("\\Stamm - Öffentlich\\", "").Replace("\\Racine - Boîte aux lettres\\IPM_SUBTREE\\", "").Replace("\\Racine - Boîte aux lettres\\", "").Replace("\\Racine - Public\\IPM_SUBTREE\\", "").Replace("\\Racine - Public\\", "").Replace("\\Raíz - Buzón\\IPM_SUBTREE\\", "").Replace("\\Raíz - Buzón\\", "").Replace("\\Raíz - Público\\IPM_SUBTREE\\", "").Replace("\\Raíz - Público\\", "").Replace("\\Raiz - Caixa de Correio\\IPM_SUBTREE\\", "").Replace("\\Raiz - Caixa de Correio\\", "").Replace("\\Raiz - Público\\IPM_SUBTREE\\", "").Replace("\\Raiz - Público\\", "").Replace("\\Kök - Posta Kutusu\\IPM_SUBTREE\\", "").Replace("\\Kök - Posta Kutusu\\", "").Replace("\\Kök - Ortak\\IPM_SUBTREE\\", "").Replace("\\Kök - Ortak\\", "").Trim();
                             string strPath = GetDatabasePathForFile(sourceostpath);
                             nDatabaseClass.Init(strPath);
 
                             // Writes this folder's total with every other counter at zero before
                             // any item is touched, so the stored folder row starts fresh on each
                             // run of the job.
-                            nDatabaseClass.SetFolderTotal(strPath, sourceostpath, rootFolder, folderContents.Count, 0, 0, 0, 0, GlobalApp.mThreadJob.CurrentJobId);
+                            nDatabaseClass.SetFolderTotal(strPath, sourceostpath, folderKey, folderContents.Count, 0, 0, 0, 0, GlobalApp.mThreadJob.CurrentJobId);
                             EnsureFolderItemsTableExists(strPath);
 
                             lock (rowStatusLock)
                             {
                                 var rowInfo = rowStatus[sourceostpath];
-                                if (!rowInfo.FolderItemCounts.ContainsKey(rootFolder))
+                                if (!rowInfo.FolderItemCounts.ContainsKey(folderKey))
                                 {
-                                    rowInfo.FolderItemCounts[rootFolder] = new FolderProgress();
+                                    rowInfo.FolderItemCounts[folderKey] = new FolderProgress();
                                 }
                                 // Only TotalItems is reset here. Migrated, failed, filtered and
                                 // already counts on an existing FolderProgress carry over and keep
                                 // accumulating.
-                                rowInfo.FolderItemCounts[rootFolder].TotalItems = folderContents.Count;
+                                rowInfo.FolderItemCounts[folderKey].TotalItems = folderContents.Count;
                                 var guid = Guid.NewGuid();
 
                                 // Seeds the per-folder snapshot that is sent in apiUpsertFolder
                                 // once the item loop ends. The new guid identifies this folder
                                 // pass.
-                                tmpThreadVariables.sFolderPath = rootFolder;
+                                tmpThreadVariables.sFolderPath = folderKey;
                                 tmpThreadVariables.iFolderTotal = folderContents.Count;
                                 tmpThreadVariables.iFolderMigrated = 0;
                                 tmpThreadVariables.iFolderFilter = 0;
@@ -141,7 +141,7 @@ namespace QuavaVex
                                         lock (rowStatusLock)
                                         {
                                             var rowInfo = rowStatus[sourceostpath];
-                                            FolderProgress fp = rowInfo.FolderItemCounts[rootFolder];
+                                            FolderProgress fp = rowInfo.FolderItemCounts[folderKey];
                                             // Filtering is counted per folder using ContentCount,
                                             // while TotalItems was set from folderContents.Count.
                                             // The percentage below relies on these two counts
@@ -160,7 +160,7 @@ namespace QuavaVex
                                             // 0 shows 100 so the row does not divide by zero.
                                             int percent = total > 0 ? ((migrated + failed + filtered + already) * 100) / total : 100;
                                             UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, total, migrated, percent, failed, filtered, already, "", default, default);
-                                            nDatabaseClass.UpdateFolder(strPath, sourceostpath, rootFolder, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, 0, 0, fp.FailedReason);
+                                            nDatabaseClass.UpdateFolder(strPath, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, 0, 0, fp.FailedReason);
                                         }
                                         needMigration = false;
                                     }
@@ -173,7 +173,7 @@ namespace QuavaVex
                                     lock (rowStatusLock)
                                     {
                                         var rowInfo = rowStatus[sourceostpath];
-                                        FolderProgress fp = rowInfo.FolderItemCounts[rootFolder];
+                                        FolderProgress fp = rowInfo.FolderItemCounts[folderKey];
                                         rowInfo.FilteredItems = rowInfo.FilteredItems + itemCount;
                                         fp.FilteredItems = fp.FilteredItems + itemCount;
                                         int total = rowInfo.TotalItems;
@@ -184,7 +184,7 @@ namespace QuavaVex
                                         int percent = total > 0 ? ((migrated + failed + filtered + already) * 100) / total : 100;
                                         UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, total, migrated, percent, failed, filtered, already, "", default, default);
 
-                                        nDatabaseClass.UpdateFolder(strPath, sourceostpath, rootFolder, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, 0, 0, fp.FailedReason);
+                                        nDatabaseClass.UpdateFolder(strPath, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, 0, 0, fp.FailedReason);
                                     }
                                     needMigration = false;
                                 }
@@ -217,8 +217,8 @@ namespace QuavaVex
                                 }
                                 else
                                 {
-                                    var originalString = Regex.Replace(path, @"^\\[^\\]+\\IPM_SUBTREE\\", "\\");
-                                    finaltargetPath = "Mailbox\\" + MoveToFolder + originalString;
+                                    var pathUnderRoot = Regex.Replace(path, @"^\\[^\\]+\\IPM_SUBTREE\\", "\\");
+                                    finaltargetPath = "Mailbox\\" + MoveToFolder + pathUnderRoot;
                                 }
                             }
                             else
@@ -242,7 +242,7 @@ namespace QuavaVex
                                 // The container class goes along with the path so the created
                                 // target folder matches the source type, such as mail, calendar or
                                 // contacts.
-                                folderID = Check_createFolder(finaltargetPath, itemType, TargetService, sourceostpath, connTo);//pass connto value
+                                folderID = Check_createFolder(finaltargetPath, folderClass, TargetService, sourceostpath, connTo);//pass connto value
 
                                 LogManager.Logs("Folder id : " + folderID);
                                 FolderInfoData folderObj = new FolderInfoData
@@ -267,14 +267,14 @@ namespace QuavaVex
                                             lock (rowStatusLock)
                                             {
                                                 var rowInfo = rowStatus[sourceostpath];
-                                                FolderProgress folderProgress = rowInfo.FolderItemCounts[rootFolder];
+                                                FolderProgress folderProgress = rowInfo.FolderItemCounts[folderKey];
 
                                                 int total = rowInfo.TotalItems;
                                                 int failed = rowInfo.FailedItems;
                                                 int filtered = rowInfo.FilteredItems;
                                                 int migrated = rowInfo.MigratedItems;
                                                 int already = rowInfo.AlreadyMigrated;
-                                                nDatabaseClass.SetFolderTotal(strPath, sourceostpath, rootFolder, folderProgress.TotalItems, folderProgress.MigratedItems, folderProgress.FailedItems, folderProgress.FilteredItems, folderProgress.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId);
+                                                nDatabaseClass.SetFolderTotal(strPath, sourceostpath, folderKey, folderProgress.TotalItems, folderProgress.MigratedItems, folderProgress.FailedItems, folderProgress.FilteredItems, folderProgress.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId);
                                                 // This break leaves the foreach over items, not just
                                                 // the lock. The folder totals are saved as they
                                                 // stand, and the remaining items are not visited.
@@ -289,7 +289,7 @@ namespace QuavaVex
                                         // keeps renewal inside the usual one-hour access token
                                         // lifetime. Resetting now makes the interval apply across
                                         // every folder and thread that shares it.
-                                        if (emailcinverted >= 6)
+                                        if (itemsTried >= 6)
                                         {
                                             DateTime time = DateTime.Now;
                                             if (time >= now.AddMinutes(55))
@@ -406,7 +406,7 @@ namespace QuavaVex
 
                                                                 // The delivery time drives both the date filter and
                                                                 // the Date header of the EML that is sent.
-                                                                DateTime CreationTime = msg.DeliveryTime;
+                                                                DateTime deliveryTime = msg.DeliveryTime;
 
                                                                 // DateFilter values: 1 means no date restriction. 2
                                                                 // keeps items strictly before StartDate. 3 keeps
@@ -423,7 +423,7 @@ namespace QuavaVex
                                                                         // Setting Date from DeliveryTime makes the copy show
                                                                         // the original receive time. UTF-8 for the body and
                                                                         // subject keeps non-ASCII text intact in the EML.
-                                                                        mailMessage.Date = CreationTime;
+                                                                        mailMessage.Date = deliveryTime;
                                                                         mailMessage.BodyEncoding = Encoding.UTF8;
                                                                         mailMessage.SubjectEncoding = Encoding.UTF8;
                                                                         mailMessage.Save(stream, SaveOptions.DefaultEml); // Save EML directly into memory
@@ -457,13 +457,13 @@ namespace QuavaVex
                                                                     // (DateTime.MinValue) cannot be compared against the
                                                                     // range, so it is copied without date filtering.
                                                                     // That is handled by the else branch below.
-                                                                    if (CreationTime != DateTime.MinValue)
+                                                                    if (deliveryTime != DateTime.MinValue)
                                                                     {
-                                                                        if (GlobalApp.mThreadJob.DateFilter == 2 && CreationTime < GlobalApp.mThreadJob.StartDate)
+                                                                        if (GlobalApp.mThreadJob.DateFilter == 2 && deliveryTime < GlobalApp.mThreadJob.StartDate)
                                                                         {
                                                                             using (MemoryStream stream = new MemoryStream())
                                                                             {
-                                                                                mailMessage.Date = CreationTime;
+                                                                                mailMessage.Date = deliveryTime;
                                                                                 mailMessage.BodyEncoding = Encoding.UTF8;
                                                                                 mailMessage.SubjectEncoding = Encoding.UTF8;
                                                                                 mailMessage.Save(stream, SaveOptions.DefaultEml); // Save EML directly into memory
@@ -492,11 +492,11 @@ namespace QuavaVex
                                                                                 LogManager.Logs("Item Migration failed");
                                                                             }
                                                                         }
-                                                                        else if (GlobalApp.mThreadJob.DateFilter == 3 && CreationTime > GlobalApp.mThreadJob.StartDate)
+                                                                        else if (GlobalApp.mThreadJob.DateFilter == 3 && deliveryTime > GlobalApp.mThreadJob.StartDate)
                                                                         {
                                                                             using (MemoryStream stream = new MemoryStream())
                                                                             {
-                                                                                mailMessage.Date = CreationTime;
+                                                                                mailMessage.Date = deliveryTime;
                                                                                 mailMessage.BodyEncoding = Encoding.UTF8;
                                                                                 mailMessage.SubjectEncoding = Encoding.UTF8;
                                                                                 mailMessage.Save(stream, SaveOptions.DefaultEml); // Save EML directly into memory
@@ -525,11 +525,11 @@ namespace QuavaVex
                                                                                 LogManager.Logs("Item Migration failed");
                                                                             }
                                                                         }
-                                                                        else if (GlobalApp.mThreadJob.DateFilter == 4 && CreationTime >= GlobalApp.mThreadJob.StartDate && CreationTime <= GlobalApp.mThreadJob.EndDate)
+                                                                        else if (GlobalApp.mThreadJob.DateFilter == 4 && deliveryTime >= GlobalApp.mThreadJob.StartDate && deliveryTime <= GlobalApp.mThreadJob.EndDate)
                                                                         {
                                                                             using (MemoryStream stream = new MemoryStream())
                                                                             {
-                                                                                mailMessage.Date = CreationTime;
+                                                                                mailMessage.Date = deliveryTime;
                                                                                 mailMessage.BodyEncoding = Encoding.UTF8;
                                                                                 mailMessage.SubjectEncoding = Encoding.UTF8;
                                                                                 mailMessage.Save(stream, SaveOptions.DefaultEml); // Save EML directly into memory
@@ -570,7 +570,7 @@ namespace QuavaVex
                                                                     {
                                                                         using (MemoryStream stream = new MemoryStream())
                                                                         {
-                                                                            mailMessage.Date = CreationTime;
+                                                                            mailMessage.Date = deliveryTime;
                                                                             mailMessage.BodyEncoding = Encoding.UTF8;
                                                                             mailMessage.SubjectEncoding = Encoding.UTF8;
                                                                             mailMessage.Save(stream, SaveOptions.DefaultEml); // Save EML directly into memory
@@ -717,10 +717,10 @@ namespace QuavaVex
                                                         }
                                                         Console.WriteLine("This is a standard email message.");
                                                         byte[] mailData;
-                                                        DateTime CreationTime = msg1.DeliveryTime;
+                                                        DateTime deliveryTime = msg1.DeliveryTime;
                                                         using (MemoryStream stream = new MemoryStream())
                                                         {
-                                                            mailMessage.Date = CreationTime;
+                                                            mailMessage.Date = deliveryTime;
                                                             mailMessage.BodyEncoding = Encoding.UTF8;
                                                             mailMessage.SubjectEncoding = Encoding.UTF8;
                                                             mailMessage.Save(stream, SaveOptions.DefaultEml); // Save EML directly into memory
@@ -755,10 +755,10 @@ namespace QuavaVex
                                                         }
                                                         Console.WriteLine("This is a standard email message.");
                                                         byte[] mailData;
-                                                        DateTime CreationTime = msg1.DeliveryTime;
+                                                        DateTime deliveryTime = msg1.DeliveryTime;
                                                         using (MemoryStream stream = new MemoryStream())
                                                         {
-                                                            mailMessage.Date = CreationTime;
+                                                            mailMessage.Date = deliveryTime;
                                                             mailMessage.BodyEncoding = Encoding.UTF8;
                                                             mailMessage.SubjectEncoding = Encoding.UTF8;
                                                             mailMessage.Save(stream, SaveOptions.DefaultEml); // Save EML directly into memory
@@ -778,11 +778,11 @@ namespace QuavaVex
                                                     // whether they succeeded or failed. Items already
                                                     // present are not counted. This counter gates the
                                                     // token renewal check above.
-                                                    emailcinverted++;
+                                                    itemsTried++;
                                                     lock (rowStatusLock)
                                                     {
                                                         var rowInfo = rowStatus[sourceostpath];
-                                                        FolderProgress fp = rowInfo.FolderItemCounts[rootFolder];
+                                                        FolderProgress fp = rowInfo.FolderItemCounts[folderKey];
                                                         // Exactly one of migrated, filtered or failed is
                                                         // incremented for each item tried. An item that is
                                                         // neither copied nor filtered, including one skipped
@@ -814,7 +814,7 @@ namespace QuavaVex
                                                         // Folder-level counts are written separately on the
                                                         // next line.
                                                         nDatabaseClass.UpdateMigrationDetails(GlobalApp.mThreadJob.job_name, sourceostpath, percent.ToString(), total.ToString(), migrated.ToString(), filtered.ToString(), failed.ToString(), already.ToString());
-                                                        nDatabaseClass.UpdateFolder(strPath, sourceostpath, rootFolder, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
+                                                        nDatabaseClass.UpdateFolder(strPath, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
 
                                                         // Track all processed items (migrated, filtered) for incremental copy
                                                         // Failed items are NOT tracked so they can be retried on next run
@@ -838,7 +838,7 @@ namespace QuavaVex
                                                     lock (rowStatusLock)
                                                     {
                                                         var rowInfo = rowStatus[sourceostpath];
-                                                        FolderProgress fp = rowInfo.FolderItemCounts[rootFolder];
+                                                        FolderProgress fp = rowInfo.FolderItemCounts[folderKey];
                                                         fp.AlreadyItems++;
                                                         rowInfo.AlreadyMigrated = rowInfo.AlreadyMigrated + 1;
                                                         int total = rowInfo.TotalItems;
@@ -850,7 +850,7 @@ namespace QuavaVex
                                                         int percent = total > 0 ? ((migrated + failed + filtered + already) * 100) / total : 100;
                                                         UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, total, migrated, percent, failed, filtered, already, "");
 
-                                                        nDatabaseClass.UpdateFolder(strPath, sourceostpath, rootFolder, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
+                                                        nDatabaseClass.UpdateFolder(strPath, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
                                                         tmpThreadVariables.iFolderMigrated = fp.MigratedItems;
                                                         tmpThreadVariables.iFolderFilter = fp.FilteredItems;
                                                         tmpThreadVariables.iFolderFailed = fp.FailedItems;
@@ -870,14 +870,14 @@ namespace QuavaVex
                                             lock (rowStatusLock)
                                             {
                                                 var rowInfo = rowStatus[sourceostpath];
-                                                FolderProgress fp = rowInfo.FolderItemCounts[rootFolder];
+                                                FolderProgress fp = rowInfo.FolderItemCounts[folderKey];
                                                 rowInfo.FailedItems = rowInfo.FailedItems + 1;
 
                                                 fp.FailedItems++;
                                                 fp.FailedReason = ex.Message;
                                                 LogManager.Logs("Catch block of fetching message from outlook data file : " + sourceostpath);
                                                 LogManager.Logs($"Counts description : Migrated items : {fp.MigratedItems}, Failed Items : {fp.FailedItems} ");
-                                                nDatabaseClass.UpdateFolder(strPath, sourceostpath, rootFolder, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
+                                                nDatabaseClass.UpdateFolder(strPath, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
                                                 tmpThreadVariables.iFolderMigrated = fp.MigratedItems;
                                                 tmpThreadVariables.iFolderFilter = fp.FilteredItems;
                                                 tmpThreadVariables.iFolderFailed = fp.FailedItems;
@@ -895,7 +895,7 @@ namespace QuavaVex
                                     lock (rowStatusLock)
                                     {
                                         var rowInfo = rowStatus[sourceostpath];
-                                        FolderProgress fp = rowInfo.FolderItemCounts[rootFolder];
+                                        FolderProgress fp = rowInfo.FolderItemCounts[folderKey];
                                         // A non-empty FailedReason reports the folder with status
                                         // 3, otherwise with status 2. Any single failed item is
                                         // therefore enough to mark the whole folder with status 3.
