@@ -82,14 +82,14 @@ namespace QuavaVex
                             // form. Otherwise "IPM_SUBTREE\\" would be left at the front of the
                             // key. Trim only strips surrounding whitespace, not backslashes.
                             string folderKey = path.Replace("\\Root - Mailbox\\IPM_SUBTREE\\", "").Replace("\\Root - Mailbox\\", "").Replace("\\Root - Public\\IPM_SUBTREE\\", "").Replace("\\Root - Public\\", "").Replace("\\Radice - Cassetta postale\\IPM_SUBTREE\\", "").Replace("\\Radice - Cassetta postale\\", "").Replace("\\Radice - Pubblico\\IPM_SUBTREE\\", "").Replace("\\Radice - Pubblico\\", "").Replace("\\Hoofdmap - Postvak\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Postvak\\", "").Replace("\\Hoofdmap - Openbaar\\IPM_SUBTREE\\", "").Replace("\\Hoofdmap - Openbaar\\", "").Replace("\\Stamm - Postfach\\IPM_SUBTREE\\", "").Replace("\\Stamm - Postfach\\", "").Replace("\\Stamm - Öffentlich\\IPM_SUBTREE\\", "").Replace("\\Stamm - Öffentlich\\", "").Replace("\\Racine - Boîte aux lettres\\IPM_SUBTREE\\", "").Replace("\\Racine - Boîte aux lettres\\", "").Replace("\\Racine - Public\\IPM_SUBTREE\\", "").Replace("\\Racine - Public\\", "").Replace("\\Raíz - Buzón\\IPM_SUBTREE\\", "").Replace("\\Raíz - Buzón\\", "").Replace("\\Raíz - Público\\IPM_SUBTREE\\", "").Replace("\\Raíz - Público\\", "").Replace("\\Raiz - Caixa de Correio\\IPM_SUBTREE\\", "").Replace("\\Raiz - Caixa de Correio\\", "").Replace("\\Raiz - Público\\IPM_SUBTREE\\", "").Replace("\\Raiz - Público\\", "").Replace("\\Kök - Posta Kutusu\\IPM_SUBTREE\\", "").Replace("\\Kök - Posta Kutusu\\", "").Replace("\\Kök - Ortak\\IPM_SUBTREE\\", "").Replace("\\Kök - Ortak\\", "").Trim();
-                            string strPath = GetDatabasePathForFile(sourceostpath);
-                            nDatabaseClass.Init(strPath);
+                            string dbFile = GetDatabasePathForFile(sourceostpath);
+                            nDatabaseClass.Init(dbFile);
 
                             // Writes this folder's total with every other counter at zero before
                             // any item is touched, so the stored folder row starts fresh on each
                             // run of the job.
-                            nDatabaseClass.SetFolderTotal(strPath, sourceostpath, folderKey, folderContents.Count, 0, 0, 0, 0, GlobalApp.mThreadJob.CurrentJobId);
-                            EnsureFolderItemsTableExists(strPath);
+                            nDatabaseClass.SetFolderTotal(dbFile, sourceostpath, folderKey, folderContents.Count, 0, 0, 0, 0, GlobalApp.mThreadJob.CurrentJobId);
+                            EnsureFolderItemsTableExists(dbFile);
 
                             lock (rowStatusLock)
                             {
@@ -160,7 +160,7 @@ namespace QuavaVex
                                             // 0 shows 100 so the row does not divide by zero.
                                             int percent = total > 0 ? ((migrated + failed + filtered + already) * 100) / total : 100;
                                             UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, total, migrated, percent, failed, filtered, already, "", default, default);
-                                            nDatabaseClass.UpdateFolder(strPath, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, 0, 0, fp.FailedReason);
+                                            nDatabaseClass.UpdateFolder(dbFile, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, 0, 0, fp.FailedReason);
                                         }
                                         needMigration = false;
                                     }
@@ -184,7 +184,7 @@ namespace QuavaVex
                                         int percent = total > 0 ? ((migrated + failed + filtered + already) * 100) / total : 100;
                                         UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, total, migrated, percent, failed, filtered, already, "", default, default);
 
-                                        nDatabaseClass.UpdateFolder(strPath, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, 0, 0, fp.FailedReason);
+                                        nDatabaseClass.UpdateFolder(dbFile, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, 0, 0, fp.FailedReason);
                                     }
                                     needMigration = false;
                                 }
@@ -274,7 +274,7 @@ namespace QuavaVex
                                                 int filtered = rowInfo.FilteredItems;
                                                 int migrated = rowInfo.MigratedItems;
                                                 int already = rowInfo.AlreadyMigrated;
-                                                nDatabaseClass.SetFolderTotal(strPath, sourceostpath, folderKey, folderProgress.TotalItems, folderProgress.MigratedItems, folderProgress.FailedItems, folderProgress.FilteredItems, folderProgress.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId);
+                                                nDatabaseClass.SetFolderTotal(dbFile, sourceostpath, folderKey, folderProgress.TotalItems, folderProgress.MigratedItems, folderProgress.FailedItems, folderProgress.FilteredItems, folderProgress.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId);
                                                 // This break leaves the foreach over items, not just
                                                 // the lock. The folder totals are saved as they
                                                 // stand, and the remaining items are not visited.
@@ -364,7 +364,7 @@ namespace QuavaVex
                                                 // items that were migrated or filtered are ever
                                                 // recorded, so failed items are looked at again on
                                                 // the next run.
-                                                if (!CheckFolderItemExists(strPath, finaltargetPath, messageInfo.EntryIdString, mThreadJob.CurrentJobId))
+                                                if (!CheckFolderItemExists(dbFile, finaltargetPath, messageInfo.EntryIdString, mThreadJob.CurrentJobId))
                                                 {
                                                     string tempFolder = Path.Combine(Path.GetTempPath(), "ExportedEML");
                                                     LogManager.Logs("TempFolder path : " + tempFolder);
@@ -814,14 +814,14 @@ namespace QuavaVex
                                                         // Folder-level counts are written separately on the
                                                         // next line.
                                                         nDatabaseClass.UpdateMigrationDetails(GlobalApp.mThreadJob.job_name, sourceostpath, percent.ToString(), total.ToString(), migrated.ToString(), filtered.ToString(), failed.ToString(), already.ToString());
-                                                        nDatabaseClass.UpdateFolder(strPath, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
+                                                        nDatabaseClass.UpdateFolder(dbFile, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
 
                                                         // Track all processed items (migrated, filtered) for incremental copy
                                                         // Failed items are NOT tracked so they can be retried on next run
                                                         bool shouldTrackItem = copystatus || flagfilter;
                                                         if (shouldTrackItem)
                                                         {
-                                                            UpdateItemDB(strPath, finaltargetPath, GlobalApp.mThreadJob.CurrentJobId, messageInfo.EntryIdString);
+                                                            UpdateItemDB(dbFile, finaltargetPath, GlobalApp.mThreadJob.CurrentJobId, messageInfo.EntryIdString);
                                                         }
                                                         tmpThreadVariables.iFolderMigrated = fp.MigratedItems;
                                                         tmpThreadVariables.iFolderFilter = fp.FilteredItems;
@@ -850,7 +850,7 @@ namespace QuavaVex
                                                         int percent = total > 0 ? ((migrated + failed + filtered + already) * 100) / total : 100;
                                                         UpdateGrid(GlobalApp.mThreadJob.job_name, sourceostpath, total, migrated, percent, failed, filtered, already, "");
 
-                                                        nDatabaseClass.UpdateFolder(strPath, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
+                                                        nDatabaseClass.UpdateFolder(dbFile, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
                                                         tmpThreadVariables.iFolderMigrated = fp.MigratedItems;
                                                         tmpThreadVariables.iFolderFilter = fp.FilteredItems;
                                                         tmpThreadVariables.iFolderFailed = fp.FailedItems;
@@ -877,7 +877,7 @@ namespace QuavaVex
                                                 fp.FailedReason = ex.Message;
                                                 LogManager.Logs("Catch block of fetching message from outlook data file : " + sourceostpath);
                                                 LogManager.Logs($"Counts description : Migrated items : {fp.MigratedItems}, Failed Items : {fp.FailedItems} ");
-                                                nDatabaseClass.UpdateFolder(strPath, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
+                                                nDatabaseClass.UpdateFolder(dbFile, sourceostpath, folderKey, fp.TotalItems, fp.MigratedItems, fp.FailedItems, fp.FilteredItems, fp.AlreadyItems, GlobalApp.mThreadJob.CurrentJobId, fp.FailedReason);
                                                 tmpThreadVariables.iFolderMigrated = fp.MigratedItems;
                                                 tmpThreadVariables.iFolderFilter = fp.FilteredItems;
                                                 tmpThreadVariables.iFolderFailed = fp.FailedItems;
