@@ -69,7 +69,6 @@ namespace QuavaVex
                         // subfolders are still walked by the recursion at the end of the method.
                         if (source.DisplayName != "Suggested Contacts" && source.DisplayName != "RSS" && source.DisplayName != "LinkedIn Folders")
                         {
-                            string folderName = string.IsNullOrEmpty(source.DisplayName) ? SanitizeFolderName("Unknown Folder") : SanitizeFolderName(source.DisplayName);
                             string folderClass = source.ContainerClass;
                             MessageInfoCollection folderContents = source.GetContents();
                             int itemCount = source.ContentCount;
@@ -303,11 +302,9 @@ namespace QuavaVex
                                                     {
                                                         if (row.SourceFilePath == sourceostpath)
                                                         {
-                                                            var oTargetMailbox = row.TargetMailbox;
-                                                            ExchangeService mservice = new ExchangeService();
+                                                            ExchangeService mservice = null;
                                                             // Waits 5 seconds before opening the new connection.
                                                             System.Threading.Thread.Sleep(5 * 1000);
-                                                            mservice = null;
                                                             // The first argument selects the target: 1 is the
                                                             // primary mailbox, 2 the archive and 3 public
                                                             // folders. Any other MailboxType leaves mservice
@@ -315,17 +312,17 @@ namespace QuavaVex
                                                             // null checks then call RecreateService.
                                                             if (row.MailboxType.ToLower() == "primary mailbox")
                                                             {
-                                                                mservice = Connection2.M365Connection(1, GlobalApp.mThreadJob.M365Email, GlobalApp.mThreadJob.ClientId, GlobalApp.mThreadJob.TenantId, GlobalApp.mThreadJob.EncryptSecretM365, out string GetAccessToken, row.TargetMailbox);
+                                                                mservice = Connection2.M365Connection(1, GlobalApp.mThreadJob.M365Email, GlobalApp.mThreadJob.ClientId, GlobalApp.mThreadJob.TenantId, GlobalApp.mThreadJob.EncryptSecretM365, out _, row.TargetMailbox);
 
                                                             }
                                                             else if (row.MailboxType.ToLower() == "archive mailbox")
                                                             {
-                                                                mservice = Connection2.M365Connection(2, GlobalApp.mThreadJob.M365Email, GlobalApp.mThreadJob.ClientId, GlobalApp.mThreadJob.TenantId, GlobalApp.mThreadJob.EncryptSecretM365, out string GetAccessToken1, row.TargetMailbox);
+                                                                mservice = Connection2.M365Connection(2, GlobalApp.mThreadJob.M365Email, GlobalApp.mThreadJob.ClientId, GlobalApp.mThreadJob.TenantId, GlobalApp.mThreadJob.EncryptSecretM365, out _, row.TargetMailbox);
 
                                                             }
                                                             else if (row.MailboxType.ToLower() == "public folders")
                                                             {
-                                                                mservice = Connection2.M365Connection(3, GlobalApp.mThreadJob.M365Email, GlobalApp.mThreadJob.ClientId, GlobalApp.mThreadJob.TenantId, GlobalApp.mThreadJob.EncryptSecretM365, out string GetAccessToken2, row.TargetMailbox);
+                                                                mservice = Connection2.M365Connection(3, GlobalApp.mThreadJob.M365Email, GlobalApp.mThreadJob.ClientId, GlobalApp.mThreadJob.TenantId, GlobalApp.mThreadJob.EncryptSecretM365, out _, row.TargetMailbox);
 
                                                             }
                                                             TargetService = mservice;
