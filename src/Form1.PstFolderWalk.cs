@@ -31,17 +31,17 @@ namespace QuavaVex
         /// <summary>
         /// Copies one source folder into the output store, then recurses into its subfolders.
         /// Folder-level filters either skip the whole folder, counting every item as filtered, or
-        /// copy it item by item. pst, bOutputPSTPath, pstIndex and currentLimit are passed by ref,
+        /// copy it item by item. pst, outputPstPath, pstIndex and currentLimit are passed by ref,
         /// so the caller and the subfolders continue in a new output file opened here.
         /// </summary>
-        void ProcessFolder(FolderInfo source, FolderInfo dest, ref PersonalStorage pst, PersonalStorage ost, string sourceostpath, ref string bOutputPSTPath, string baseDir, string baseName, ref int pstIndex, ref long currentLimit,GlobalApp.structCloudData tmpThreadVariables)
+        void ProcessFolder(FolderInfo source, FolderInfo dest, ref PersonalStorage pst, PersonalStorage ost, string sourceostpath, ref string outputPstPath, string baseDir, string baseName, ref int pstIndex, ref long currentLimit,GlobalApp.structCloudData tmpThreadVariables)
         {
             // The folder's relative path (its name until that path is read), set once the folder
             // is taken for migration; the catch below counts a failure under it.
             string folderKey = null;
             try
             {
-                string bItemId = null;
+                string addedItemId = null;
                 bool copyItems = true;
                 FolderInfo targetFolder = null;
                 string folderEntryId = source.EntryIdString;
@@ -225,7 +225,7 @@ namespace QuavaVex
 
                             try
                             {
-                                bItemId = null;
+                                addedItemId = null;
                                 msg = ost.ExtractMessage(messageInfo);
 
                                 // An item that extracts as null is counted as failed and sends a
@@ -279,7 +279,7 @@ namespace QuavaVex
                                 {
                                     if (GlobalApp.mThreadJob.DateFilter == 1)
                                     {
-                                        bItemId = targetFolder.AddMessage(msg);
+                                        addedItemId = targetFolder.AddMessage(msg);
                                     }
                                     else if ((GlobalApp.mThreadJob.DateFilter == 2 || GlobalApp.mThreadJob.DateFilter == 3  || GlobalApp.mThreadJob.DateFilter == 4))
                                     {
@@ -288,15 +288,15 @@ namespace QuavaVex
                                         {
                                             if (GlobalApp.mThreadJob.DateFilter == 2 && msgDeliveryTime < GlobalApp.mThreadJob.StartDate)
                                             {
-                                                bItemId = targetFolder.AddMessage(msg);
+                                                addedItemId = targetFolder.AddMessage(msg);
                                             }
                                             else if (GlobalApp.mThreadJob.DateFilter == 3 && msgDeliveryTime > GlobalApp.mThreadJob.StartDate)
                                             {
-                                                bItemId = targetFolder.AddMessage(msg);
+                                                addedItemId = targetFolder.AddMessage(msg);
                                             }
                                             else if (GlobalApp.mThreadJob.DateFilter == 4 && msgDeliveryTime >= GlobalApp.mThreadJob.StartDate && msgDeliveryTime <= GlobalApp.mThreadJob.EndDate)
                                             {
-                                                bItemId = targetFolder.AddMessage(msg);
+                                                addedItemId = targetFolder.AddMessage(msg);
                                             }else
                                             {
                                                 filteredOut = true;
@@ -304,12 +304,12 @@ namespace QuavaVex
                                         }
                                         else
                                         {
-                                            bItemId = targetFolder.AddMessage(msg);
+                                            addedItemId = targetFolder.AddMessage(msg);
 
                                         }
                                     }
                                 }
-                                else { bItemId = targetFolder.AddMessage(msg); }
+                                else { addedItemId = targetFolder.AddMessage(msg); }
 
                                                                
 
@@ -320,7 +320,7 @@ namespace QuavaVex
                                     // The outcome is decided by what AddMessage returned: a
                                     // non-empty id means migrated, no id with filteredOut set
                                     // means filtered, and anything else is counted as failed.
-                                    if (!string.IsNullOrEmpty(bItemId))
+                                    if (!string.IsNullOrEmpty(addedItemId))
                                     {
                                         migRow.MigratedItems++;
                                         folderReport.MigratedItems++;
@@ -350,7 +350,7 @@ namespace QuavaVex
                                     // currentLimit between checks. For example, with a 2 GB limit,
                                     // the switch happens at the first 500th item after the file
                                     // reaches 2 GB.
-                                    if (GlobalApp.mThreadJob.AutoSplit == 1 && m % 500 == 0 && new FileInfo(bOutputPSTPath).Length >= currentLimit)
+                                    if (GlobalApp.mThreadJob.AutoSplit == 1 && m % 500 == 0 && new FileInfo(outputPstPath).Length >= currentLimit)
                                     {
                                         // The old store must be disposed before a new one is
                                         // created. The pauses give file handles time to settle
@@ -360,8 +360,8 @@ namespace QuavaVex
                                         pstIndex++;
                                         // Output files are named baseName_N.pst, with N increasing
                                         // for each new file.
-                                        bOutputPSTPath = Path.Combine(baseDir, $"{baseName}_{pstIndex}.pst");
-                                        pst = PersonalStorage.Create(bOutputPSTPath, Aspose.Email.Storage.Pst.FileFormatVersion.Unicode);
+                                        outputPstPath = Path.Combine(baseDir, $"{baseName}_{pstIndex}.pst");
+                                        pst = PersonalStorage.Create(outputPstPath, Aspose.Email.Storage.Pst.FileFormatVersion.Unicode);
                                         Thread.Sleep(200);
                                         // Base folders and this folder's path are recreated so the
                                         // following items of the same folder continue in the new
@@ -513,7 +513,7 @@ namespace QuavaVex
             {
                 if(GlobalApp.stopThread)
                     break;
-                ProcessFolder(subSource, pst.RootFolder, ref pst, ost, sourceostpath, ref bOutputPSTPath, baseDir, baseName, ref pstIndex, ref currentLimit,tmpThreadVariables);
+                ProcessFolder(subSource, pst.RootFolder, ref pst, ost, sourceostpath, ref outputPstPath, baseDir, baseName, ref pstIndex, ref currentLimit,tmpThreadVariables);
             }
         }
 
