@@ -209,8 +209,6 @@ namespace QuavaVex
                         
             dataGridViewJob.ShowCellToolTips = true;
 
-            ToolTip tooltip = new ToolTip();
-
         }
 
         /// <summary>
@@ -235,17 +233,17 @@ namespace QuavaVex
             {
                 if (e.Button == MouseButtons.Left)
                 {
-                    SaveReport svObj = new SaveReport("Export mailbox migration report");
-                    if (svObj.ShowDialog() == DialogResult.OK)
+                    SaveReport saveReport = new SaveReport("Export mailbox migration report");
+                    if (saveReport.ShowDialog() == DialogResult.OK)
                     {
-                        string strFinalDir = svObj.strpath;
+                        string reportPath = saveReport.strpath;
                         // The trailing backslash is stripped so that a root such as C:\ does not
                         // end up with a doubled separator.
-                        strFinalDir = strFinalDir.TrimEnd('\\');
+                        reportPath = reportPath.TrimEnd('\\');
                         // Example name: JobMigrationReport_03072024_141530.htm. The HH format is a
                         // 24 hour clock, so exports twelve hours apart get different names.
-                        strFinalDir = strFinalDir + "\\JobMigrationReport_" + (DateTime.Now.ToString("MMddyyyy_HHmmss")) + ".htm";
-                        HTMLReportEngine.Report Obj = new HTMLReportEngine.Report();
+                        reportPath = reportPath + "\\JobMigrationReport_" + (DateTime.Now.ToString("MMddyyyy_HHmmss")) + ".htm";
+                        HTMLReportEngine.Report report = new HTMLReportEngine.Report();
                         // The report rows come from dataGridView2, so an empty one has nothing to save.
                         if (dataGridView2.RowCount == 0)
                         {
@@ -253,32 +251,32 @@ namespace QuavaVex
                             msgform.ShowDialog();
                             return;
                         }
-                        Obj.ReportTitle = "Mailbox migration progress: " + GlobalApp.mCurrentJob.job_name;
+                        report.ReportTitle = "Mailbox migration progress: " + GlobalApp.mCurrentJob.job_name;
                         // Column captions here should match the headers of dataGridView2, because
                         // SaveReport fills the report from that grid.
-                        Obj.ReportFields.Add(
+                        report.ReportFields.Add(
                             new HTMLReportEngine.Field("Folder path", "Folder path", 140,
                             Color.FromArgb(240, 240, 240)));
-                        Obj.ReportFields.Add(new HTMLReportEngine.Field("Total items", "Total items", 50,
+                        report.ReportFields.Add(new HTMLReportEngine.Field("Total items", "Total items", 50,
                             Color.FromArgb(240, 240, 240)));
-                        Obj.ReportFields.Add(new HTMLReportEngine.Field("Migrated items", "Migrated items", 50,
+                        report.ReportFields.Add(new HTMLReportEngine.Field("Migrated items", "Migrated items", 50,
                             Color.FromArgb(240, 240, 240)));
-                        Obj.ReportFields.Add(new HTMLReportEngine.Field("Filtered items", "Filtered items", 50,
+                        report.ReportFields.Add(new HTMLReportEngine.Field("Filtered items", "Filtered items", 50,
                             Color.FromArgb(240, 240, 240)));
-                        Obj.ReportFields.Add(new HTMLReportEngine.Field("Failed items", "Failed items", 50,
+                        report.ReportFields.Add(new HTMLReportEngine.Field("Failed items", "Failed items", 50,
                             Color.FromArgb(240, 240, 240)));
-                        Obj.ReportFields.Add(new HTMLReportEngine.Field("Already migrated items", "Already migrated items", 50,
+                        report.ReportFields.Add(new HTMLReportEngine.Field("Already migrated items", "Already migrated items", 50,
                             Color.FromArgb(240, 240, 240)));
-                        Obj.ReportFields.Add(new HTMLReportEngine.Field("Migration progress", "Migration progress", 40,
+                        report.ReportFields.Add(new HTMLReportEngine.Field("Migration progress", "Migration progress", 40,
                              Color.FromArgb(240, 240, 240)));
-                        Obj.ReportFields.Add(new HTMLReportEngine.Field("Failed reason", "Failed reason", 200,
+                        report.ReportFields.Add(new HTMLReportEngine.Field("Failed reason", "Failed reason", 200,
                             Color.FromArgb(240, 240, 240)));
-                        Obj.SaveReport(dataGridView2, strFinalDir);
+                        report.SaveReport(dataGridView2, reportPath);
                         // The report opens in the default handler for .htm files only when the
                         // user asked for it in the dialog.
-                        if (svObj.IsOpen)
+                        if (saveReport.IsOpen)
                         {
-                            System.Diagnostics.Process.Start(strFinalDir);
+                            System.Diagnostics.Process.Start(reportPath);
                         }
                     }
                 }
@@ -388,8 +386,7 @@ namespace QuavaVex
                             {
                                 // The first row left becomes the current job; its mappings are
                                 // reloaded from the database before the property grid is updated.
-                                string jobnamel = dataGridViewJob.Rows[0].Cells["JobNameCol"].Value.ToString();
-                                GlobalApp.mCurrentJob.job_name = jobnamel;
+                                GlobalApp.mCurrentJob.job_name = dataGridViewJob.Rows[0].Cells["JobNameCol"].Value.ToString();
                                 RestoreJobs(GlobalApp.mCurrentJob.job_name);
                                 GetJobDetailsByJobInfo(GlobalApp.mCurrentJob.job_name);
                                 UpdatePropertyGrid(jobform.mappingList);
@@ -612,40 +609,37 @@ namespace QuavaVex
             {
                 // Fixed column order is assumed: 0 is the Action combo and 1 is the source
                 // file path that identifies the mapping row.
-                DataGridViewComboBoxCell cmsCell = (DataGridViewComboBoxCell)dataGridView1.CurrentRow.Cells[0];
-                DataGridViewCell cmsCell2 = dataGridView1.CurrentRow.Cells[1];
-                DataGridViewCell cmsCell3 = dataGridView1.CurrentRow.Cells[2];
-                DataGridViewCell cmsCell4 = dataGridView1.CurrentRow.Cells[3];
-                DataGridViewCell cmsCell5 = dataGridView1.CurrentRow.Cells[4];
+                DataGridViewComboBoxCell actionCell = (DataGridViewComboBoxCell)dataGridView1.CurrentRow.Cells[0];
+                DataGridViewCell sourceCell = dataGridView1.CurrentRow.Cells[1];
 
-                if (cmsCell.Value != null)
+                if (actionCell.Value != null)
                 {
                     // Migration state strings: "0" means Migrate and any other choice stores
                     // "1". Database and mappingList must be given the same value.
-                    if (cmsCell.Value.ToString() == "Migrate")
+                    if (actionCell.Value.ToString() == "Migrate")
                     {
-                        UpdateMigrationStatusWithJobId(nDatabaseClass.dbPath, GlobalApp.mCurrentJob.job_name, cmsCell2.Value.ToString(), "0");
+                        UpdateMigrationStatusWithJobId(nDatabaseClass.dbPath, GlobalApp.mCurrentJob.job_name, sourceCell.Value.ToString(), "0");
                     }
                     else
                     {
-                        UpdateMigrationStatusWithJobId(nDatabaseClass.dbPath, GlobalApp.mCurrentJob.job_name, cmsCell2.Value.ToString(), "1");
+                        UpdateMigrationStatusWithJobId(nDatabaseClass.dbPath, GlobalApp.mCurrentJob.job_name, sourceCell.Value.ToString(), "1");
                     }
                     dataGridView1.Invalidate();
                     // Only the first mapping with a matching SourceFilePath is updated;
                     // duplicate source paths after it are left unchanged.
                     for (int i = 0; i < jobform.mappingList.Count; i++)
                     {
-                        JobForm.MailboxMappingRow MapIteratee = jobform.mappingList[i];
-                        if (MapIteratee.SourceFilePath == cmsCell2.Value.ToString())
+                        JobForm.MailboxMappingRow mapping = jobform.mappingList[i];
+                        if (mapping.SourceFilePath == sourceCell.Value.ToString())
                         {
-                            if (cmsCell.Value.ToString() == "Migrate")
+                            if (actionCell.Value.ToString() == "Migrate")
                             {
-                                MapIteratee.bMigrationState = "0";
+                                mapping.bMigrationState = "0";
                                 break;
                             }
                             else
                             {
-                                MapIteratee.bMigrationState = "1";
+                                mapping.bMigrationState = "1";
                                 break;
                             }
                         }
@@ -765,7 +759,6 @@ namespace QuavaVex
 
         private void DataGridView2_CellClick(object sender, DataGridViewCellEventArgs e)
         {
-            int RowIndex = e.RowIndex;
         }
         private void DeleteButton_Paint(object sender, PaintEventArgs e)
         {
