@@ -521,25 +521,25 @@ namespace QuavaVex
         // ----------------------------------------------------------------------
         private void StopButton_Click(object sender, EventArgs e)
         {
-            Progress.WaitWndFun WWF = new Progress.WaitWndFun();
+            Progress.WaitWndFun waitWindow = new Progress.WaitWndFun();
             // Only the first mapping's type decides the branch, so a job is handled as PST when
             // its first mapping is PST.
             if (jobform.mappingList[0].MailboxType == "PST")
             {
-                StartStop StopReport = new StartStop(1, "Stop job " + "\"" + GlobalApp.mCurrentJob.job_name + "\"", "You are exporting to PST, If you stop the 'process' then new PST's will be created for all the files.");
+                StartStop stopDialog = new StartStop(1, "Stop job " + "\"" + GlobalApp.mCurrentJob.job_name + "\"", "You are exporting to PST, If you stop the 'process' then new PST's will be created for all the files.");
 
                 // Yes and OK stop the job. No and Cancel close the dialog and leave the job
                 // running.
-                DialogResult dlgResult = StopReport.ShowDialog(this);
+                DialogResult dlgResult = stopDialog.ShowDialog(this);
                 if (dlgResult == System.Windows.Forms.DialogResult.Yes || dlgResult == System.Windows.Forms.DialogResult.OK)
                 {
                     GlobalApp.stopThread = true;
                 }
                 else if (dlgResult == System.Windows.Forms.DialogResult.No || dlgResult == System.Windows.Forms.DialogResult.Cancel)
                 {
-                    StopReport.Close();
+                    stopDialog.Close();
                 }
-                StopReport.Dispose();
+                stopDialog.Dispose();
 
                 // This goes ahead whenever stopThread is true, whether it was set by the dialog
                 // just above or was already set before.
@@ -547,7 +547,7 @@ namespace QuavaVex
                 {
                     GlobalApp.sLoadingFormTitle = "Please wait...";
                     GlobalApp.sLoadingFormText = "Wait while stopping the job '" + GlobalApp.mCurrentJob.job_name + "'";
-                    WWF.Show(this);
+                    waitWindow.Show(this);
 
                     // This blocks the UI thread for one second per thread, plus one more second
                     // below. With numMaxThread = 4 that is 5 seconds. Workers are not joined, so
@@ -558,7 +558,7 @@ namespace QuavaVex
                         System.Threading.Thread.Sleep(1000);
                     }
                     System.Threading.Thread.Sleep(1000);
-                    WWF.Close();
+                    waitWindow.Close();
 
                     GlobalApp.isjobRunning = false;
                     // Column 1 is JobNameCol and column 0 is the "bmp" image column. Every row
@@ -592,7 +592,7 @@ namespace QuavaVex
                 GlobalApp.stopThread = true;
                 GlobalApp.sLoadingFormTitle = "Please wait...";
                 GlobalApp.sLoadingFormText = "Wait while stopping the job '" + GlobalApp.mCurrentJob.job_name + "'";
-                WWF.Show(this);
+                waitWindow.Show(this);
 
                 for (int i = 0; i < numMaxThread; i++)
                 {
@@ -600,7 +600,7 @@ namespace QuavaVex
                 }
 
                 System.Threading.Thread.Sleep(1000);
-                WWF.Close();
+                waitWindow.Close();
 
                 GlobalApp.isjobRunning = false;
                 for (int i = 0; i < dataGridViewJob.Rows.Count; i++)
