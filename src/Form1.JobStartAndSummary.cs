@@ -143,18 +143,10 @@ namespace QuavaVex
 
                 GlobalApp.isjobRunning = true;
                 GlobalApp.bPartialComplete = false;
-                int ThrdNo = 0;
-                int ThreadsComplete = 0;
                 // MaxConcourncey sets both the number of worker threads and the array size. A
                 // value of 0 starts no workers, yet the job is still marked as running.
                 this.numMaxThread = GlobalApp.mCurrentJob.MaxConcourncey;
 
-                // This variable and locker are local; the worker pool keeps its own.
-                int nextIndexToProcess = 0;
-                //create an array of Threads
-                Thread[] oThreadArray = new Thread[numMaxThread];
-
-                object locker = new object();
                 GlobalApp.stopThread = false;
                 // The workers read this snapshot in GlobalApp.mThreadJob rather than mCurrentJob.
                 // Selecting or editing another job while a job runs then does not change the
@@ -301,12 +293,12 @@ namespace QuavaVex
                 {
                     JobForm.MailboxMappingRow row = mappinglist[0];
                     String Mailboxtype = row.MailboxType;
-                    PropetyGridClass aclassName = new PropetyGridClass();
+                    PropetyGridClass summary = new PropetyGridClass();
                     // Invoke is used because this method is also called from worker threads.
                     // Called before the window handle exists, Invoke throws, and the catch below
                     // hides that.
                     this.Invoke(new MethodInvoker(delegate {
-                        propertyGrid1.SelectedObject = aclassName;
+                        propertyGrid1.SelectedObject = summary;
                     }));
 
                     if (Mailboxtype == "PST")
@@ -315,11 +307,11 @@ namespace QuavaVex
                         // PropertyGrid sorts categories alphabetically, so more tabs push a
                         // category higher, and "Job" with six tabs comes first.
                         CustomProperty tempProp = new CustomProperty("Job name", GlobalApp.mCurrentJob.job_name, "\t\t\t\t\t\tJob", true, true);
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
                         tempProp = new CustomProperty("Create date", GlobalApp.mCurrentJob.CreateDate, "\t\t\t\t\t\tJob", true, true);
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
                         tempProp = new CustomProperty("Target Type", GlobalApp.mCurrentJob.targetType, "\t\t\t\t\t\tJob", true, true);
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
 
                         // Inside the PST branch the type is "PST", so these three checks always
                         // give "No".
@@ -331,7 +323,7 @@ namespace QuavaVex
                         {
                             tempProp = new CustomProperty("Primary mailbox", "No", "\t\t\t\t\tTarget mailbox type", true, true);
                         }
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
 
                         if (row.MailboxType == "Archive mailbox")
                         {
@@ -341,7 +333,7 @@ namespace QuavaVex
                         {
                             tempProp = new CustomProperty("Archive mailbox", "No", "\t\t\t\t\tTarget mailbox type", true, true);
                         }
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
 
                         if (row.MailboxType == "Public folders")
                         {
@@ -351,7 +343,7 @@ namespace QuavaVex
                         {
                             tempProp = new CustomProperty("Public folders", "No", "\t\t\t\t\tTarget mailbox type", true, true);
                         }
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
 
                         for (int i = 0; i < mappinglist.Count; i++)
                         {
@@ -361,7 +353,7 @@ namespace QuavaVex
                             // The source path is used as the property name, so two mappings with
                             // the same source file would give two properties with the same name.
                             tempProp = new CustomProperty(mbxsrc, mbxdest, "\t\tMap mailboxes", true, true);
-                            aclassName.Add(tempProp);
+                            summary.Add(tempProp);
                         }
 
                         string dfilter = "";
@@ -384,7 +376,7 @@ namespace QuavaVex
                             dfilter = "Migrate only items from "+GlobalApp.mCurrentJob.StartDate.ToShortDateString()+" to "+GlobalApp.mCurrentJob.EndDate.ToShortDateString();
                         }
                         tempProp = new CustomProperty("Date Filter", dfilter, "\tFilter settings", true, true);
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
                         
                         string foldertypefilter = "";
                         // A filter value of 0 means that item type is excluded, which is why the
@@ -439,9 +431,9 @@ namespace QuavaVex
                         {
                             tempProp = new CustomProperty("Folder type filter", "Exclude - " + foldertypefilter, "\tFilter settings", true, true);
                         }
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
                         tempProp = new CustomProperty("Concurrent mailboxes", GlobalApp.mCurrentJob.MaxConcourncey, "Max concurrency", true, true);
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
                         this.Invoke(new MethodInvoker(delegate {
                             propertyGrid1.Refresh();
                         }));
@@ -450,11 +442,11 @@ namespace QuavaVex
                     else
                     {
                         CustomProperty tempProp = new CustomProperty("Job name", GlobalApp.mCurrentJob.job_name, "\t\t\t\t\t\tJob", true, true);
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
                         tempProp = new CustomProperty("Create date", GlobalApp.mCurrentJob.CreateDate, "\t\t\t\t\t\tJob", true, true);
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
                         tempProp = new CustomProperty("Target Type", GlobalApp.mCurrentJob.targetType, "\t\t\t\t\t\tJob", true, true);
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
 
                         if (row.MailboxType == "Primary mailbox")
                         {
@@ -464,7 +456,7 @@ namespace QuavaVex
                         {
                             tempProp = new CustomProperty("Primary mailbox", "No", "\t\t\t\t\tTarget mailbox type", true, true);
                         }
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
 
                         if (row.MailboxType == "Archive mailbox")
                         {
@@ -474,7 +466,7 @@ namespace QuavaVex
                         {
                             tempProp = new CustomProperty("Archive mailbox", "No", "\t\t\t\t\tTarget mailbox type", true, true);
                         }
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
 
                         if (row.MailboxType == "Public folders")
                         {
@@ -484,34 +476,34 @@ namespace QuavaVex
                         {
                             tempProp = new CustomProperty("Public folders", "No", "\t\t\t\t\tTarget mailbox type", true, true);
                         }
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
                         
                         // If ExIP is given, the job connects to that server. If it is empty, the
                         // panel labels the job as using Autodiscover.
                         if (GlobalApp.mCurrentJob.targetType == "Exchange Server" && !String.IsNullOrEmpty(GlobalApp.mCurrentJob.ExIP)) // For Exchange Server
                         {
                             tempProp = new CustomProperty("Target server type", "Exchange Server", "\t\t\tTarget mailbox", true, true);
-                            aclassName.Add(tempProp);
+                            summary.Add(tempProp);
                             tempProp = new CustomProperty("Server IP/Name", GlobalApp.mCurrentJob.ExIP, "\t\t\tTarget mailbox", true, true);
-                            aclassName.Add(tempProp);
+                            summary.Add(tempProp);
                             tempProp = new CustomProperty("Target login Id", GlobalApp.mCurrentJob.ExEmail, "\t\t\tTarget mailbox", true, true);
-                            aclassName.Add(tempProp);
+                            summary.Add(tempProp);
                         }
                         else
                         if (GlobalApp.mCurrentJob.targetType == "Exchange Server")
                         {
                             tempProp = new CustomProperty("Target server type", "Exchange Server(Autodiscover)", "\t\t\tTarget mailbox", true, true);
-                            aclassName.Add(tempProp);
+                            summary.Add(tempProp);
                             tempProp = new CustomProperty("Target login Id", GlobalApp.mCurrentJob.ExEmail, "\t\t\tTarget mailbox", true, true);
-                            aclassName.Add(tempProp);
+                            summary.Add(tempProp);
                         }
 
                         if (GlobalApp.mCurrentJob.targetType == "Microsoft 365")    // For O365
                         {
                             tempProp = new CustomProperty("Target type", "Microsoft 365", "\t\t\tTarget mailbox", true, true);
-                            aclassName.Add(tempProp);
+                            summary.Add(tempProp);
                             tempProp = new CustomProperty("Target login Id", GlobalApp.mCurrentJob.M365Email, "\t\t\tTarget mailbox", true, true);
-                            aclassName.Add(tempProp);
+                            summary.Add(tempProp);
                         }
 
                         for (int i = 0; i < mappinglist.Count; i++)
@@ -531,7 +523,7 @@ namespace QuavaVex
                             }
 
                             tempProp = new CustomProperty(srctxt, desttxt, "\t\tMap mailboxes", true, true);
-                            aclassName.Add(tempProp);
+                            summary.Add(tempProp);
                         }
 
                         string dfilter = "";
@@ -552,7 +544,7 @@ namespace QuavaVex
                             dfilter = "Migrate only items from " + GlobalApp.mCurrentJob.StartDate.ToShortDateString() + " to " + GlobalApp.mCurrentJob.EndDate.ToShortDateString();
                         }
                         tempProp = new CustomProperty("Date Filter", dfilter, "\tFilter settings", true, true);
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
 
                         string foldertypefilter = "";
                         if (GlobalApp.mCurrentJob.EmailFilter == 0)
@@ -602,9 +594,9 @@ namespace QuavaVex
                         {
                             tempProp = new CustomProperty("Folder type filter", "Exclude - " + foldertypefilter, "\tFilter settings", true, true);
                         }
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
                         tempProp = new CustomProperty("Concurrent mailboxes", GlobalApp.mCurrentJob.MaxConcourncey, "Max concurrency", true, true);
-                        aclassName.Add(tempProp);
+                        summary.Add(tempProp);
                         this.Invoke(new MethodInvoker(delegate {
                             propertyGrid1.Refresh();
                         }));
@@ -612,9 +604,9 @@ namespace QuavaVex
                     }
                 } else
                 {
-                    PropetyGridClass aclassName = new PropetyGridClass();
+                    PropetyGridClass summary = new PropetyGridClass();
                     this.Invoke(new MethodInvoker(delegate {
-                        propertyGrid1.SelectedObject = aclassName;
+                        propertyGrid1.SelectedObject = summary;
                     }));
                     this.Invoke(new MethodInvoker(delegate {
                         propertyGrid1.Refresh();
