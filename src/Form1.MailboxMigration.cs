@@ -127,8 +127,7 @@ namespace QuavaVex
                     return;
                 }
                 LogManager.Logs("Connected successfully to Exchange :) now calling Migration");
-                ExchangeService _service = new ExchangeService();
-                _service = Connection2.Ex_autoService;
+                ExchangeService _service = Connection2.Ex_autoService;
                 MigrateToExchange_M365(_service, OSTPath, DestinationMail, mapping, MoveToFolder);
             }
             else if (jobform.M365Conn && jobform.M365AutoRegisteration)
@@ -153,8 +152,7 @@ namespace QuavaVex
                     return;
                 }
 
-                ExchangeService _service = new ExchangeService();
-                _service = Connection2.M365_MakeConn(jobform.connection.AccessToken, DestinationMail);
+                ExchangeService _service = Connection2.M365_MakeConn(jobform.connection.AccessToken, DestinationMail);
 
                 // A null service reports -2 to the grid, the error marker used throughout this
                 // file.
@@ -170,9 +168,8 @@ namespace QuavaVex
             // nothing.
             if (GlobalApp.mCurrentJob.M365MannualRegistration == "1")
             {
-                ExchangeService _service = new ExchangeService();
                 string errorMessage;
-                _service = Connection2.M365Connection(ConnectionTo, email, AppId, TenantId, SecretId, out errorMessage, DestinationMail);
+                ExchangeService _service = Connection2.M365Connection(ConnectionTo, email, AppId, TenantId, SecretId, out errorMessage, DestinationMail);
                 now = DateTime.Now;
 
                 if (_service == null)
@@ -315,7 +312,7 @@ namespace QuavaVex
                         // The value is passed by ref into ProcessFolder together with counter, the
                         // store and its path, so the callee can read and change them; the literal
                         // equals 45 × 1024³ bytes.
-                        long sixtyFiveGB = 48318382080L; // 45 GB
+                        long pstSizeLimit = 48318382080L; // 45 GB
                         string finalPstPath = Path.Combine(destDirectory, destFilenameWithoutExt + ".pst");
 
                         // The destination uses the Unicode PST format. Base folders are created
@@ -332,7 +329,7 @@ namespace QuavaVex
                             // creates continue numbering from where the collision loop stopped,
                             // not from zero; the store and path go in by ref, so the next folder
                             // continues in the file ProcessFolder switched to.
-                            ProcessFolder(folder, destinationPst.RootFolder, ref destinationPst, sourceOst, sourceFilePath, ref destinationFile, destDirectory, destFilenameWithoutExt, ref counter, ref sixtyFiveGB, cloudData);
+                            ProcessFolder(folder, destinationPst.RootFolder, ref destinationPst, sourceOst, sourceFilePath, ref destinationFile, destDirectory, destFilenameWithoutExt, ref counter, ref pstSizeLimit, cloudData);
                         }
                         // The store the last folder was written to is closed, so its file is complete
                         // and free once the row ends.
@@ -513,11 +510,11 @@ namespace QuavaVex
                 cloudData.targetEmail = target;
 
                 LogManager.Logs("Inside Migrate to Exchange and M365");
-                using (PersonalStorage foldername = PersonalStorage.FromFile(OstFilePath, false))
+                using (PersonalStorage sourceOst = PersonalStorage.FromFile(OstFilePath, false))
                 {
                     
                     
-                    FolderInfo rootFolder  = foldername.RootFolder;
+                    FolderInfo rootFolder  = sourceOst.RootFolder;
                     if (rootFolder == null)
                     {
                         LogManager.Logs("Outlook file root folder null");
@@ -619,12 +616,12 @@ namespace QuavaVex
                                 mailboxType = 1;
                             }
 
-                            foreach (FolderInfo folder in foldername.RootFolder.GetSubFolders())
+                            foreach (FolderInfo folder in sourceOst.RootFolder.GetSubFolders())
                             {
                                 // Same rule: a stop request takes effect between top-level
                                 // folders.
                                 if (GlobalApp.stopThread) break;
-                                ProcessEx_M365Folder(folder, foldername, target, OstFilePath, _service, cloudData,mailboxType,MoveToFolder);
+                                ProcessEx_M365Folder(folder, sourceOst, target, OstFilePath, _service, cloudData,mailboxType,MoveToFolder);
                             }
                             Console.WriteLine(ostData[OstFilePath]);
                             lock (rowStatusLock)
