@@ -132,13 +132,13 @@ namespace QuavaVex
 
                     // Only row 0 of dataGridView1 is read, so the grid must already have a row
                     // here. Otherwise indexing throws and nothing below runs.
-                    var one = dataGridView1.Rows[0].Cells[1].Value?.ToString();
-                    if (string.IsNullOrWhiteSpace(one))
+                    var sourcePath = dataGridView1.Rows[0].Cells[1].Value?.ToString();
+                    if (string.IsNullOrWhiteSpace(sourcePath))
                     {
                         return;
                     }
-                    selectedFolderViewSource = one;
-                    string dbPath = GetDatabasePathForFile(one);
+                    selectedFolderViewSource = sourcePath;
+                    string dbPath = GetDatabasePathForFile(sourcePath);
                     var mapping = jobform.mappingList[0];
                     string mfinalMessage = "";
                     // ExportingTo on the first mapping is set only by GetJobDetailsByJobInfo. If
@@ -149,7 +149,7 @@ namespace QuavaVex
                         // The label is cleared first, so the concatenation on the next line adds
                         // nothing from the old text.
                         DatagridView2label.Text = "";
-                        mfinalMessage = "Mailbox progress: " + DatagridView2label.Text + " (" + one + " -> " + mapping.DestinationPath + ")";
+                        mfinalMessage = "Mailbox progress: " + DatagridView2label.Text + " (" + sourcePath + " -> " + mapping.DestinationPath + ")";
                         // Long captions are cut and marked. For example, with maxLength 40 and a
                         // 55-character message, the label shows the first 40 characters followed
                         // by "...".
@@ -158,7 +158,7 @@ namespace QuavaVex
                     else
                     {
                         DatagridView2label.Text = "";
-                        mfinalMessage = "Mailbox progress: " + DatagridView2label.Text + " (" + one + " -> " + mapping.TargetMailbox + ")";
+                        mfinalMessage = "Mailbox progress: " + DatagridView2label.Text + " (" + sourcePath + " -> " + mapping.TargetMailbox + ")";
                         DatagridView2label.Text = mfinalMessage.Length > maxLength ? mfinalMessage.Substring(0, maxLength) + "..." : mfinalMessage;
                     }
                     if (!File.Exists(dbPath))
@@ -166,10 +166,10 @@ namespace QuavaVex
                         return;
                     }
 
-                    // Folder rows come from the per-file database found at 128, not from the
-                    // shared job database. A missing file at 143 leaves the folder grid as it was
-                    // cleared at 120.
-                    List<(string folderPath, int status, int messages, int migrated, int skipped, int failed, string itemId)> folders = nDatabaseClass.GetFolders(dbPath, one);
+                    // Folder rows come from the per-file database found above, not from the
+                    // shared job database. A missing file leaves the folder grid as it was
+                    // cleared above.
+                    List<(string folderPath, int status, int messages, int migrated, int skipped, int failed, string itemId)> folders = nDatabaseClass.GetFolders(dbPath, sourcePath);
                     UpdateFolderGridFromDb(folders);
                 }
             }
@@ -455,7 +455,6 @@ namespace QuavaVex
         {
             try
             {
-                string targetemail = "";
                 string maxconcurrency = "";
                 if (File.Exists(nDatabaseClass.dbPath))
                 {
@@ -494,7 +493,7 @@ namespace QuavaVex
                                                 maxconcurrency = reader["MaxConcourncey"]?.ToString();
                                                 // int.Parse throws on an empty or non-numeric
                                                 // MaxConcourncey. The catch then logs the error and
-                                                // skips every common field read from 480 onward.
+                                                // skips every common field read after the switch.
                                                 GlobalApp.mCurrentJob.MaxConcourncey = int.Parse(maxconcurrency);
                                                 break;
                                             case "Exchange Server":
@@ -632,13 +631,10 @@ namespace QuavaVex
                 {
                     if (mapping.SourceFilePath == sourceostpath)
                     {
-                        string mtargetEmail = mapping.TargetMailbox;
-
-                        ExchangeService newService = new ExchangeService();
+                        ExchangeService newService = null;
                         // Every call blocks the calling thread for five seconds before
                         // reconnecting. On the UI thread this freezes the form for that time.
                         Thread.Sleep(5000);
-                        newService = null;
                         // Exconn picks Exchange. Otherwise the job is treated as Microsoft 365.
                         if (jobform.Exconn == true)
                         {
@@ -663,7 +659,6 @@ namespace QuavaVex
                             {
                                 Connection2.ExConnection(3, ExAutoDiscover, GlobalApp.mCurrentJob.ExEmail, GlobalApp.mCurrentJob.EncryptPassEX, out string error, GlobalApp.mCurrentJob.ExIP, mapping.TargetMailbox);
                             }
-                            newService = new ExchangeService();
                             // The Exchange branch returns whatever service Connection2 holds after
                             // the call. For a mailbox type that matched none of the three, that is
                             // the service left from an earlier connection.
