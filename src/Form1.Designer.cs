@@ -233,7 +233,7 @@ namespace QuavaVex
             pictureBox3.SizeMode = PictureBoxSizeMode.CenterImage;
             pictureBox3.TabIndex = 4;
             pictureBox3.TabStop = false;
-            pictureBox3.MouseClick += pictureBox3_Click;
+            pictureBox3.MouseClick += PictureBox3_MouseClick;
             pictureBox3.MouseEnter += PictureBox3_MouseEnter;
             pictureBox3.MouseLeave += PictureBox3_MouseLeave;
             // 

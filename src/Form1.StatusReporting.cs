@@ -165,7 +165,7 @@ namespace QuavaVex
             }
         }
 
-        private void pictureBox3_Click(object sender, MouseEventArgs e) //user click on export migration status report button
+        private void PictureBox3_MouseClick(object sender, MouseEventArgs e) //user click on export migration status report button
         {
             if (e.Button == MouseButtons.Left)
             {
@@ -428,14 +428,14 @@ namespace QuavaVex
         /// The job status codes here differ from apiUpsertJob: 2 means Completed and 4 means
         /// Pending. Failures are only logged and never rethrown.
         /// </summary>
-        public async Task apiUpsertFolder(int statusJob, int statusMailbox, int statusFolder, string errorFolder, GlobalApp.structCloudData structThreadtmp)
+        public async Task apiUpsertFolder(int statusJob, int statusMailbox, int statusFolder, string errorFolder, GlobalApp.structCloudData cloudData)
         {
             LicenseManager licenseManager = new LicenseManager(new ApiHelper());
             try
             {
                 MigratorReportUpsertDto request = new MigratorReportUpsertDto();
                 request.Job = new MigratorJobDto();
-                request.Job.JobUuid = Guid.Parse(structThreadtmp.sJobGuid);
+                request.Job.JobUuid = Guid.Parse(cloudData.sJobGuid);
                 if (statusJob == 1)
                 {
                     request.Job.Status = JobStatus.InProgress;
@@ -460,39 +460,39 @@ namespace QuavaVex
                 }
 
                 MailboxMigrationDto mailbox = new MailboxMigrationDto();
-                mailbox.MailboxUuid = Guid.Parse(structThreadtmp.sMailboxMigrationGuid);
+                mailbox.MailboxUuid = Guid.Parse(cloudData.sMailboxMigrationGuid);
                 // The mailbox's job id comes from GlobalApp.mCurrentJob, not from
-                // structThreadtmp.sJobGuid used for the job above. The two must name the same job.
+                // cloudData.sJobGuid used for the job above. The two must name the same job.
                 mailbox.JobUuid = Guid.Parse(GlobalApp.mCurrentJob.JobGUID);
-                mailbox.SourceMailbox = structThreadtmp.sourceFilePath;
-                mailbox.TargetMailbox = structThreadtmp.targetEmail;
+                mailbox.SourceMailbox = cloudData.sourceFilePath;
+                mailbox.TargetMailbox = cloudData.targetEmail;
                 mailbox.SourceType = "Outlook data file";
-                mailbox.TargetType = structThreadtmp.targetMailboxType;
-                mailbox.TotalItems = structThreadtmp.iMailboxTotal;
+                mailbox.TargetType = cloudData.targetMailboxType;
+                mailbox.TotalItems = cloudData.iMailboxTotal;
                 // Items skipped as already migrated are counted as migrated for the service.
                 // Folders follow the same rule below.
-                mailbox.MigratedItems = structThreadtmp.iMailboxMigrated + structThreadtmp.iMailboxAlreadyMigrated;
-                mailbox.FilteredItems = structThreadtmp.iMailboxFilter;
-                mailbox.FailedItems = structThreadtmp.iMailboxFailed;
+                mailbox.MigratedItems = cloudData.iMailboxMigrated + cloudData.iMailboxAlreadyMigrated;
+                mailbox.FilteredItems = cloudData.iMailboxFilter;
+                mailbox.FailedItems = cloudData.iMailboxFailed;
                 if (statusMailbox == 3)
                 {
                     // Only a failed mailbox carries its status text as the error. Every other
                     // state sends an empty string, which clears any earlier error.
-                    mailbox.FailedError = structThreadtmp.sStatus;
+                    mailbox.FailedError = cloudData.sStatus;
                 }
                 else
                 {
                     mailbox.FailedError = "";
                 }
-                if (!string.IsNullOrEmpty(structThreadtmp.startDate))
+                if (!string.IsNullOrEmpty(cloudData.startDate))
                 {
                     // DateTime.Parse uses the current culture. A date string written under another
                     // culture can throw or be misread.
-                    mailbox.StartDate = DateTime.Parse(structThreadtmp.startDate);
+                    mailbox.StartDate = DateTime.Parse(cloudData.startDate);
                 }
-                if (!string.IsNullOrEmpty(structThreadtmp.endDate))
+                if (!string.IsNullOrEmpty(cloudData.endDate))
                 {
-                    mailbox.EndDate = DateTime.Parse(structThreadtmp.endDate);
+                    mailbox.EndDate = DateTime.Parse(cloudData.endDate);
                 }
                 if (statusMailbox == 1)
                 {
@@ -513,17 +513,17 @@ namespace QuavaVex
 
                 // A folder entry is sent only when a folder id exists and statusFolder is
                 // non-zero. Passing 0 updates just the job and mailbox.
-                if (!string.IsNullOrEmpty(structThreadtmp.sFolderGuid) && statusFolder != 0)
+                if (!string.IsNullOrEmpty(cloudData.sFolderGuid) && statusFolder != 0)
                 {
                     mailbox.Folders = new List<FolderMigrationDto>();
                     FolderMigrationDto folder = new FolderMigrationDto();
-                    folder.FolderUuid = Guid.Parse(structThreadtmp.sFolderGuid);
-                    folder.MailboxUuid = Guid.Parse(structThreadtmp.sMailboxMigrationGuid);
-                    folder.FolderPath = structThreadtmp.sFolderPath;
-                    folder.TotalItems = structThreadtmp.iFolderTotal;
-                    folder.MigratedItemsCount = structThreadtmp.iFolderMigrated + structThreadtmp.iFolderAlreadyMigrated;
-                    folder.FilteredItemsCount = structThreadtmp.iFolderFilter;
-                    folder.FailedItemsCount = structThreadtmp.iFolderFailed;
+                    folder.FolderUuid = Guid.Parse(cloudData.sFolderGuid);
+                    folder.MailboxUuid = Guid.Parse(cloudData.sMailboxMigrationGuid);
+                    folder.FolderPath = cloudData.sFolderPath;
+                    folder.TotalItems = cloudData.iFolderTotal;
+                    folder.MigratedItemsCount = cloudData.iFolderMigrated + cloudData.iFolderAlreadyMigrated;
+                    folder.FilteredItemsCount = cloudData.iFolderFilter;
+                    folder.FailedItemsCount = cloudData.iFolderFailed;
                     folder.FailedError = errorFolder;
                     if (statusFolder == 1)
                     {

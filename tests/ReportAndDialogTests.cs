@@ -49,7 +49,7 @@ namespace QuavaVex.Tests
             {
                 string folder = Workspace.NewFolder("report");
                 var row = Priv.Get<DataGridView>(form, "dataGridView1").Rows[0];
-                Export(form, "pictureBox3_Click", folder);
+                Export(form, "PictureBox3_MouseClick", folder);
 
                 string html = File.ReadAllText(Assert.Single(Directory.GetFiles(folder, "JobMigrationReport_*.htm")));
                 Assert.Contains("Job migration progress report: Report", html);
