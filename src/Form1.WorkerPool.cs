@@ -59,7 +59,7 @@ namespace QuavaVex
                 {
                     foreach (JobForm.MailboxMappingRow detail in jobform.mappingList)
                     {
-                        JobForm.MailboxMappingRow newProfileJob = new JobForm.MailboxMappingRow
+                        JobForm.MailboxMappingRow rowCopy = new JobForm.MailboxMappingRow
                         {
                             mJob_Name = detail.mJob_Name,
                             Priority = detail.Priority,
@@ -86,7 +86,7 @@ namespace QuavaVex
                             bMigrationState = detail.bMigrationState,
                             mailboxGuid = detail.mailboxGuid
                         };
-                        newmappinglist.Add(newProfileJob);
+                        newmappinglist.Add(rowCopy);
                     }
                 }
 
@@ -353,21 +353,21 @@ namespace QuavaVex
                             UpdateJobStatus(nDatabaseClass.dbPath, GlobalApp.mThreadJob.job_name, "1");
                             apiUpsertJob("/api/migrator/upsert", GlobalApp.mThreadJob.JobGUID, GlobalApp.mThreadJob.job_name, 3, GlobalApp.CurrentdateTime, 1, GlobalApp.JobEndDateTime);
                             GlobalApp.isjobRunning = false;
-                            LargeMessage message5 = new LargeMessage(1, "Job partially completed", "Migration job \"" + GlobalApp.mThreadJob.job_name + "\" partially completed at " + DateTime.Now.ToString() + "." + GlobalApp.sTextJobComplete);
+                            LargeMessage completionMessage = new LargeMessage(1, "Job partially completed", "Migration job \"" + GlobalApp.mThreadJob.job_name + "\" partially completed at " + DateTime.Now.ToString() + "." + GlobalApp.sTextJobComplete);
                             // The dialogs are marshalled to the UI thread with Invoke and shown
                             // modally. Invoke blocks this worker until each dialog is closed, so
                             // the partial and abort messages appear one after the other.
                             Invoke((MethodInvoker)(() =>
                             {
-                                message5.ShowDialog(this);
+                                completionMessage.ShowDialog(this);
                             }));
                             // Only a job the user stopped is reported as aborted by the user.
                             if (GlobalApp.stopThread == true)
                             {
-                                MessageForm messageForm8 = new MessageForm(1, "Stop job \"" + GlobalApp.mThreadJob.job_name + "\"", "Migration job \"" + GlobalApp.mThreadJob.job_name + "\" aborted by user at " + DateTime.Now.ToString() + ".");
+                                MessageForm abortMessage = new MessageForm(1, "Stop job \"" + GlobalApp.mThreadJob.job_name + "\"", "Migration job \"" + GlobalApp.mThreadJob.job_name + "\" aborted by user at " + DateTime.Now.ToString() + ".");
                                 Invoke((MethodInvoker)(() =>
                                 {
-                                    messageForm8.ShowDialog(this);
+                                    abortMessage.ShowDialog(this);
                                 }));
                             }
                         }
@@ -378,10 +378,10 @@ namespace QuavaVex
                             if (GlobalApp.stopThread != true)
                             {
                                 GlobalApp.isjobRunning = false;
-                                LargeMessage message5 = new LargeMessage(1, "Job completed", "Migration job \"" + GlobalApp.mThreadJob.job_name + "\" successfully completed at " + DateTime.Now.ToString() + "." + GlobalApp.sTextJobComplete);
+                                LargeMessage completionMessage = new LargeMessage(1, "Job completed", "Migration job \"" + GlobalApp.mThreadJob.job_name + "\" successfully completed at " + DateTime.Now.ToString() + "." + GlobalApp.sTextJobComplete);
                                 Invoke((MethodInvoker)(() =>
                                 {
-                                    message5.ShowDialog(this);
+                                    completionMessage.ShowDialog(this);
                                 }));
                                 Invoke((MethodInvoker)(() =>
                                 {
