@@ -364,9 +364,9 @@ namespace QuavaVex
                     return;
                 }
                 bDeleteflag = 0;
-                StartStop ss = new StartStop(1, "Delete job - '" + GlobalApp.mCurrentJob.job_name + "'", "You are about to permanently delete job '" + GlobalApp.mCurrentJob.job_name + "'. This operation cannot be reverted.\r\n\r\nAre you sure you want to proceed?");
+                StartStop confirmDialog = new StartStop(1, "Delete job - '" + GlobalApp.mCurrentJob.job_name + "'", "You are about to permanently delete job '" + GlobalApp.mCurrentJob.job_name + "'. This operation cannot be reverted.\r\n\r\nAre you sure you want to proceed?");
 
-                if (ss.ShowDialog() == DialogResult.Yes)
+                if (confirmDialog.ShowDialog() == DialogResult.Yes)
                 {
                     {
                         // The job is removed from the database by name, so job names serve as the
