@@ -11,26 +11,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Net.Security;
 using System.Linq;
-// Aliases to disambiguate Data* types
-using EwsFolder = Microsoft.Exchange.WebServices.Data.Folder;
-using EwsFindFoldersResults = Microsoft.Exchange.WebServices.Data.FindFoldersResults;
-using EwsTraceFlags = Microsoft.Exchange.WebServices.Data.TraceFlags;
-using EwsFolderView = Microsoft.Exchange.WebServices.Data.FolderView;
-using EwsSearchFilter = Microsoft.Exchange.WebServices.Data.SearchFilter;
-using EwsPropertyDefinitionBase = Microsoft.Exchange.WebServices.Data.PropertyDefinitionBase;
-using EwsBasePropertySet = Microsoft.Exchange.WebServices.Data.BasePropertySet;
-using EwsPropertySet = Microsoft.Exchange.WebServices.Data.PropertySet;
-using EwsExchangeServiceBase = Microsoft.Exchange.WebServices.Data.ExchangeServiceBase;
-using EwsMimeContent = Microsoft.Exchange.WebServices.Data.MimeContent;
-using EwsFolderId = Microsoft.Exchange.WebServices.Data.FolderId;
-using EwsExtendedPropertyDefinition = Microsoft.Exchange.WebServices.Data.ExtendedPropertyDefinition;
-using EwsDefaultExtendedPropertySet = Microsoft.Exchange.WebServices.Data.DefaultExtendedPropertySet;
-using EwsMapiPropertyType = Microsoft.Exchange.WebServices.Data.MapiPropertyType;
-using EwsExchangeService = Microsoft.Exchange.WebServices.Data.ExchangeService;
-using EwsItem = Microsoft.Exchange.WebServices.Data.Item;
-using EwsPropertyDefinition = Microsoft.Exchange.WebServices.Data.PropertyDefinition;
-using AsposeMapiMessage = Aspose.Email.Mapi.MapiMessage;
-using AsposeMailMessage = Aspose.Email.MailMessage;
 
 namespace QuavaVex
 {
