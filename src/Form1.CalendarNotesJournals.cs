@@ -6,9 +6,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using File = System.IO.File;
-using MapiNote = Aspose.Email.Mapi.MapiNote;
 using MapiPropertyType = Microsoft.Exchange.WebServices.Data.MapiPropertyType;
-using DateTime = System.DateTime;
 
 
 

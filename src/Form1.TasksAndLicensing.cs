@@ -24,7 +24,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 
 
-using Task = Microsoft.Exchange.WebServices.Data.Task;
 
 namespace QuavaVex
 {
