@@ -29,7 +29,7 @@ namespace QuavaVex
         {
             LogManager.Logs("Inside Copy contact");
             // Stays null when no entry in ostData matches both ostpath and Folderpath.
-            FolderId M0RegularFolder = null;
+            FolderId targetFolderId = null;
             Contact contact = new Contact(service);
             List<string> attachmentFilePaths = new List<string>();
             try
@@ -44,8 +44,8 @@ namespace QuavaVex
                         {
                             if (Folderpath.Equals(item2.FolderPath))
                             {
-                                M0RegularFolder = item2.FolderId;
-                                LogManager.Logs($"Targetfolder Id : {M0RegularFolder}");
+                                targetFolderId = item2.FolderId;
+                                LogManager.Logs($"Targetfolder Id : {targetFolderId}");
                                 break;
                             }
                         }
@@ -683,20 +683,20 @@ namespace QuavaVex
                     // An address the contact lacks is null and is skipped here.
                     if (mapiOut.PhysicalAddresses.WorkAddress?.PostOfficeBox != null)
                     {
-                        ExtendedPropertyDefinition otbProp = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.Address, 0x804A, MapiPropertyType.String);
-                        contact.SetExtendedProperty(otbProp, mapiOut.PhysicalAddresses.WorkAddress.PostOfficeBox);
+                        ExtendedPropertyDefinition workPostOfficeBoxProp = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.Address, 0x804A, MapiPropertyType.String);
+                        contact.SetExtendedProperty(workPostOfficeBoxProp, mapiOut.PhysicalAddresses.WorkAddress.PostOfficeBox);
                     }
 
                     if (mapiOut.PhysicalAddresses.HomeAddress?.PostOfficeBox != null)
                     {
-                        ExtendedPropertyDefinition homeBuildingProp = new ExtendedPropertyDefinition(0x3A5E, MapiPropertyType.String); // 0x3A5E is the property ID for PR_HOME_ADDRESS_POST_OFFICE_BOX
-                        contact.SetExtendedProperty(homeBuildingProp, mapiOut.PhysicalAddresses.HomeAddress.PostOfficeBox);
+                        ExtendedPropertyDefinition homePostOfficeBoxProp = new ExtendedPropertyDefinition(0x3A5E, MapiPropertyType.String); // 0x3A5E is the property ID for PR_HOME_ADDRESS_POST_OFFICE_BOX
+                        contact.SetExtendedProperty(homePostOfficeBoxProp, mapiOut.PhysicalAddresses.HomeAddress.PostOfficeBox);
                     }
 
                     if (mapiOut.PhysicalAddresses.OtherAddress?.PostOfficeBox != null)
                     {
-                        ExtendedPropertyDefinition otherBuildingProp = new ExtendedPropertyDefinition(0x3A64, MapiPropertyType.String); // 0x3A64 is the property ID for PR_OTHER_ADDRESS_POST_OFFICE_BOX
-                        contact.SetExtendedProperty(otherBuildingProp, mapiOut.PhysicalAddresses.OtherAddress.PostOfficeBox);
+                        ExtendedPropertyDefinition otherPostOfficeBoxProp = new ExtendedPropertyDefinition(0x3A64, MapiPropertyType.String); // 0x3A64 is the property ID for PR_OTHER_ADDRESS_POST_OFFICE_BOX
+                        contact.SetExtendedProperty(otherPostOfficeBoxProp, mapiOut.PhysicalAddresses.OtherAddress.PostOfficeBox);
                     }
 
 
@@ -704,44 +704,44 @@ namespace QuavaVex
                     {
                         // Numeric property tags given in decimal. Each is written as a string
                         // extended property only when its source value is not null.
-                        ExtendedPropertyDefinition cpbProp = new ExtendedPropertyDefinition(14855, MapiPropertyType.String);
-                        contact.SetExtendedProperty(cpbProp, mapiOut.PersonalInfo.GovernmentIdNumber);
+                        ExtendedPropertyDefinition governmentIdProp = new ExtendedPropertyDefinition(14855, MapiPropertyType.String);
+                        contact.SetExtendedProperty(governmentIdProp, mapiOut.PersonalInfo.GovernmentIdNumber);
                     }
 
                     if (mapiOut.PersonalInfo.OrganizationalIdNumber != null)
                     {
-                        ExtendedPropertyDefinition fmnProp = new ExtendedPropertyDefinition(14864, MapiPropertyType.String);
-                        contact.SetExtendedProperty(fmnProp, mapiOut.PersonalInfo.OrganizationalIdNumber);
+                        ExtendedPropertyDefinition organizationalIdProp = new ExtendedPropertyDefinition(14864, MapiPropertyType.String);
+                        contact.SetExtendedProperty(organizationalIdProp, mapiOut.PersonalInfo.OrganizationalIdNumber);
                     }
 
                     if (mapiOut.PersonalInfo.ReferredByName != null)
                     {
-                        ExtendedPropertyDefinition gnmProp = new ExtendedPropertyDefinition(14919, MapiPropertyType.String);
-                        contact.SetExtendedProperty(gnmProp, mapiOut.PersonalInfo.ReferredByName);
+                        ExtendedPropertyDefinition referredByProp = new ExtendedPropertyDefinition(14919, MapiPropertyType.String);
+                        contact.SetExtendedProperty(referredByProp, mapiOut.PersonalInfo.ReferredByName);
                     }
 
                     if (mapiOut.PersonalInfo.Hobbies != null)
                     {
-                        ExtendedPropertyDefinition hnmProp = new ExtendedPropertyDefinition(14915, MapiPropertyType.String);
-                        contact.SetExtendedProperty(hnmProp, mapiOut.PersonalInfo.Hobbies);
+                        ExtendedPropertyDefinition hobbiesProp = new ExtendedPropertyDefinition(14915, MapiPropertyType.String);
+                        contact.SetExtendedProperty(hobbiesProp, mapiOut.PersonalInfo.Hobbies);
                     }
 
                     if (mapiOut.PersonalInfo.Location != null)
                     {
-                        ExtendedPropertyDefinition inmProp = new ExtendedPropertyDefinition(14861, MapiPropertyType.String);
-                        contact.SetExtendedProperty(inmProp, mapiOut.PersonalInfo.Location);
+                        ExtendedPropertyDefinition locationProp = new ExtendedPropertyDefinition(14861, MapiPropertyType.String);
+                        contact.SetExtendedProperty(locationProp, mapiOut.PersonalInfo.Location);
                     }
 
                     if (mapiOut.PersonalInfo.ComputerNetworkName != null)
                     {
-                        ExtendedPropertyDefinition jnmProp = new ExtendedPropertyDefinition(14921, MapiPropertyType.String);
-                        contact.SetExtendedProperty(jnmProp, mapiOut.PersonalInfo.ComputerNetworkName);
+                        ExtendedPropertyDefinition computerNetworkNameProp = new ExtendedPropertyDefinition(14921, MapiPropertyType.String);
+                        contact.SetExtendedProperty(computerNetworkNameProp, mapiOut.PersonalInfo.ComputerNetworkName);
                     }
 
                     if (mapiOut.PersonalInfo.FtpSite != null)
                     {
-                        ExtendedPropertyDefinition knmProp = new ExtendedPropertyDefinition(14924, MapiPropertyType.String);
-                        contact.SetExtendedProperty(knmProp, mapiOut.PersonalInfo.FtpSite);
+                        ExtendedPropertyDefinition ftpSiteProp = new ExtendedPropertyDefinition(14924, MapiPropertyType.String);
+                        contact.SetExtendedProperty(ftpSiteProp, mapiOut.PersonalInfo.FtpSite);
                     }
 
                 }
@@ -866,7 +866,7 @@ namespace QuavaVex
                 }
                 // This first save runs outside the inner try. Any failure here goes to the outer
                 // handler, which picks a retry path from the error message.
-                contact.Save(M0RegularFolder);
+                contact.Save(targetFolderId);
 				// Temp files are deleted only after the save, because the attachment bytes were
 				// read from them before it.
 				foreach (string filePath in attachmentFilePaths)
@@ -895,7 +895,7 @@ namespace QuavaVex
                             // into the target folder. The one-second pause comes before the move.
                             contact.Save(WellKnownFolderName.Contacts);
                             System.Threading.Thread.Sleep(1000);
-                            contact.Move(M0RegularFolder);
+                            contact.Move(targetFolderId);
 							foreach (string filePath in attachmentFilePaths)
 							{
 								if (File.Exists(filePath))
@@ -969,7 +969,7 @@ namespace QuavaVex
                         LogManager.Logs("Saving contact again");
                         // There is only one retry. If this save also fails, the method waits 10
                         // seconds and returns false.
-                        contact.Save(M0RegularFolder);
+                        contact.Save(targetFolderId);
                         LogManager.Logs("contact saved returing true");
 						return true;
                     }
