@@ -22,14 +22,14 @@ namespace QuavaVex
         /// line with the receive time is prepended, and the file is rewritten in place. The check
         /// is for the text anywhere in the file, not only in the headers.
         /// </summary>
-        public String validateEMl(string emlfilepath, DateTime recievetime)
+        public String ValidateEml(string emlfilepath, DateTime receivedTime)
         {
-            string validate = "Received: from";
+            string receivedMarker = "Received: from";
             string emlcontent = File.ReadAllText(emlfilepath);
 
-            if (!emlcontent.Contains(validate))
+            if (!emlcontent.Contains(receivedMarker))
             {
-                string newcontent = validate + "\n " + recievetime.ToString() + " \n" + emlcontent + " ";
+                string newcontent = receivedMarker + "\n " + receivedTime.ToString() + " \n" + emlcontent + " ";
                 File.WriteAllText(emlfilepath, newcontent);
                 return emlfilepath;
             }

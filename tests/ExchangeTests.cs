@@ -338,7 +338,7 @@ namespace QuavaVex.Tests
             string eml = Path.Combine(Workspace.NewFolder("eml"), "a.eml");
             File.WriteAllText(eml, "From: sam.lee@example.com\r\nSubject: Hi\r\n\r\nBody");
             using (var form = new Form1())
-                form.validateEMl(eml, new DateTime(2024, 10, 3));
+                form.ValidateEml(eml, new DateTime(2024, 10, 3));
 
             Assert.Contains("\nFrom: sam.lee@example.com\r\n", File.ReadAllText(eml));
         }
