@@ -315,9 +315,9 @@ namespace QuavaVex
         private string GetDatabasePathForFile(string sourceFilePath)
         {
             // Create a workspace database for this specific source file
-            string normalizedPath = sourceFilePath.GetHashCode().ToString("X8");
-            string jobname = GlobalApp.mCurrentJob.job_name + "_" + normalizedPath + ".db";
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, jobname);
+            string pathHash = sourceFilePath.GetHashCode().ToString("X8");
+            string databaseFileName = GlobalApp.mCurrentJob.job_name + "_" + pathHash + ".db";
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, databaseFileName);
         }
         /// <summary>
         /// Returns the existing folder ID for the path, or creates the path when the lookup returns
