@@ -443,14 +443,14 @@ namespace QuavaVex
         /// Any exception, including an authentication failure, returns null exactly as "not found"
         /// does. Callers cannot tell the two apart.
         /// </summary>
-        private FolderId FindFolderByName(ExchangeService service, FolderId parentFolderId, string folderName, string target)
+        private FolderId FindFolderByName(ExchangeService service, FolderId parentFolderId, string folderName, string sourceostpath)
         {
             try
             {
                 if (service == null)
                 {
                     LogManager.Logs("Invalid service recreating service");
-                    service = RecreateService(target);
+                    service = RecreateService(sourceostpath);
                 }
                 else
                 {
