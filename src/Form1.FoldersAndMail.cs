@@ -606,12 +606,9 @@ namespace QuavaVex
                     LogManager.Logs(TargetService.Url.ToString());
                     LogManager.Logs("starting find folder results");
                     FindFoldersResults findFoldersResults = TargetService.FindFolders(parentFolderId, searchFilter, view);
-                    ;
 
                     LogManager.Logs("starting find folder results");
                     LogManager.Logs("FindFolders returned: " + findFoldersResults.Folders.Count.ToString() + " folders");
-
-                    ExtendedPropertyDefinition extendedPropertyDefinition = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.Common, "FolderClass", MapiPropertyType.String);
 
 
                     if (findFoldersResults.Folders.Count > 0)
