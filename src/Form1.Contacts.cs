@@ -177,9 +177,8 @@ namespace QuavaVex
                     // Only the date part is kept, so the time of day is dropped. For example,
                     // 1990-05-12 14:30 becomes 1990-05-12 00:00. If Events or the value cannot be
                     // read, the field is left unset.
-                    var weddingAnniversary = mapiOut.Events.WeddingAnniversary;
-                    System.DateTime annyDate = mapiOut.Events.WeddingAnniversary;
-                    contact.WeddingAnniversary = new DateTime(annyDate.Year, annyDate.Month, annyDate.Day);
+                    DateTime anniversary = mapiOut.Events.WeddingAnniversary;
+                    contact.WeddingAnniversary = new DateTime(anniversary.Year, anniversary.Month, anniversary.Day);
                 }
                 catch (Exception ex)
                 {
@@ -189,9 +188,8 @@ namespace QuavaVex
                 try
                 {
                     // Same date-only rule as the anniversary: the time of day is cut off.
-                    var birthday = mapiOut.Events.Birthday;
-                    DateTime birthdayEx = mapiOut.Events.Birthday;
-                    contact.Birthday = new DateTime(birthdayEx.Year, birthdayEx.Month, birthdayEx.Day);
+                    DateTime birthday = mapiOut.Events.Birthday;
+                    contact.Birthday = new DateTime(birthday.Year, birthday.Month, birthday.Day);
                 }
                 catch (Exception ex)
                 {
