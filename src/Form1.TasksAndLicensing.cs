@@ -71,10 +71,8 @@ namespace QuavaVex
                     microsoftTask.Body = new MessageBody(mapitask.Body);
                 }
 
-                DateTime taskStartdate = mapitask.StartDate;
                 microsoftTask.StartDate = mapitask.StartDate;
 
-                DateTime taskDuedate = mapitask.DueDate;
                 microsoftTask.DueDate = mapitask.DueDate;
 
                 if (mapitask.BodyHtml != null)
@@ -83,7 +81,7 @@ namespace QuavaVex
                 }
 
                 bool isReminderSet;
-                bool reminderSet = (bool)(mapitask.ReminderSet);
+                bool reminderSet = mapitask.ReminderSet;
                 if (bool.TryParse(reminderSet.ToString(), out isReminderSet))
                 {
                     microsoftTask.IsReminderSet = isReminderSet;
@@ -217,10 +215,8 @@ namespace QuavaVex
                 }
 
 
-                int taskActualEffort = mapitask.ActualEffort;
                 microsoftTask.ActualWork = mapitask.ActualEffort;
 
-                float taskPercentComplete = mapitask.PercentComplete;
                 microsoftTask.PercentComplete = mapitask.PercentComplete;
 
                 string tempFilePath = Path.GetTempPath(); // Get temp directory path
