@@ -681,7 +681,7 @@ namespace QuavaVex
                 try
                 {
                     if (journalItem.Body != null)
-                        myMsg.Body = (MessageBody)journalItem.Body;
+                        myMsg.Body = journalItem.Body;
                 }
                 catch (Exception Bodyex) { }
 
@@ -852,7 +852,7 @@ namespace QuavaVex
                             // The bytes are read into memory. This means the file is no longer
                             // needed after this point, though it is still deleted only after the
                             // save.
-                            FileAttachment attachmentPath = myMsg.Attachments.AddFileAttachment(System.IO.Path.GetFileName(file).Split(new[] { '_' }, 2)[1], mydata);
+                            myMsg.Attachments.AddFileAttachment(System.IO.Path.GetFileName(file).Split(new[] { '_' }, 2)[1], mydata);
                         }
                     }
                     catch (Exception ex) { }
