@@ -515,13 +515,13 @@ namespace QuavaVex
 
                 return true;
             }
-            catch (Exception Exception)
+            catch (Exception e)
             {
-                LogManager.Logs(Exception.Message);
+                LogManager.Logs(e.Message);
 
                 if (myMsg != null)
                 {
-                    if (Exception.Message.StartsWith("Cannot create a notes in a non-notes folder."))
+                    if (e.Message.StartsWith("Cannot create a notes in a non-notes folder."))
                     {
                         try
                         {
@@ -549,7 +549,7 @@ namespace QuavaVex
 
                     }
 
-                    else if (Exception.Message.StartsWith("The request failed. The remote server returned an error: (401) Unauthorized"))
+                    else if (e.Message.StartsWith("The request failed. The remote server returned an error: (401) Unauthorized"))
                     {
 
                         // The service is rebuilt for a retry. myMsg was created with the earlier
@@ -562,7 +562,7 @@ namespace QuavaVex
 
                     }
 
-                    else if (Exception.Message.StartsWith("The server cannot service this request right now. Try again later."))
+                    else if (e.Message.StartsWith("The server cannot service this request right now. Try again later."))
                     {
 
                         Thread.Sleep(15000);
