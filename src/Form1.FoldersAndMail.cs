@@ -213,7 +213,7 @@ namespace QuavaVex
             }
         }
 
-        // New method to update folder grid from DB data
+        // Updates the folder grid from DB data
         private void UpdateFolderGridFromDb(List<(string JobName, int TotalItems, int Done, int Failed, int Filtered, int AlreadyMigrated, string Status)> folderData)
         {
             if (dataGridView2.InvokeRequired)
