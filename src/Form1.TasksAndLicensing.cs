@@ -219,14 +219,14 @@ namespace QuavaVex
 
                 microsoftTask.PercentComplete = mapitask.PercentComplete;
 
-                string tempFilePath = Path.GetTempPath(); // Get temp directory path
+                string tempDirectory = Path.GetTempPath(); // Get temp directory path
                 string folderName = "SMO"; // Folder name
-                string folderPath = Path.Combine(tempFilePath, folderName); // Combine paths
+                string attachmentFolder = Path.Combine(tempDirectory, folderName); // Combine paths
 
                 // Create the new directory if it doesn't exist
-                if (!Directory.Exists(folderPath))
+                if (!Directory.Exists(attachmentFolder))
                 {
-                    Directory.CreateDirectory(folderPath);
+                    Directory.CreateDirectory(attachmentFolder);
                 }
 
 
@@ -250,8 +250,8 @@ namespace QuavaVex
                                 }
 
                                 // A GUID before the name keeps two attachments of one name apart.
-                                string filePath = Path.Combine(folderPath, Guid.NewGuid().ToString("N") + "_" + attachmentFileName);
-                                string baseFolder = Path.GetFullPath(folderPath)
+                                string filePath = Path.Combine(attachmentFolder, Guid.NewGuid().ToString("N") + "_" + attachmentFileName);
+                                string baseFolder = Path.GetFullPath(attachmentFolder)
                                                         .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) +
                                                     Path.DirectorySeparatorChar;
                                 if (!Path.GetFullPath(filePath).StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase))
