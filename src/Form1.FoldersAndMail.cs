@@ -214,7 +214,7 @@ namespace QuavaVex
         }
 
         // Updates the folder grid from DB data
-        private void UpdateFolderGridFromDb(List<(string JobName, int TotalItems, int Done, int Failed, int Filtered, int AlreadyMigrated, string Status)> folderData)
+        private void UpdateFolderGridFromDb(List<(string FolderPath, int TotalItems, int Done, int Failed, int Filtered, int AlreadyMigrated, string Status)> folderData)
         {
             if (dataGridView2.InvokeRequired)
             {
@@ -228,7 +228,7 @@ namespace QuavaVex
             // For each folder data item, update existing row or add new
             foreach (var folder in folderData)
             {
-                string folderName = folder.JobName;
+                string folderName = folder.FolderPath;
                 int totalItems = folder.TotalItems;
                 int done = folder.Done;
                 int filtered = folder.Filtered;
