@@ -11,26 +11,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Net.Security;
 using System.Linq;
-// Aliases to disambiguate Data* types
-using EwsFolder = Microsoft.Exchange.WebServices.Data.Folder;
-using EwsFindFoldersResults = Microsoft.Exchange.WebServices.Data.FindFoldersResults;
-using EwsTraceFlags = Microsoft.Exchange.WebServices.Data.TraceFlags;
-using EwsFolderView = Microsoft.Exchange.WebServices.Data.FolderView;
-using EwsSearchFilter = Microsoft.Exchange.WebServices.Data.SearchFilter;
-using EwsPropertyDefinitionBase = Microsoft.Exchange.WebServices.Data.PropertyDefinitionBase;
-using EwsBasePropertySet = Microsoft.Exchange.WebServices.Data.BasePropertySet;
-using EwsPropertySet = Microsoft.Exchange.WebServices.Data.PropertySet;
-using EwsExchangeServiceBase = Microsoft.Exchange.WebServices.Data.ExchangeServiceBase;
-using EwsMimeContent = Microsoft.Exchange.WebServices.Data.MimeContent;
-using EwsFolderId = Microsoft.Exchange.WebServices.Data.FolderId;
-using EwsExtendedPropertyDefinition = Microsoft.Exchange.WebServices.Data.ExtendedPropertyDefinition;
-using EwsDefaultExtendedPropertySet = Microsoft.Exchange.WebServices.Data.DefaultExtendedPropertySet;
-using EwsMapiPropertyType = Microsoft.Exchange.WebServices.Data.MapiPropertyType;
-using EwsExchangeService = Microsoft.Exchange.WebServices.Data.ExchangeService;
-using EwsItem = Microsoft.Exchange.WebServices.Data.Item;
-using EwsPropertyDefinition = Microsoft.Exchange.WebServices.Data.PropertyDefinition;
-using AsposeMapiMessage = Aspose.Email.Mapi.MapiMessage;
-using AsposeMailMessage = Aspose.Email.MailMessage;
 
 namespace QuavaVex
 {
@@ -42,14 +22,14 @@ namespace QuavaVex
         /// line with the receive time is prepended, and the file is rewritten in place. The check
         /// is for the text anywhere in the file, not only in the headers.
         /// </summary>
-        public String validateEMl(string emlfilepath, DateTime recievetime)
+        public String ValidateEml(string emlfilepath, DateTime receivedTime)
         {
-            string validate = "Received: from";
+            string receivedMarker = "Received: from";
             string emlcontent = File.ReadAllText(emlfilepath);
 
-            if (!emlcontent.Contains(validate))
+            if (!emlcontent.Contains(receivedMarker))
             {
-                string newcontent = validate + "\n " + recievetime.ToString() + " \n" + emlcontent + " ";
+                string newcontent = receivedMarker + "\n " + receivedTime.ToString() + " \n" + emlcontent + " ";
                 File.WriteAllText(emlfilepath, newcontent);
                 return emlfilepath;
             }
@@ -233,8 +213,8 @@ namespace QuavaVex
             }
         }
 
-        // New method to update folder grid from DB data
-        private void UpdateFolderGridFromDb(List<(string JobName, int TotalItems, int Done, int Failed, int Filtered, int AlreadyMigrated, string Status)> folderData)
+        // Updates the folder grid from DB data
+        private void UpdateFolderGridFromDb(List<(string FolderPath, int TotalItems, int Done, int Failed, int Filtered, int AlreadyMigrated, string Status)> folderData)
         {
             if (dataGridView2.InvokeRequired)
             {
@@ -248,7 +228,7 @@ namespace QuavaVex
             // For each folder data item, update existing row or add new
             foreach (var folder in folderData)
             {
-                string folderName = folder.JobName;
+                string folderName = folder.FolderPath;
                 int totalItems = folder.TotalItems;
                 int done = folder.Done;
                 int filtered = folder.Filtered;
@@ -335,9 +315,9 @@ namespace QuavaVex
         private string GetDatabasePathForFile(string sourceFilePath)
         {
             // Create a workspace database for this specific source file
-            string normalizedPath = sourceFilePath.GetHashCode().ToString("X8");
-            string jobname = GlobalApp.mCurrentJob.job_name + "_" + normalizedPath + ".db";
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, jobname);
+            string pathHash = sourceFilePath.GetHashCode().ToString("X8");
+            string databaseFileName = GlobalApp.mCurrentJob.job_name + "_" + pathHash + ".db";
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, databaseFileName);
         }
         /// <summary>
         /// Returns the existing folder ID for the path, or creates the path when the lookup returns
@@ -463,14 +443,14 @@ namespace QuavaVex
         /// Any exception, including an authentication failure, returns null exactly as "not found"
         /// does. Callers cannot tell the two apart.
         /// </summary>
-        private FolderId FindFolderByName(ExchangeService service, FolderId parentFolderId, string folderName, string target)
+        private FolderId FindFolderByName(ExchangeService service, FolderId parentFolderId, string folderName, string sourceostpath)
         {
             try
             {
                 if (service == null)
                 {
                     LogManager.Logs("Invalid service recreating service");
-                    service = RecreateService(target);
+                    service = RecreateService(sourceostpath);
                 }
                 else
                 {
@@ -626,12 +606,9 @@ namespace QuavaVex
                     LogManager.Logs(TargetService.Url.ToString());
                     LogManager.Logs("starting find folder results");
                     FindFoldersResults findFoldersResults = TargetService.FindFolders(parentFolderId, searchFilter, view);
-                    ;
 
                     LogManager.Logs("starting find folder results");
                     LogManager.Logs("FindFolders returned: " + findFoldersResults.Folders.Count.ToString() + " folders");
-
-                    ExtendedPropertyDefinition extendedPropertyDefinition = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.Common, "FolderClass", MapiPropertyType.String);
 
 
                     if (findFoldersResults.Folders.Count > 0)

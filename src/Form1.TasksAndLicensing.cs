@@ -24,7 +24,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 
 
-using Task = Microsoft.Exchange.WebServices.Data.Task;
 
 namespace QuavaVex
 {
@@ -72,10 +71,8 @@ namespace QuavaVex
                     microsoftTask.Body = new MessageBody(mapitask.Body);
                 }
 
-                DateTime taskStartdate = mapitask.StartDate;
                 microsoftTask.StartDate = mapitask.StartDate;
 
-                DateTime taskDuedate = mapitask.DueDate;
                 microsoftTask.DueDate = mapitask.DueDate;
 
                 if (mapitask.BodyHtml != null)
@@ -84,7 +81,7 @@ namespace QuavaVex
                 }
 
                 bool isReminderSet;
-                bool reminderSet = (bool)(mapitask.ReminderSet);
+                bool reminderSet = mapitask.ReminderSet;
                 if (bool.TryParse(reminderSet.ToString(), out isReminderSet))
                 {
                     microsoftTask.IsReminderSet = isReminderSet;
@@ -218,20 +215,18 @@ namespace QuavaVex
                 }
 
 
-                int taskActualEffort = mapitask.ActualEffort;
                 microsoftTask.ActualWork = mapitask.ActualEffort;
 
-                float taskPercentComplete = mapitask.PercentComplete;
                 microsoftTask.PercentComplete = mapitask.PercentComplete;
 
-                string tempFilePath = Path.GetTempPath(); // Get temp directory path
+                string tempDirectory = Path.GetTempPath(); // Get temp directory path
                 string folderName = "SMO"; // Folder name
-                string folderPath = Path.Combine(tempFilePath, folderName); // Combine paths
+                string attachmentFolder = Path.Combine(tempDirectory, folderName); // Combine paths
 
                 // Create the new directory if it doesn't exist
-                if (!Directory.Exists(folderPath))
+                if (!Directory.Exists(attachmentFolder))
                 {
-                    Directory.CreateDirectory(folderPath);
+                    Directory.CreateDirectory(attachmentFolder);
                 }
 
 
@@ -255,8 +250,8 @@ namespace QuavaVex
                                 }
 
                                 // A GUID before the name keeps two attachments of one name apart.
-                                string filePath = Path.Combine(folderPath, Guid.NewGuid().ToString("N") + "_" + attachmentFileName);
-                                string baseFolder = Path.GetFullPath(folderPath)
+                                string filePath = Path.Combine(attachmentFolder, Guid.NewGuid().ToString("N") + "_" + attachmentFileName);
+                                string baseFolder = Path.GetFullPath(attachmentFolder)
                                                         .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) +
                                                     Path.DirectorySeparatorChar;
                                 if (!Path.GetFullPath(filePath).StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase))

@@ -6,9 +6,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using File = System.IO.File;
-using MapiNote = Aspose.Email.Mapi.MapiNote;
 using MapiPropertyType = Microsoft.Exchange.WebServices.Data.MapiPropertyType;
-using DateTime = System.DateTime;
 
 
 
@@ -517,13 +515,13 @@ namespace QuavaVex
 
                 return true;
             }
-            catch (Exception Exception)
+            catch (Exception e)
             {
-                LogManager.Logs(Exception.Message);
+                LogManager.Logs(e.Message);
 
                 if (myMsg != null)
                 {
-                    if (Exception.Message.StartsWith("Cannot create a notes in a non-notes folder."))
+                    if (e.Message.StartsWith("Cannot create a notes in a non-notes folder."))
                     {
                         try
                         {
@@ -551,7 +549,7 @@ namespace QuavaVex
 
                     }
 
-                    else if (Exception.Message.StartsWith("The request failed. The remote server returned an error: (401) Unauthorized"))
+                    else if (e.Message.StartsWith("The request failed. The remote server returned an error: (401) Unauthorized"))
                     {
 
                         // The service is rebuilt for a retry. myMsg was created with the earlier
@@ -564,7 +562,7 @@ namespace QuavaVex
 
                     }
 
-                    else if (Exception.Message.StartsWith("The server cannot service this request right now. Try again later."))
+                    else if (e.Message.StartsWith("The server cannot service this request right now. Try again later."))
                     {
 
                         Thread.Sleep(15000);
@@ -683,7 +681,7 @@ namespace QuavaVex
                 try
                 {
                     if (journalItem.Body != null)
-                        myMsg.Body = (MessageBody)journalItem.Body;
+                        myMsg.Body = journalItem.Body;
                 }
                 catch (Exception Bodyex) { }
 
@@ -854,7 +852,7 @@ namespace QuavaVex
                             // The bytes are read into memory. This means the file is no longer
                             // needed after this point, though it is still deleted only after the
                             // save.
-                            FileAttachment attachmentPath = myMsg.Attachments.AddFileAttachment(System.IO.Path.GetFileName(file).Split(new[] { '_' }, 2)[1], mydata);
+                            myMsg.Attachments.AddFileAttachment(System.IO.Path.GetFileName(file).Split(new[] { '_' }, 2)[1], mydata);
                         }
                     }
                     catch (Exception ex) { }
