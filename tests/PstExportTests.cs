@@ -10,7 +10,7 @@ using Xunit;
 namespace QuavaVex.Tests
 {
     /// <summary>
-    /// The PST export of an Outlook store (Form1.4 OstToPSTMigration, Form1.5 ProcessFolder, Form1.7
+    /// The PST export of an Outlook store (Form1.MailboxMigration OstToPSTMigration, Form1.PstFolderWalk ProcessFolder, Form1.FoldersAndMail
     /// GetTotalItemCount) on the stand-in's sample store.
     /// </summary>
     public class PstExportTests : IDisposable

@@ -1,5 +1,5 @@
 // STAND-IN for the Aspose.Email library (namespace Aspose.Email): the licence call of
-// Form1.3 CheckAsposeLicense, and the .eml writing of Form1.6 (MapiMessage.ToMailMessage, then
+// Form1.JobStartAndSummary CheckAsposeLicense, and the .eml writing of Form1.ExchangeFolderWalk (MapiMessage.ToMailMessage, then
 // MailMessage.Save(stream, SaveOptions.DefaultEml)). Written from those callers only; the
 // RFC 822 / MIME text is produced by MimeKit.
 using System;
@@ -16,7 +16,7 @@ namespace Aspose.Email
     public sealed class License
     {
         /// <summary>Fails with ArgumentNullException for a null stream (no embedded licence file,
-        /// as Form1.3 CheckAsposeLicense expects) and refuses every licence it is given.</summary>
+        /// as Form1.JobStartAndSummary CheckAsposeLicense expects) and refuses every licence it is given.</summary>
         public void SetLicense(Stream stream)
         {
             if (stream == null) throw new ArgumentNullException(nameof(stream), "No licence stream was given.");
@@ -108,13 +108,13 @@ namespace Aspose.Email
 
 namespace Aspose.Email.Exchange
 {
-    // Marker only: src/Form1.5.cs has `using Aspose.Email.Exchange;` but uses nothing from it, and a
+    // Marker only: src/Form1.PstFolderWalk.cs has `using Aspose.Email.Exchange;` but uses nothing from it, and a
     // namespace exists only while some type is in it. Internal, so it adds no name to src.
     internal static class NamespaceMarker { }
 }
 
 namespace Aspose.Email.Outlook
 {
-    // Marker only, as above (src/Form1.5.cs `using Aspose.Email.Outlook;`).
+    // Marker only, as above (src/Form1.PstFolderWalk.cs `using Aspose.Email.Outlook;`).
     internal static class NamespaceMarker { }
 }

@@ -1,6 +1,6 @@
 // STAND-IN for the Aspose.Email library (namespace Aspose.Email.Mapi): the items of the stand-in
-// store (PersonalStorage.cs describes the file) as the copy methods read them: Form1.5/1.6 take
-// MessageClass and DeliveryTime, Form1.6 converts mail to .eml, Form1.8/1.9/1.10 copy contacts,
+// store (PersonalStorage.cs describes the file) as the copy methods read them: Form1.PstFolderWalk/ExchangeFolderWalk take
+// MessageClass and DeliveryTime, Form1.ExchangeFolderWalk converts mail to .eml, Form1.Contacts/CalendarNotesJournals/TasksAndLicensing copy contacts,
 // appointments, notes, journal entries and tasks. Written from those callers only.
 //
 // ITEM FIELDS of a message record (all optional; names as written in the file):

@@ -1,6 +1,6 @@
 // STAND-IN for the Aspose.Email library (namespace Aspose.Email.Storage.Pst): the OST/PST store
-// that QuavaVex reads (Form1.4 OstToPSTMigration, MigrateToExchange_M365; Form1.5 ProcessFolder;
-// Form1.6 ProcessEx_M365Folder; Form1.7 GetTotalItemCount) and writes (the PST export). Written
+// that QuavaVex reads (Form1.MailboxMigration OstToPSTMigration, MigrateToExchange_M365; Form1.PstFolderWalk ProcessFolder;
+// Form1.ExchangeFolderWalk ProcessEx_M365Folder; Form1.FoldersAndMail GetTotalItemCount) and writes (the PST export). Written
 // from those callers only; it does not read or write Outlook's binary OST/PST format.
 //
 // STORE FORMAT (the stand-in's own; see README.md and the sample store sample.ost beside it).
@@ -13,7 +13,7 @@
 //                     ...the item's fields, described in Mapi.cs (MapiMessage)}
 // A parent folder's record comes before its sub-folders' and items' records. Records are only
 // ever appended: every AddSubFolder / CreatePredefinedFolder / AddMessage writes its line to disk
-// at once, so the file is complete even when a caller never disposes the store (Form1.4 does
+// at once, so the file is complete even when a caller never disposes the store (Form1.MailboxMigration does
 // not dispose the store it creates). Entry ids are strings, unique in a file and kept as written,
 // so they stay the same each time a file is opened. Unknown fields of a record are kept as they
 // are when an item is copied to another store.
