@@ -37,12 +37,11 @@ namespace QuavaVex
             return connectionString;
         }
 
-        private void SetConnection(string ConnectionString)
+        private void SetConnection(string path)
         {
             try
             {
-                var connectionString = GetConnectionString(ConnectionString);
-                con = new SQLiteConnection(connectionString);
+                con = new SQLiteConnection(GetConnectionString(path));
                 con.Open();
             }
             catch (Exception ex)
