@@ -106,18 +106,18 @@ namespace QuavaVex
             var saveReport = new SaveReport("Mapped mailbox report");
             if (saveReport.ShowDialog() == DialogResult.OK)
             {
-                string text = saveReport.strpath;
+                string reportPath = saveReport.strpath;
                 // Trimming the trailing backslash keeps the path from getting a doubled separator
                 // when the file name is appended.
-                text = text.TrimEnd('\\');
+                reportPath = reportPath.TrimEnd('\\');
                 // The timestamp uses a 24-hour clock, so saves at different times of one day get
                 // different file names.
-                text = text + "\\CSVMappedSummary_" + DateTime.Now.ToString("MMddyyyy_HHmmss") + ".htm";
+                reportPath = reportPath + "\\CSVMappedSummary_" + DateTime.Now.ToString("MMddyyyy_HHmmss") + ".htm";
 
 
                 var report = new HTMLReportEngine.Report
                 {
-                    ReportTitle = "Export mapped CSV summary: " + text,
+                    ReportTitle = "Export mapped CSV summary: " + reportPath,
                     ReportFields = {
                   new HTMLReportEngine.Field("Source file", "Source file", 65, Color.FromArgb(240, 240, 240)),
                   new HTMLReportEngine.Field("Source type", "Outlook data file", 60, Color.FromArgb(240, 240, 240)),
@@ -129,14 +129,14 @@ namespace QuavaVex
 
                 // The report is built from the grid cells, so it reflects exactly the rows and
                 // statuses shown.
-                report.SaveReport(this.dataGridView1, text);
+                report.SaveReport(this.dataGridView1, reportPath);
 
 
                 if (saveReport.IsOpen)
                 {
                     // The saved .htm file opens with the program the shell associates with that
                     // extension.
-                    System.Diagnostics.Process.Start(text);
+                    System.Diagnostics.Process.Start(reportPath);
                 }
             }
         }
