@@ -137,13 +137,13 @@ namespace QuavaVex
             }
             else
             {
-                BindingList<MailboxMappingRow> obj = new BindingList<MailboxMappingRow>();
-                obj.Add(new MailboxMappingRow()
+                BindingList<MailboxMappingRow> publicFoldersList = new BindingList<MailboxMappingRow>();
+                publicFoldersList.Add(new MailboxMappingRow()
                 {
                     TargetMailbox = "Public Folders",
                     MailboxType = "Public Folders",
                 });
-                this.SlctMboxListGrid.DataSource = obj;
+                this.SlctMboxListGrid.DataSource = publicFoldersList;
             }
             // Clears the highlight and the current row too, so Select returns only a row the user
             // clicked.
