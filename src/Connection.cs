@@ -116,7 +116,7 @@ namespace QuavaVex
             }
 
             // If the redirection URL starts with https://, then allow the redirection to proceed.
-            return redirectionUri.Scheme == Uri.UriSchemeHttps ? true : false;
+            return redirectionUri.Scheme == Uri.UriSchemeHttps;
         }
 
         public ExchangeService Ex_Auto_MakeConnection(int connectionTo, string email, string password, out string failureReason,string DestinationMail="")
@@ -135,8 +135,7 @@ namespace QuavaVex
             {
                 service2Exchangeservice.AutodiscoverUrl(email, RedirectionUrlValidationCallback);
                 Mailbox mailbox = new Mailbox(email);
-                FolderId folderId = null;
-                folderId = new FolderId(WellKnownFolderName.MsgFolderRoot, email);
+                FolderId folderId = new FolderId(WellKnownFolderName.MsgFolderRoot, email);
                 Folder.Bind(service2Exchangeservice, folderId).Load();
                 if (!string.IsNullOrEmpty(DestinationMail))
                 {
@@ -144,7 +143,6 @@ namespace QuavaVex
                     {                        
                         service2Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
                         Mailbox destinationMailBox = new Mailbox(DestinationMail);
-                        folderId = null;
                         folderId = new FolderId(WellKnownFolderName.ArchiveMsgFolderRoot,DestinationMail);
                     }
                     
@@ -152,19 +150,16 @@ namespace QuavaVex
                     {                        
                         service2Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
                         Mailbox destinationMailBox = new Mailbox(DestinationMail);
-                        folderId = null;
                         folderId = new FolderId(WellKnownFolderName.MsgFolderRoot,DestinationMail);
                     }                        
                     else if (connectionTo == 3)
                     {
-                        folderId = null;
                         folderId = new FolderId(WellKnownFolderName.PublicFoldersRoot);
                     }
                     else
                     {                        
                         service2Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
                         Mailbox destinationMailBox = new Mailbox(DestinationMail);
-                        folderId = null;
                         folderId = new FolderId(WellKnownFolderName.MsgFolderRoot, DestinationMail);
                     }
                     Folder.Bind(service2Exchangeservice, folderId).Load();
@@ -193,8 +188,7 @@ namespace QuavaVex
                                                
                                
                 Mailbox maibox = new Mailbox(email);                
-                FolderId folderid = null;
-                folderid = new FolderId(WellKnownFolderName.MsgFolderRoot, email);
+                FolderId folderid = new FolderId(WellKnownFolderName.MsgFolderRoot, email);
                 Folder.Bind(service2_Exchangeservice, folderid).Load();
                 
                 if (!string.IsNullOrEmpty(DestinationMail))
@@ -593,10 +587,9 @@ namespace QuavaVex
                     };
                     service.Credentials = new OAuthCredentials(authResult.AccessToken);
 
-                ExchangeService Ex_Service = service;
-                if (Ex_Service != null)
+                if (service != null)
                 {
-                    _form._service = Ex_Service;
+                    _form._service = service;
                 }
                 loadingDialog.Close();
 
@@ -618,7 +611,6 @@ namespace QuavaVex
             {
                 if (item.Username == mailid)
                 {
-                    firstAccount = null;
                     firstAccount = item;
                     break;
                 }
@@ -657,7 +649,6 @@ namespace QuavaVex
 
                     }    
                         
-                    ;
                 }
                 catch (MsalException ex)
                 {
@@ -678,11 +669,8 @@ namespace QuavaVex
         //To Regenerate a M365 service after sometime because token usually expires by 1 hour
         public ExchangeService ServiceRegenration(string target)
         {
-            ExchangeService exchangeService = new ExchangeService();
-
-            exchangeService = null;
             SilentTokenGeneration(target).GetAwaiter().GetResult();
-            exchangeService = Regeneratedservice;
+            ExchangeService exchangeService = Regeneratedservice;
            
             
 
