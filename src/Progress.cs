@@ -62,7 +62,7 @@ namespace QuavaVex
             {
 
                 // Errors during close are only traced, so the caller never sees them.
-                System.Diagnostics.Trace.TraceInformation("(Enter CloseLoadingForm Function)" + "(crash)" + ex.Message.ToString());
+                System.Diagnostics.Trace.TraceInformation("(Enter CloseLoadingForm Function)" + "(crash)" + ex.Message);
             }
         }
 
