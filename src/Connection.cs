@@ -134,7 +134,6 @@ namespace QuavaVex
             try
             {
                 service2Exchangeservice.AutodiscoverUrl(email, RedirectionUrlValidationCallback);
-                Mailbox mailbox = new Mailbox(email);
                 FolderId folderId = new FolderId(WellKnownFolderName.MsgFolderRoot, email);
                 Folder.Bind(service2Exchangeservice, folderId).Load();
                 if (!string.IsNullOrEmpty(DestinationMail))
@@ -142,14 +141,12 @@ namespace QuavaVex
                     if (connectionTo == 2)
                     {                        
                         service2Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                        Mailbox destinationMailBox = new Mailbox(DestinationMail);
                         folderId = new FolderId(WellKnownFolderName.ArchiveMsgFolderRoot,DestinationMail);
                     }
                     
                     else if (connectionTo == 1)
                     {                        
                         service2Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                        Mailbox destinationMailBox = new Mailbox(DestinationMail);
                         folderId = new FolderId(WellKnownFolderName.MsgFolderRoot,DestinationMail);
                     }                        
                     else if (connectionTo == 3)
@@ -159,7 +156,6 @@ namespace QuavaVex
                     else
                     {                        
                         service2Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                        Mailbox destinationMailBox = new Mailbox(DestinationMail);
                         folderId = new FolderId(WellKnownFolderName.MsgFolderRoot, DestinationMail);
                     }
                     Folder.Bind(service2Exchangeservice, folderId).Load();
@@ -187,7 +183,6 @@ namespace QuavaVex
                 service2_Exchangeservice.Url = new Uri("https://" + Ex_url + "/EWS/Exchange.asmx");
                                                
                                
-                Mailbox maibox = new Mailbox(email);                
                 FolderId folderid = new FolderId(WellKnownFolderName.MsgFolderRoot, email);
                 Folder.Bind(service2_Exchangeservice, folderid).Load();
                 
@@ -196,14 +191,12 @@ namespace QuavaVex
                     if (connectionTo == 2)
                     {                        
                         service2_Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                        Mailbox destinationMailBox = new Mailbox(DestinationMail);                       
                         folderid = new FolderId(WellKnownFolderName.ArchiveMsgFolderRoot, DestinationMail);
                     }
                     else if (connectionTo == 1)
                     { 
                         
                         service2_Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                        Mailbox destinationMailBox = new Mailbox(DestinationMail);
                         folderid = new FolderId(WellKnownFolderName.MsgFolderRoot, DestinationMail);
                     }
                     else if (connectionTo == 3)
@@ -214,7 +207,6 @@ namespace QuavaVex
                     {
                         
                         service2_Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                        Mailbox destinationMailBox = new Mailbox(DestinationMail);
                         folderid = new FolderId(WellKnownFolderName.MsgFolderRoot, DestinationMail);
                     }
                     Folder.Bind(service2_Exchangeservice, folderid).Load();
@@ -426,7 +418,6 @@ namespace QuavaVex
                 if (!string.IsNullOrEmpty(DestinationMail))
                 {
                     service2Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                    Mailbox destinationMailBox = new Mailbox(DestinationMail);
                     
                     if (connectionto == 2)
                     {
