@@ -48,7 +48,6 @@ namespace QuavaVex
         public ExchangeService Ex_autoService;
         public string mailid = "";
         public string AccessToken = "";
-        private string accesstoken;
 
         public ExchangeService Regeneratedservice = new ExchangeService();
 
