@@ -53,7 +53,8 @@ namespace QuavaVex
             statusLabel.Text = "Signing in...";
 
             // The wizard that opened this dialog owns the Connection; its AccessToken is read again
-            // later by the migration (Form1.4.cs), so the sign-in goes through that same object.
+            // later by the migration (Form1.OstToEx_M365Migration), so the sign-in goes through
+            // that same object.
             JobForm jobForm = System.Windows.Forms.Application.OpenForms.OfType<JobForm>().LastOrDefault();
             string token = null;
             if (jobForm?.connection != null)
