@@ -48,7 +48,6 @@ namespace QuavaVex
         public ExchangeService Ex_autoService;
         public string mailid = "";
         public string AccessToken = "";
-        private string accesstoken;
 
         public ExchangeService Regeneratedservice = new ExchangeService();
 
@@ -116,7 +115,7 @@ namespace QuavaVex
             }
 
             // If the redirection URL starts with https://, then allow the redirection to proceed.
-            return redirectionUri.Scheme == Uri.UriSchemeHttps ? true : false;
+            return redirectionUri.Scheme == Uri.UriSchemeHttps;
         }
 
         public ExchangeService Ex_Auto_MakeConnection(int connectionTo, string email, string password, out string failureReason,string DestinationMail="")
@@ -134,37 +133,28 @@ namespace QuavaVex
             try
             {
                 service2Exchangeservice.AutodiscoverUrl(email, RedirectionUrlValidationCallback);
-                Mailbox mailbox = new Mailbox(email);
-                FolderId folderId = null;
-                folderId = new FolderId(WellKnownFolderName.MsgFolderRoot, email);
+                FolderId folderId = new FolderId(WellKnownFolderName.MsgFolderRoot, email);
                 Folder.Bind(service2Exchangeservice, folderId).Load();
                 if (!string.IsNullOrEmpty(DestinationMail))
                 {
                     if (connectionTo == 2)
                     {                        
                         service2Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                        Mailbox destinationMailBox = new Mailbox(DestinationMail);
-                        folderId = null;
                         folderId = new FolderId(WellKnownFolderName.ArchiveMsgFolderRoot,DestinationMail);
                     }
                     
                     else if (connectionTo == 1)
                     {                        
                         service2Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                        Mailbox destinationMailBox = new Mailbox(DestinationMail);
-                        folderId = null;
                         folderId = new FolderId(WellKnownFolderName.MsgFolderRoot,DestinationMail);
                     }                        
                     else if (connectionTo == 3)
                     {
-                        folderId = null;
                         folderId = new FolderId(WellKnownFolderName.PublicFoldersRoot);
                     }
                     else
                     {                        
                         service2Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                        Mailbox destinationMailBox = new Mailbox(DestinationMail);
-                        folderId = null;
                         folderId = new FolderId(WellKnownFolderName.MsgFolderRoot, DestinationMail);
                     }
                     Folder.Bind(service2Exchangeservice, folderId).Load();
@@ -192,9 +182,7 @@ namespace QuavaVex
                 service2_Exchangeservice.Url = new Uri("https://" + Ex_url + "/EWS/Exchange.asmx");
                                                
                                
-                Mailbox maibox = new Mailbox(email);                
-                FolderId folderid = null;
-                folderid = new FolderId(WellKnownFolderName.MsgFolderRoot, email);
+                FolderId folderid = new FolderId(WellKnownFolderName.MsgFolderRoot, email);
                 Folder.Bind(service2_Exchangeservice, folderid).Load();
                 
                 if (!string.IsNullOrEmpty(DestinationMail))
@@ -202,14 +190,12 @@ namespace QuavaVex
                     if (connectionTo == 2)
                     {                        
                         service2_Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                        Mailbox destinationMailBox = new Mailbox(DestinationMail);                       
                         folderid = new FolderId(WellKnownFolderName.ArchiveMsgFolderRoot, DestinationMail);
                     }
                     else if (connectionTo == 1)
                     { 
                         
                         service2_Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                        Mailbox destinationMailBox = new Mailbox(DestinationMail);
                         folderid = new FolderId(WellKnownFolderName.MsgFolderRoot, DestinationMail);
                     }
                     else if (connectionTo == 3)
@@ -220,7 +206,6 @@ namespace QuavaVex
                     {
                         
                         service2_Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                        Mailbox destinationMailBox = new Mailbox(DestinationMail);
                         folderid = new FolderId(WellKnownFolderName.MsgFolderRoot, DestinationMail);
                     }
                     Folder.Bind(service2_Exchangeservice, folderid).Load();
@@ -432,7 +417,6 @@ namespace QuavaVex
                 if (!string.IsNullOrEmpty(DestinationMail))
                 {
                     service2Exchangeservice.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, DestinationMail);
-                    Mailbox destinationMailBox = new Mailbox(DestinationMail);
                     
                     if (connectionto == 2)
                     {
@@ -593,10 +577,9 @@ namespace QuavaVex
                     };
                     service.Credentials = new OAuthCredentials(authResult.AccessToken);
 
-                ExchangeService Ex_Service = service;
-                if (Ex_Service != null)
+                if (service != null)
                 {
-                    _form._service = Ex_Service;
+                    _form._service = service;
                 }
                 loadingDialog.Close();
 
@@ -618,7 +601,6 @@ namespace QuavaVex
             {
                 if (item.Username == mailid)
                 {
-                    firstAccount = null;
                     firstAccount = item;
                     break;
                 }
@@ -657,7 +639,6 @@ namespace QuavaVex
 
                     }    
                         
-                    ;
                 }
                 catch (MsalException ex)
                 {
@@ -678,11 +659,8 @@ namespace QuavaVex
         //To Regenerate a M365 service after sometime because token usually expires by 1 hour
         public ExchangeService ServiceRegenration(string target)
         {
-            ExchangeService exchangeService = new ExchangeService();
-
-            exchangeService = null;
             SilentTokenGeneration(target).GetAwaiter().GetResult();
-            exchangeService = Regeneratedservice;
+            ExchangeService exchangeService = Regeneratedservice;
            
             
 
