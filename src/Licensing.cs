@@ -198,7 +198,7 @@ namespace QuavaVex
     public partial class Form1
     {
         /// <summary>
-        /// Key and IV of the AES-128-CBC helpers AesEncrypt/AesDecrypt (Form1.10): the first 16
+        /// Key and IV of the AES-128-CBC helpers AesEncrypt/AesDecrypt (Form1.TasksAndLicensing): the first 16
         /// bytes of the SHA-256 of GlobalApp.encryptionKey.
         /// </summary>
         private static byte[] keyAndIvBytes
